@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DotPath : MonoBehaviour 
+{
+    public Place origin;
+    public Place destination;
+
+	
+}

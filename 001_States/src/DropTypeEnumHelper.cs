@@ -1,0 +1,5 @@
+public static class DropTypeEnumHelper {
+    public static bool HasFlag(this DropType item, DropType query) {
+        return (item & query) > 0;
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+
+public class MarketingTrackerManager : MonoBehaviour {
+	
+	void Start ()
+    {
+        FB.Init(OnFBInitComplete);
+	}
+	
+	private void OnFBInitComplete()
+	{
+		FB.ActivateApp();
+	}
+	
+}

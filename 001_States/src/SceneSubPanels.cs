@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SceneSubPanels : MonoBehaviour {
+    public UIPanel mainPanel;
+    public UIPanel chairPanel;
+    public UIPanel masterPanel;
+}
