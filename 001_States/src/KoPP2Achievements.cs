@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using SaveData;
+using Platform = Jalriria.Platform;
 
 public static class KoPP2Achievements
 {
