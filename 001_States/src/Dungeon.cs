@@ -1537,7 +1537,7 @@ public class Dungeon : Place
 			case DungeonEventType.Roll:
 			{
 				AttributeRollType roll = GetRollType(currentRoom.currentEvent);
-				RollPartyDicesScreen testScreen = ScreenHelper.Instance.GetScreen<RollPartyDicesScreen>(PanelStates.RollPartyDices);
+				RollPartyDicesScreen testScreen = ScreenHelper.Instance.GetScreen<RollPartyDicesScreen>(PanelStates.RollPartyDices.ToPanelNameString());
 				testScreen.SetColliderActive();
 				testScreen.SetNumber(SetSuccess, roll, -1);
 				yield return StartCoroutine(testScreen.RollPartyDices(null,0.4f));
@@ -1899,7 +1899,7 @@ public class Dungeon : Place
 	{
 		if(!trapsRemoved)
 		{
-			RollPartyDicesScreen testScreen = ScreenHelper.Instance.GetScreen<RollPartyDicesScreen>(PanelStates.RollPartyDices);
+			RollPartyDicesScreen testScreen = ScreenHelper.Instance.GetScreen<RollPartyDicesScreen>(PanelStates.RollPartyDices.ToPanelNameString());
 			_battleEffects.Add(new BattleCondition());
 			testScreen.SetColliderActive();
 			testScreen.SetNumberReturnList(SetPlayersList, GetRollType(_currentTempEvent), -1);

@@ -1,0 +1,7 @@
+// The music a battle plays (MediaLibrary.PlayBattleMusic).
+public enum BattleMusic
+{
+	Easy,
+	Hard,
+	Boss,
+}
