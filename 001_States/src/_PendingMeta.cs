@@ -1,2 +1,0 @@
-// placeholders, being replaced
-using UnityEngine;
