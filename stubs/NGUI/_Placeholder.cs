@@ -10,7 +10,6 @@ public class UIPanel {}
 public class UITexture {}
 public class UIInput {}
 public class UIDragScrollView {}
-public class UICamera { public enum ControlScheme{} }
 public class TweenPosition {}
 public class UIProgressBar {}
 public class UIPlaySound {}

@@ -1,0 +1,56 @@
+// The start: does what Unity does when it opens the game's scene, then runs frames on the player's commands.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+	/// <summary>Builds the scene's root objects with the game's own components.</summary>
+	public static Transform Boot(string saveFolder)
+	{
+		Directory.CreateDirectory(saveFolder);
+		Application.persistentDataPath = Path.GetFullPath(saveFolder);
+
+		var camera = new GameObject("Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.AddComponent<UICamera>();
+
+		var library = new GameObject("GameLibrary");
+		library.SetActive(false);
+		GameLibrary lib = library.AddComponent<GameLibrary>();
+		lib.campaigns = Resources.LoadAll<Campaign>("Campaigns").ToList();
+		lib.monstersTypes = Resources.LoadAll<Character>("Monsters").ToList();
+		lib.playersTypes = Resources.LoadAll<Character>("Characters").ToList();
+		lib.playersRaces = Resources.LoadAll<CharacterRace>("Races").ToList();
+		lib.playersClass = Resources.LoadAll<CharacterClass>("Classes").ToList();
+		lib.items = Resources.LoadAll<Item>("Items").ToList();
+		lib.conditions = Resources.LoadAll<Condition>("Conditions").ToList();
+		lib.DLCs = Resources.LoadAll<DLC>("DLC").ToList();
+		lib.paradoxLoginPopupPrefab = Resources.Load<GameObject>("Popups/Panel-ParadoxLogin");
+		lib.paradoxRegisterPopupPrefab = Resources.Load<GameObject>("Popups/Panel-ParadoxRegister");
+		library.SetActive(true);
+
+		var root = new GameObject("UI Root");
+		root.SetActive(false);
+		ScreenHelper screens = root.AddComponent<ScreenHelper>();
+		screens.newPanels = Resources.LoadAll<GameObject>("Panels").ToList();
+		root.SetActive(true);
+
+		foreach (GameObject manager in Resources.LoadAll<GameObject>("Scene"))
+			UnityEngine.Object.Instantiate(manager).name = manager.name;
+		Engine.Run(1f);
+		return root.transform;
+	}
+
+	public static int Main(string[] args)
+	{
+		string saveFolder = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "saves");
+		Transform screen = Boot(saveFolder);
+		string line;
+		while (!Application.isQuitting && (line = Console.ReadLine()) != null)
+			if (!UICamera.Execute(line, screen, Console.Out)) break;
+		return 0;
+	}
+}
