@@ -108,12 +108,11 @@ namespace BestHTTP
 	/// <summary>The scene object whose Update hands finished requests back to the main thread.</summary>
 	public class HTTPUpdateDelegator : MonoBehaviour
 	{
-		static HTTPUpdateDelegator instance;
 		static readonly List<HTTPRequest> pending = new List<HTTPRequest>();
 
 		internal static void Track(HTTPRequest request)
 		{
-			if (instance == null) instance = new GameObject("HTTP Update Delegator").AddComponent<HTTPUpdateDelegator>();
+			if (FindObjectOfType<HTTPUpdateDelegator>() == null) new GameObject("HTTP Update Delegator").AddComponent<HTTPUpdateDelegator>();
 			pending.Add(request);
 		}
 

@@ -211,15 +211,14 @@ public class JalririaResolutionChange : MonoBehaviour
 	public static readonly Signal ResolutionChanged = new Signal();
 	public static readonly Signal<ScreenOrientation> ScreenOrientationChanged = new Signal<ScreenOrientation>();
 
-	static JalririaResolutionChange instance;
 	int width, height;
 
 	public static bool IsLandscape() { return Screen.width >= Screen.height; }
 
 	static void Watch()
 	{
-		if (instance != null) return;
-		instance = new GameObject("JalririaResolutionChange").AddComponent<JalririaResolutionChange>();
+		if (FindObjectOfType<JalririaResolutionChange>() != null) return;
+		JalririaResolutionChange instance = new GameObject("JalririaResolutionChange").AddComponent<JalririaResolutionChange>();
 		instance.width = Screen.width;
 		instance.height = Screen.height;
 	}

@@ -15,7 +15,7 @@ public class iTween : MonoBehaviour
 	string type, method;
 	Hashtable args;
 	float time = 1, delay, elapsed, lastRealTime = -1;
-	bool running, realTime, isLocal, reverse;
+	bool running, disposed, realTime, isLocal, reverse;
 	EaseType ease = EaseType.easeOutExpo;
 	LoopType loop = LoopType.none;
 	Vector3 from, to;
@@ -49,6 +49,7 @@ public class iTween : MonoBehaviour
 	/// <summary>Puts a full-screen fade with the given texture in front of the cameras, fully clear.</summary>
 	public static GameObject CameraFadeAdd(Texture2D texture, int depth)
 	{
+		cameraFade = FindObjectOfType<CameraFade>();
 		if (cameraFade == null) cameraFade = new GameObject("iTween Camera Fade").AddComponent<CameraFade>();
 		cameraFade.texture = texture;
 		cameraFade.depth = depth;
@@ -61,6 +62,7 @@ public class iTween : MonoBehaviour
 
 	static void CameraFadeTween(float? start, float end, float time)
 	{
+		cameraFade = FindObjectOfType<CameraFade>();
 		if (cameraFade == null) return;
 		Stop(cameraFade.gameObject);
 		if (start.HasValue) cameraFade.alpha = start.Value;
@@ -90,6 +92,7 @@ public class iTween : MonoBehaviour
 
 	void Update()
 	{
+		if (disposed) return;
 		float dt = Time.deltaTime;
 		if (realTime)
 		{
@@ -203,6 +206,7 @@ public class iTween : MonoBehaviour
 
 	void Dispose()
 	{
+		disposed = true;
 		tweens.Remove(this);
 		Destroy(this);
 	}
