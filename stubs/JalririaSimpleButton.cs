@@ -15,6 +15,7 @@ public class JalririaSimpleButton : MonoBehaviour
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
 	bool isEnabled = true;
+	string text;
 	string clickMethod, doubleClickMethod;
 	MonoBehaviour clickTarget, doubleClickTarget;
 	object[] clickArgs, doubleClickArgs;
@@ -30,10 +31,11 @@ public class JalririaSimpleButton : MonoBehaviour
 		}
 	}
 
+	/// <summary>The button's caption, shown on its label.</summary>
 	public string Text
 	{
-		get { UILabel l = Label; return l != null ? l.text : null; }
-		set { UILabel l = Label; if (l != null) l.text = value; }
+		get { UILabel l = Label; return l != null ? l.text : text; }
+		set { text = value; UILabel l = Label; if (l != null) l.text = value; }
 	}
 
 	UILabel Label
