@@ -1,0 +1,5 @@
+public enum AdditionalDialogueTrigger
+{
+	quest,
+	secretencounter,
+}

@@ -1,0 +1,8 @@
+public enum AttributeRollType
+{
+	none,
+	Body,
+	Senses,
+	Mind,
+	GenericOneDie,
+}

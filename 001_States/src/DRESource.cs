@@ -1,0 +1,7 @@
+public enum DRESource
+{
+	Generated,
+	DEC,
+	EndEvents,
+	Quest,
+}

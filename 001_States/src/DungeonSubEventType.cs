@@ -1,0 +1,9 @@
+public enum DungeonSubEventType
+{
+	DungeonEvent,
+	Battle,
+	Treasure,
+	Trap,
+	Item,
+	EndRoom,
+}

@@ -1,0 +1,7 @@
+public enum GenericIngType
+{
+	Result,
+	Equipment,
+	Scroll,
+	Charm,
+}

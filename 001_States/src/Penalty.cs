@@ -1,0 +1,7 @@
+public enum Penalty
+{
+	None,
+	Damage,
+	DamageMP,
+	LoseGold,
+}

@@ -1,0 +1,6 @@
+public enum QuestPlaces
+{
+	None,
+	Place_ThroneRoom,
+	Place_SteamFlats,
+}

@@ -1,0 +1,6 @@
+public enum SecretEncounterTriggerType
+{
+	ItemInInventory,
+	UseConsumables,
+	HasRandomBGElement,
+}

@@ -1,0 +1,10 @@
+public enum SecretEncounterType
+{
+	Options,
+	Battle,
+	AttributeRoll,
+	Treasure,
+	Riddle,
+	TravelTime,
+	Dungeon,
+}

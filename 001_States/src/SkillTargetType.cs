@@ -1,0 +1,8 @@
+public enum SkillTargetType
+{
+	TargetEnemy,
+	TargetEnemies,
+	TargetSelf,
+	TargetParty,
+	TargetOthers,
+}
