@@ -29,9 +29,10 @@ public class MonsterManager
 
 	public Character LastAddedMonster { get; private set; }
 
+	// How many can be alive at once now: every slot not held by a dead monster.
 	public int TrueMaxMonsterCount
 	{
-		get { return _slots.Count; }
+		get { return _slots.FindAll(X => X.monster == null || !X.monster.isDead).Count; }
 	}
 
 	public int MonstersAlive

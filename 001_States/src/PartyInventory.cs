@@ -12,6 +12,7 @@ public class PartyInventory : MonoBehaviour
 	public int slotCount = 18;
 	public int columns = 6;
 	public float slotSize = 40f;
+	public UISprite highlight;
 
 	public Dictionary<Item, int> itemsList = new Dictionary<Item, int>();
 
@@ -156,6 +157,15 @@ public class PartyInventory : MonoBehaviour
 		for (int i = 0; i < _slots.Count; i++)
 		{
 			_slots[i].Highlight = i == _selectedIndex && GetItem(i) != null;
+		}
+		if (highlight != null)
+		{
+			bool shown = GetItem(_selectedIndex) != null && _selectedIndex < _slots.Count;
+			highlight.gameObject.SetActive(shown);
+			if (shown)
+			{
+				highlight.transform.position = _slots[_selectedIndex].transform.position;
+			}
 		}
 	}
 
