@@ -8,6 +8,7 @@ public class AnimateTransform : MonoBehaviour
 	public Vector3 scaleSpeed;
 
 	private bool _playing;
+	private float _time;
 	private Vector3 _startPosition;
 	private Quaternion _startRotation;
 	private Vector3 _startScale;
@@ -19,6 +20,7 @@ public class AnimateTransform : MonoBehaviour
 			_startPosition = transform.localPosition;
 			_startRotation = transform.localRotation;
 			_startScale = transform.localScale;
+			_time = 0f;
 		}
 		_playing = true;
 	}
@@ -41,8 +43,12 @@ public class AnimateTransform : MonoBehaviour
 		{
 			return;
 		}
-		transform.localPosition += moveSpeed * Time.deltaTime;
-		transform.localRotation *= Quaternion.Euler(rotationSpeed * Time.deltaTime);
-		transform.localScale += scaleSpeed * Time.deltaTime;
+		_time += Time.deltaTime;
+		transform.localPosition = _startPosition + moveSpeed * _time;
+		if (rotationSpeed.x != 0f || rotationSpeed.y != 0f || rotationSpeed.z != 0f)
+		{
+			transform.localRotation = Quaternion.Euler(rotationSpeed * _time);
+		}
+		transform.localScale = _startScale + scaleSpeed * _time;
 	}
 }

@@ -368,7 +368,7 @@ public class MonsterManager
 			float maxX = (_slots.Count - 1) * 0.5f * SlotSpacing;
 			pos.x = Mathf.Clamp(pos.x, -maxX, maxX);
 		}
-		return local ? pos : _parent.TransformPoint(pos);
+		return local ? pos : place.monsterSlot.position + (pos - place.monsterSlot.localPosition);
 	}
 
 	public Vector3 GetMonsterChatPos(int chatIndex, bool clampInBattle)
