@@ -97,7 +97,7 @@ public partial class BattleManager : MonoBehaviour
         }
     }
 
-    public void StartRandomEncounter(string arrivingAt, float targetDifficulty)
+    public void StartRandomEncounter(string arrivingAt = "", float targetDifficulty = 1f, float fadeDelay = 0f)
     {
         this.StartCoroutine(this.RandomEncounter(arrivingAt, targetDifficulty));
     }

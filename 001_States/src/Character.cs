@@ -1659,7 +1659,7 @@ public class Character : MonoBehaviour
         return validConditions.GetRandomItem();
     }
 
-    public GameObject CreateEffect(string name, bool loop, string audioEffect = "", bool ignoreIfExists = false, bool dontSetDelay = false, Character caster = null)
+    public GameObject CreateEffect(string name, bool loop = false, string audioEffect = "", bool ignoreIfExists = false, bool dontSetDelay = false, Character caster = null)
     {
         if (name == string.Empty)
         {

@@ -273,7 +273,7 @@ public class CharacterInventory
 		return list;
 	}
 
-	public void UnequipItem(Item item, int index, bool forced = false, List<Item> itemList = null)
+	public void UnequipItem(Item item, int index = -1, bool forced = false, List<Item> itemList = null)
 	{
 		if (!forced && !GameManager.Instance.CanAddItemToInventory(item))
 		{

@@ -185,7 +185,7 @@ public class ChatManager : MonoBehaviour {
         _chatQueue.Clear();
     }
 
-    public void AddChat(List<Chat> chats, GameObject callbackObj)
+    public void AddChat(List<Chat> chats, GameObject callbackObj = null)
     {
         chats.ForEach(obj => { 
             _chatQueue.Enqueue(obj);
@@ -242,7 +242,7 @@ public class ChatManager : MonoBehaviour {
         return Speaker.Master;
     }
 
-    public void RandomChat(ChatCategory category, float probability)
+    public void RandomChat(ChatCategory category, float probability = 1f)
     {
         RandomChat(category, probability, -1);
     }

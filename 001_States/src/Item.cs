@@ -223,7 +223,7 @@ public class Item : MonoBehaviour {
 		}
 	}
 
-	public bool CanBeLoot(List<ItemType> allowedTypes, int maxLevel, bool allowUnique)
+	public bool CanBeLoot(List<ItemType> allowedTypes, int maxLevel, bool allowUnique = false)
 	{
 		if ((_canOnlyBeCrafted) || (_unique && (!allowUnique || GameManager.Instance.PartyHasItem(this)) || itemLevel > maxLevel))
 			return false;

@@ -236,7 +236,7 @@ public class MonsterCharacter : Character
 		}
 	}
 
-	public IEnumerator TutorialActionAttack(Character target, int damage, bool crit)
+	public IEnumerator TutorialActionAttack(Character target, int damage, bool crit = false)
 	{
 		if (target == null)
 		{

@@ -158,7 +158,7 @@ public class RollPartyDicesScreen : MonoBehaviour
 	/// <returns>The party dices damage when failed.</returns>
 	/// <param name="rollBonuses">Roll bonuses.</param>
 	/// <param name="singleDieDuration">Single die duration.</param>
-	public IEnumerator RollPartyDicesDamageWhenFailed(int[] rollBonuses, float singleDieDuration = 0.4f, bool useLabelEffects = true)
+	public IEnumerator RollPartyDicesDamageWhenFailed(int[] rollBonuses, float singleDieDuration = 0.4f, bool useLabelEffects = true, bool rest = false)
 	{
 		_successList = new List<bool>();
 		if (_dices.Count == 0)

@@ -5,13 +5,22 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-public class BetterList<T>
+public class BetterList<T> : IEnumerable<T>
 {
+	public IEnumerator<T> GetEnumerator() { for (int i = 0; i < size; i++) yield return buffer[i]; }
+	System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
 	public T[] buffer = new T[0];
 	public int size;
 	public T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
 	public void Add(T item) { if (size == buffer.Length) Array.Resize(ref buffer, Math.Max(8, size * 2)); buffer[size++] = item; }
 	public void Clear() { size = 0; }
+	public bool Remove(T item)
+	{
+		int i = Array.IndexOf(buffer, item, 0, size);
+		if (i < 0) return false;
+		Array.Copy(buffer, i + 1, buffer, i, --size - i);
+		return true;
+	}
 }
 
 public class UIGeometry

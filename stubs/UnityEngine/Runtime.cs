@@ -90,7 +90,7 @@ namespace UnityEngine
 
 	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, F1 = 282, Mouse0 = 323 }
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public struct Touch { public int fingerId; public Vector2 position; public TouchPhase phase; }
+	public struct Touch { public int fingerId; public Vector2 position, deltaPosition; public TouchPhase phase; }
 
 	public static class Input
 	{
@@ -209,6 +209,9 @@ namespace UnityEngine
 		public Texture mainTexture;
 		public Color color = Color.white;
 		public int renderQueue;
+		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+		public void SetFloat(string property, float value) { floats[property] = value; }
+		public float GetFloat(string property) { return floats.TryGetValue(property, out float f) ? f : 0f; }
 		public Material() { }
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; name = source.name; }
