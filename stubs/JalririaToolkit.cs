@@ -68,6 +68,19 @@ public static class JalririaExtensions
 		transform.localPosition = new Vector3(p.x, y, p.z);
 	}
 
+	/// <summary>Moves the transform under the parent, keeping its local scale as it was.</summary>
+	public static void SetParentKeepingLocalScale(this Transform transform, Transform parent)
+	{
+		Vector3 scale = transform.localScale;
+		transform.parent = parent;
+		transform.localScale = scale;
+	}
+
+	public static bool IsLandscape(this ScreenOrientation orientation)
+	{
+		return orientation == ScreenOrientation.LandscapeLeft || orientation == ScreenOrientation.LandscapeRight;
+	}
+
 	/// <summary>The first component on the object that implements T.</summary>
 	public static T GetInterface<T>(this GameObject go) where T : class
 	{

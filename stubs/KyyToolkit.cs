@@ -34,6 +34,19 @@ public static class KyyNGUITools
 		Vector3 offset = localPos - centre;
 		scrollView.MoveRelative(new Vector3(-offset.x, -offset.y, 0));
 	}
+
+	/// <summary>Puts the widget at the local position, then shifts it back inside the screen: sideways, and also up or down when asked.</summary>
+	public static void SetPositionAndClampToScreen(this UIWidget widget, Vector3 localPosition, bool clampVertically = false)
+	{
+		widget.transform.localPosition = localPosition;
+		Camera cam = Camera.main;
+		if (cam == null) return;
+		Vector3 min = cam.ViewportToWorldPoint(Vector3.zero), max = cam.ViewportToWorldPoint(Vector3.one);
+		Vector3[] c = widget.worldCorners;
+		float dx = c[0].x < min.x ? min.x - c[0].x : c[2].x > max.x ? max.x - c[2].x : 0;
+		float dy = !clampVertically ? 0 : c[0].y < min.y ? min.y - c[0].y : c[2].y > max.y ? max.y - c[2].y : 0;
+		widget.transform.position += new Vector3(dx, dy, 0);
+	}
 }
 
 /// <summary>The older toolkit's click-delegate button; it behaves as JalririaSimpleButton.</summary>
