@@ -1,8 +1,7 @@
-// Stands in for Unibill (in-app purchases): no store is reachable, so the catalogue is listed but every purchase fails unpaid.
+// Stands in for Unibill (in-app purchases): no store is reachable, so billing never becomes ready and every purchase fails unpaid.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Uniject
@@ -38,7 +37,7 @@ public static class Unibiller
 {
 	static List<PurchasableItem> items = new List<PurchasableItem>();
 
-	public static bool Initialised { get; private set; }
+	public static bool Initialised { get { return false; } }
 	public static event Action<PurchaseEvent> onPurchaseCompleteEvent;
 	public static event Action<PurchasableItem> onPurchaseCancelled;
 	public static event Action<PurchasableItem> onPurchaseDeferred;
@@ -49,32 +48,10 @@ public static class Unibiller
 		get { return items.Where(i => i.PurchaseType == PurchaseType.Consumable).ToArray(); }
 	}
 
-	/// <summary>
-	/// Reads the catalogue from the resource "unibillInventory" (a text asset holding
-	/// {"items":[{"id":..., "purchaseType":"Consumable", "name":..., "price":0.99, "localizedPrice":"$0.99"}]})
-	/// plus the runtime items given; with no catalogue, billing stays uninitialised.
-	/// </summary>
+	/// <summary>Takes the products to offer; the store cannot be reached, so billing does not become ready.</summary>
 	public static void Initialise(IList<PurchasableItem> runtimeProducts = null)
 	{
-		items = new List<PurchasableItem>();
-		TextAsset inventory = Resources.Load<TextAsset>("unibillInventory");
-		if (inventory != null)
-		{
-			foreach (JToken i in JObject.Parse(inventory.text)["items"])
-			{
-				items.Add(new PurchasableItem
-				{
-					Id = (string)i["id"],
-					name = (string)i["name"] ?? (string)i["id"],
-					PurchaseType = (PurchaseType)Enum.Parse(typeof(PurchaseType), (string)i["purchaseType"] ?? "Consumable"),
-					priceInLocalCurrency = (decimal?)i["price"] ?? 0,
-					localizedPriceString = (string)i["localizedPrice"] ?? "",
-					AvailableToPurchase = true,
-				});
-			}
-		}
-		if (runtimeProducts != null) items.AddRange(runtimeProducts);
-		Initialised = items.Count > 0;
+		items = runtimeProducts != null ? new List<PurchasableItem>(runtimeProducts) : new List<PurchasableItem>();
 	}
 
 	/// <summary>The store is out of reach: the purchase fails and nothing is paid or granted.</summary>
