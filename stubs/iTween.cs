@@ -1,6 +1,7 @@
 // Stands in for iTween (the tweening library): each tween is an iTween component on its GameObject that runs for its time in Update and then sends its callbacks.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class iTween : MonoBehaviour
@@ -10,7 +11,7 @@ public class iTween : MonoBehaviour
 
 	public class CameraFade : MonoBehaviour { public Texture2D texture; public int depth; public float alpha; }
 	static CameraFade cameraFade;
-	static readonly System.Collections.Generic.List<iTween> tweens = new System.Collections.Generic.List<iTween>();
+	static readonly List<iTween> tweens = new List<iTween>();
 
 	string type, method;
 	Hashtable args;
@@ -147,7 +148,7 @@ public class iTween : MonoBehaviour
 			case "punch": from = method == "scale" ? tr.localScale : tr.position; to = VectorArg("amount", Vector3.zero); lastOffset = Vector3.zero; break;
 			case "shake": from = isLocal ? tr.localPosition : tr.position; to = VectorArg("amount", Vector3.zero); break;
 			case "audio":
-				audioSource = args.Contains("audiosource") ? (AudioSource)args["audiosource"] : GetComponent<AudioSource>();
+				audioSource = GetComponent<AudioSource>();
 				fromValue = audioSource != null ? audioSource.volume : 0;
 				toValue = args.Contains("volume") ? Convert.ToSingle(args["volume"]) : fromValue;
 				break;
