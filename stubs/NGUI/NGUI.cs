@@ -35,13 +35,13 @@ public class EventDelegate
 		public Parameter(UnityEngine.Object obj, string field) { this.obj = obj; this.field = field; }
 		public object value {
 			get {
-				if (obj == null || string.IsNullOrEmpty(field)) return obj;
+				if (obj == null || string.IsNullOrEmpty(@field)) return obj;
 				List<object> owners = new List<object> { obj };
 				if (obj is GameObject) owners.AddRange(((GameObject)obj).GetComponents<Component>());
 				foreach (object o in owners) {
-					FieldInfo f = o.GetType().GetField(field, Flags);
+					FieldInfo f = o.GetType().GetField(@field, Flags);
 					if (f != null) return f.GetValue(o);
-					PropertyInfo p = o.GetType().GetProperty(field, Flags);
+					PropertyInfo p = o.GetType().GetProperty(@field, Flags);
 					if (p != null) return p.GetValue(o, null);
 				}
 				return null;
@@ -117,6 +117,9 @@ public class EventDelegate
 
 public static class NGUIMath
 {
+	public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
+	public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
+
 	public static Vector2 GetPivotOffset(UIWidget.Pivot pv)
 	{
 		Vector2 v = Vector2.zero;
@@ -136,8 +139,8 @@ public static class NGUIMath
 			foreach (Vector3 c in w.worldCorners) {
 				Vector3 p = relativeTo.InverseTransformPoint(c);
 				if (!any) { min = max = p; any = true; continue; }
-				min = Vector3.Min(min, p);
-				max = Vector3.Max(max, p);
+				min = NGUIMath.Min(min, p);
+				max = NGUIMath.Max(max, p);
 			}
 		}
 		if (!any) { Vector3 p = relativeTo.InverseTransformPoint(content.position); return new Bounds(p, Vector3.zero); }
@@ -388,7 +391,7 @@ public class UIWidget : UIRect
 		Vector3[] c = relativeParent == null ? localCorners : worldCorners;
 		if (relativeParent != null) for (int i = 0; i < 4; i++) c[i] = relativeParent.InverseTransformPoint(c[i]);
 		Vector3 min = c[0], max = c[0];
-		for (int i = 1; i < 4; i++) { min = Vector3.Min(min, c[i]); max = Vector3.Max(max, c[i]); }
+		for (int i = 1; i < 4; i++) { min = NGUIMath.Min(min, c[i]); max = NGUIMath.Max(max, c[i]); }
 		return new Bounds((min + max) * 0.5f, max - min);
 	}
 
@@ -540,6 +543,9 @@ public class UIPanel : UIRect
 
 	public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 	public bool hasClipping { get { return baseClipRegion.z > 0f && baseClipRegion.w > 0f; } }
+	public Vector2 GetViewSize() { return hasClipping ? new Vector2(baseClipRegion.z, baseClipRegion.w) : new Vector2(Screen.width, Screen.height); }
+	public float width { get { return GetViewSize().x; } }
+	public float height { get { return GetViewSize().y; } }
 	public Vector4 finalClipRegion { get { return new Vector4(baseClipRegion.x + clipOffset.x, baseClipRegion.y + clipOffset.y, baseClipRegion.z, baseClipRegion.w); } }
 
 	public override Vector3[] localCorners {
@@ -616,6 +622,10 @@ public class UISpriteAnimation : MonoBehaviour
 
 	public int frames { get { RebuildIfChanged(); return mSpriteNames.Count; } }
 	public bool isPlaying { get { return enabled && mActive; } }
+	// Goes back to the first frame and names its sprite (the frames are named from "1" on).
+	public string backToFirst {
+		get { RebuildIfChanged(); mIndex = 0; mDelta = 0f; return mSpriteNames.Count > 0 ? mSpriteNames[0] : namePrefix + "1"; }
+	}
 	public int CurrentFrame {
 		get { return mIndex; }
 		set { RebuildIfChanged(); mIndex = Mathf.Clamp(value, 0, Mathf.Max(0, mSpriteNames.Count - 1)); mDelta = 0f; ShowFrame(); }
@@ -1070,7 +1080,7 @@ public class UIScrollView : MonoBehaviour
 		Vector3 constraint = panel.CalculateConstrainOffset(b.min, b.max);
 		if (!horizontal || !canMoveHorizontally) constraint.x = 0f;
 		if (!vertical || !canMoveVertically) constraint.y = 0f;
-		if (constraint.sqrMagnitude <= 0.1f) return false;
+		if (constraint.magnitude <= 0.3f) return false;
 		MoveRelative(constraint);
 		return true;
 	}
@@ -1159,7 +1169,7 @@ public class SpringPanel : MonoBehaviour
 		if (mDrag == null) mDrag = GetComponent<UIScrollView>();
 		Vector3 before = transform.localPosition;
 		Vector3 after = Vector3.Lerp(before, target, Mathf.Clamp01(strength * Time.deltaTime));
-		if ((after - target).sqrMagnitude < 0.01f) after = target;
+		if ((after - target).magnitude < 0.1f) after = target;
 		if (mDrag != null) mDrag.MoveRelative(after - before);
 		else transform.localPosition = after;
 		if (after != target) return;
@@ -1204,7 +1214,7 @@ public class UICenterOnChild : MonoBehaviour
 		for (int i = 0; i < transform.childCount; i++) {
 			Transform t = transform.GetChild(i);
 			if (!t.gameObject.activeInHierarchy) continue;
-			float d = (t.position - center).sqrMagnitude;
+			float d = (t.position - center).magnitude;
 			if (d < best) { best = d; closest = t; }
 		}
 		if (closest != null) CenterOn(closest);
