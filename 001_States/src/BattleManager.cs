@@ -376,7 +376,7 @@ public partial class BattleManager : MonoBehaviour
 
         Quest currentQuest = GameManager.Instance.CurrentQuest;
         if (currentQuest != null && currentQuest.IsAtDestination == true &&
-            currentQuest.questState == QuestState.Progress)
+            currentQuest.questState == QuestState.Started)
         {
             if (currentQuest.hasMonster && currentQuest.monster != null &&
                 currentQuest.monster.name.ToLower() == m.name.ToLower())
@@ -831,7 +831,7 @@ public partial class BattleManager : MonoBehaviour
                 {
                     GameManager.Instance.currentSecretEncounter.subEncounters[
                             GameManager.Instance.currentSecretEncounter.subIndex].encounterState =
-                        SubEncounterState.Complete;
+                        SubEncounterState.Success;
                 }
             }
             else

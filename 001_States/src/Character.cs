@@ -1004,9 +1004,9 @@ public class Character : MonoBehaviour
                 :
                 Mathf.RoundToInt(AlwaysDealsFullDamage? dmg: UnityEngine.Random.Range(dmg-(dmg * DmgRange), dmg+(dmg * DmgRange))) + Mathf.RoundToInt(dmg * bonusDmgProp);
 
-            if(targetChar is MonsterCharacter && !MonsterManual.Instance.monsterDatabase[targetChar.name].statsRevealed)
+            if(targetChar is MonsterCharacter && !MonsterManual.Instance.GetMonsterInfo(targetChar.name).statsRevealed)
             {
-                MonsterManual.Instance.monsterDatabase[targetChar.name].statsRevealed = true;
+                MonsterManual.Instance.GetMonsterInfo(targetChar.name).statsRevealed = true;
                 targetChar.CreateEffect("condition-fx/intim", false);
                 yield return new WaitForSeconds(DelayManager.Instance.CharacterDelayOnStatReveal);
             }
@@ -1936,7 +1936,7 @@ public class Character : MonoBehaviour
         }
 
         bool skillLearned = skill.level > 0;
-        bool hasBuffIfRequired = skill.buffDeactivateCondition == Buff.DeactivateCondition.None || !buffs.Find(X => X.name.Contains(skill.SkillName));
+        bool hasBuffIfRequired = skill.buffDeactivateCondition == Buff.DeactivateCondition.none || !buffs.Find(X => X.name.Contains(skill.SkillName));
         bool ableToActivateRageSkills = !HasCondition(Condition.ConditionType.Rage) || !skill.IsActivable;
 
         if (!skillLearned || !HasEnoughMana(skill.ManaCost) || !hasBuffIfRequired || !ableToActivateRageSkills)

@@ -62,7 +62,7 @@ public class ChatBalloonOption : MonoBehaviour {
             Destroy(gameObject);
         }
         if (_fakeOptions) {
-            GameManager.Instance.CurrentQuest.questState = QuestState.ChatOk;
+            GameManager.Instance.CurrentQuest.questState = QuestState.Option;
             GameManager.Instance.CurrentQuest.ShowChatAndUpdateQuestState();
             Destroy(gameObject);
         }

@@ -142,7 +142,7 @@ public class DailyChallengeScreen : MonoBehaviour
 				StatsCenter.PartyGainedNewItem(rewardItem, 1);
 				break;
 			}
-			case DailyChallenge.RewardType.CraftRecipe:
+			case DailyChallenge.RewardType.Recipe:
 			{
 				var recipe = challenge.RewardRecipe();
 				if (recipe != null)
@@ -194,14 +194,14 @@ public class DailyChallengeScreen : MonoBehaviour
 
 	private void CraftedItem(Item item, bool knownRecipe, int cost)
 	{
-		IncrementProgressForType(DailyChallenge.ChallengeType.Craft);
+		IncrementProgressForType(DailyChallenge.ChallengeType.CraftItem);
 	}
 
 	private void UsedSkill(Skill skill)
 	{
 		if (skill.isSpell)
 		{
-			IncrementProgressForType(DailyChallenge.ChallengeType.Spell);
+			IncrementProgressForType(DailyChallenge.ChallengeType.UseSpell);
 		}
 	}
 
@@ -209,28 +209,28 @@ public class DailyChallengeScreen : MonoBehaviour
 	{
 		if (item.ItemType == ItemType.Usable)
 		{
-			IncrementProgressForType(DailyChallenge.ChallengeType.Consumable);
+			IncrementProgressForType(DailyChallenge.ChallengeType.UseConsumable);
 		}
 	}
 
 	private void TravelledRoute()
 	{
-		IncrementProgressForType(DailyChallenge.ChallengeType.Travel);
+		IncrementProgressForType(DailyChallenge.ChallengeType.TravelRoute);
 	}
 
 	private void SoldItem(Item item)
 	{
-		IncrementProgressForType(DailyChallenge.ChallengeType.Sell);
+		IncrementProgressForType(DailyChallenge.ChallengeType.SellItem);
 	}
 
 	private void KilledMonster(MonsterCharacter monster)
 	{
-		IncrementProgressForType(DailyChallenge.ChallengeType.Kill);
+		IncrementProgressForType(DailyChallenge.ChallengeType.KillMonster);
 	}
 
 	private void ExploredDungeonRoom()
 	{
-		IncrementProgressForType(DailyChallenge.ChallengeType.Dungeon);
+		IncrementProgressForType(DailyChallenge.ChallengeType.ExploreDungeonRoom);
 	}
 	
 	private void IncrementProgressForType(DailyChallenge.ChallengeType type)
@@ -283,13 +283,13 @@ public class DailyChallengeScreen : MonoBehaviour
 			{
 				switch(challenge.type)
 					{
-					case DailyChallenge.ChallengeType.Spell:       return "daily_spell";
-					case DailyChallenge.ChallengeType.Sell:        return "daily_sell";
-					case DailyChallenge.ChallengeType.Consumable:  return "daily_consumable";
-					case DailyChallenge.ChallengeType.Kill:        return "daily_kill";
-					case DailyChallenge.ChallengeType.Travel:      return "daily_travel";
-					case DailyChallenge.ChallengeType.Craft:       return "daily_craft";
-					case DailyChallenge.ChallengeType.Dungeon:     return "daily_dungeon";
+					case DailyChallenge.ChallengeType.UseSpell:           return "daily_spell";
+					case DailyChallenge.ChallengeType.SellItem:           return "daily_sell";
+					case DailyChallenge.ChallengeType.UseConsumable:      return "daily_consumable";
+					case DailyChallenge.ChallengeType.KillMonster:        return "daily_kill";
+					case DailyChallenge.ChallengeType.TravelRoute:        return "daily_travel";
+					case DailyChallenge.ChallengeType.CraftItem:          return "daily_craft";
+					case DailyChallenge.ChallengeType.ExploreDungeonRoom: return "daily_dungeon";
 				}
 				
 				return Helper.EmptySprite;

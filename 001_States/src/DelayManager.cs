@@ -104,6 +104,18 @@ public class DelayManager : MonoBehaviour {
         set { _characterPreActionDelay = value; }
     }
     [SerializeField]
+    private float _characterStandByDelay = 0.5f;
+    public float CharacterStandByDelay {
+        get { return _characterStandByDelay; }
+        set { _characterStandByDelay = value; }
+    }
+    [SerializeField]
+    private float _characterDelayOnStatReveal = 1f;
+    public float CharacterDelayOnStatReveal {
+        get { return _characterDelayOnStatReveal; }
+        set { _characterDelayOnStatReveal = value; }
+    }
+    [SerializeField]
     private float _locationNameDisplayDelay = 2f;
     public float LocationNameDisplayDelay {
         get { return _locationNameDisplayDelay; }

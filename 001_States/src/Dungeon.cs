@@ -1406,7 +1406,7 @@ public class Dungeon : Place
 			{
 				if(IsQuestDungeon)
 				{
-					GameManager.Instance.CurrentQuest.questState = QuestState.FinnishQuest;
+					GameManager.Instance.CurrentQuest.questState = QuestState.MidQuest;
 					GameManager.Instance.CurrentQuest.ShowChatAndUpdateQuestState();
 				}
 				break;
@@ -1618,7 +1618,7 @@ public class Dungeon : Place
 					
 					if(IsQuestDungeon && currentRoom.currentEvent == _questEndEvents[_questEndEvents.Count-1])
 					{
-						GameManager.Instance.CurrentQuest.questState = QuestState.FinnishQuest;
+						GameManager.Instance.CurrentQuest.questState = QuestState.MidQuest;
 						GameManager.Instance.CurrentQuest.ShowChatAndUpdateQuestState();
 						currentRoom.roomType = 5; // cleared
 					}
@@ -1820,7 +1820,7 @@ public class Dungeon : Place
 		{
 			if(IsQuestDungeon && _currentTempEvent.eventAttribute1.Contains(GameManager.Instance.CurrentQuest.what) && !string.IsNullOrEmpty(GameManager.Instance.CurrentQuest.what))
 			{
-				GameManager.Instance.CurrentQuest.questState = QuestState.FinnishQuest;
+				GameManager.Instance.CurrentQuest.questState = QuestState.MidQuest;
 				GameManager.Instance.CurrentQuest.ShowChatAndUpdateQuestState();
 			}
 		}

@@ -2008,7 +2008,7 @@ public class GameManager : MonoBehaviour
             yield return 0;
         }
 
-        currentQuest.questState = QuestState.Expired;
+        currentQuest.questState = QuestState.Restart;
         currentQuest.UpdateQuestState();
     }
 
@@ -2098,7 +2098,7 @@ public class GameManager : MonoBehaviour
         {
             yield return 0;
         }
-        Instance.currentQuest.questState = QuestState.Active;
+        Instance.currentQuest.questState = QuestState.MidQuest;
         Instance.currentQuest.ShowChatAndUpdateQuestState();
     }
 

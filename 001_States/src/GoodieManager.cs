@@ -107,7 +107,7 @@ public class GoodieManager : MonoBehaviour
 				{
 					bonus += goodie.stats.floatValue;
 				}
-				else if (valueType == ItemAttribute.ValueType.typeUint32)
+				else if (valueType == ItemAttribute.ValueType.typeInt)
 				{
 					bonus += goodie.stats.intValue;
 				}

@@ -10,6 +10,12 @@ public static class Helper
 {
     private const float controllerScrollSpeed = 8;
 
+    public static class Screens
+    {
+        public const string PanelGoodieShop = "Panel-GoodieShop";
+        public const string PanelLoadingIndicator = "Panel-LoadingIndicator";
+    }
+
     public static float GoldPct
     {
         get { return 0.75f; }

@@ -197,6 +197,11 @@ public class Item : MonoBehaviour {
 		get {return _unique || _canOnlyBeCrafted || hideOnStore || itemLevel > GameManager.Instance.MaxShopItemLevel;}
 	}
 
+	public string ItemNameId()
+	{
+		return name;
+	}
+
 	public string ItemName(int howMany=1)
 	{
 		string nameKey = (howMany <= 1) ? "Item_Name_" + name : "Item_Plural_" + name;

@@ -5,6 +5,7 @@ public class MonsterManualEntry
 {
     public string SimpleName { get; set; }
     public string RumourTranslationKey { get; set; }
+    public bool statsRevealed;
 
 	private int _level = -1;
 	private int _previousLevelAt = 0;

@@ -3,6 +3,7 @@ using System.Collections;
 using InControl;
 
 public class PlayerSheet : MonoBehaviour {
+    public const int MAIN_HAND_SLOT = 0, OFF_HAND_SLOT = 1, THIRD_HAND_SLOT = 2, MIN_HANDS = 2;
     public CharacterTitlebar titlebar;
     public GameObject statsPrefab;
     public Transform background;

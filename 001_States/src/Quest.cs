@@ -264,7 +264,7 @@ public class Quest : MonoBehaviour
         {
             _questState = value;
             questAlert = true;
-            if (_questState == QuestState.Initial)
+            if (_questState == QuestState.Started)
             {
                 initialChatOver = false;
                 ShowChatAndUpdateQuestState();
@@ -285,7 +285,7 @@ public class Quest : MonoBehaviour
     {
         switch (_questState)
         { 
-            case QuestState.Initial:
+            case QuestState.Started:
                 if (!AllowQuestProceed)
                 {
                     return;
@@ -334,7 +334,7 @@ public class Quest : MonoBehaviour
         {
             switch (questState)
             {
-                case QuestState.Initial:
+                case QuestState.Started:
                     return _storyInitial;
                 case QuestState.MidQuest:
                     return _storyMiddle.Length > 0 ? _storyMiddle : _storyInitial;
@@ -352,7 +352,7 @@ public class Quest : MonoBehaviour
         {
             switch (questState)
             {
-                case QuestState.Initial:
+                case QuestState.Started:
                     return _storyInitialSpeaker;
                 case QuestState.MidQuest:
                     return _storyMiddle.Length > 0 ? _storyMiddleSpeaker : _storyInitialSpeaker;
@@ -530,7 +530,7 @@ public class Quest : MonoBehaviour
         deliveryPlace = GameLibrary.Instance.GetPlace(deliveryPlaceName);
 
         CurrentHowMany = 0;
-        questState = QuestState.Initial;
+        questState = QuestState.Started;
 
         if (!string.IsNullOrEmpty(UnlockRecipe))
         {
@@ -556,10 +556,10 @@ public class Quest : MonoBehaviour
 
         if (questType == QuestType.Option)
         {
-            questState = QuestState.Initial;
+            questState = QuestState.Started;
             initialChatOver = false;
         }
-        else if (questType == QuestType.CutScene && what == "outro" && questState == QuestState.Initial)
+        else if (questType == QuestType.CutScene && what == "outro" && questState == QuestState.Started)
         {
             GameManager.Instance.StartCutScene(GameManager.Instance.Outro());
         }
@@ -590,7 +590,7 @@ public class Quest : MonoBehaviour
 
     private void TeleportParty(int i)
     {
-        if (questState == QuestState.Initial)
+        if (questState == QuestState.Started)
         {
             if (_teleportInitial.Count > 0 && GameLibrary.Instance.PlaceIsValid(_teleportInitial[0])
                 && i == _chatInitial.Count - _teleportInitialIndex[0])
@@ -725,7 +725,7 @@ public class Quest : MonoBehaviour
         {
             switch (_questState)
             {
-                case QuestState.Initial:
+                case QuestState.Started:
                     return !IsAtDestination;
                 case QuestState.MidQuest:
                     return !IsAtDeliveryPlace;
@@ -753,7 +753,7 @@ public class Quest : MonoBehaviour
 
     public bool PlaceHasBattle(string place)
     {
-        if (questState != QuestState.Initial)
+        if (questState != QuestState.Started)
         {
             return false;
         }
@@ -787,7 +787,7 @@ public class Quest : MonoBehaviour
 
     public bool ArrivingAt(string place)
     {
-        if (questState != QuestState.Initial)
+        if (questState != QuestState.Started)
         {
             return false;
         }
@@ -1091,7 +1091,7 @@ public class Quest : MonoBehaviour
     {
         if (questType == QuestType.Slay || questType == QuestType.Collect || questType == QuestType.Craft)
         {
-            if (questState == QuestState.Initial)
+            if (questState == QuestState.Started)
             {
                 if (CurrentHowMany >= howMany)
                 {

@@ -38,9 +38,9 @@ public class QuestScreen : MonoBehaviour
 
         var currQuest = GameManager.Instance.CurrentQuest;
 
-        if (currQuest.questState == QuestState.NotStarted)
+        if (currQuest.questState == QuestState.None)
         {
-            currQuest.questState = QuestState.InProgress;
+            currQuest.questState = QuestState.Started;
             currQuest.Restartup();
 
             Close();
@@ -48,13 +48,13 @@ public class QuestScreen : MonoBehaviour
         }
 
         var shouldInform = currQuest.questAlert && currQuest.questState != QuestState.Restart;
-        var shouldDeliver = currQuest.questState == QuestState.Complete && currQuest.IsAtDeliveryPlace && currQuest.justgot;
+        var shouldDeliver = currQuest.questState == QuestState.Completed && currQuest.IsAtDeliveryPlace && currQuest.justgot;
         var hasStory = currQuest.StorySpeaker != string.Empty;
         var hasFollowUp = currQuest.followUp != null;
 
         _titleLabel.text = currQuest.questName;
 
-        if (shouldInform && (currQuest.IsAtDestination || currQuest.questState != QuestState.Complete))
+        if (shouldInform && (currQuest.IsAtDestination || currQuest.questState != QuestState.Completed))
         {
             gameObject.SetActive(false);
             currQuest.ShowChatAndUpdateQuestState();
@@ -97,7 +97,7 @@ public class QuestScreen : MonoBehaviour
                 case QuestState.Delivered:
                     if (currQuest.hasOption == true && currQuest.EndChatShown == false)
                     {
-                        currQuest.questState = QuestState.Complete;
+                        currQuest.questState = QuestState.Completed;
                     }
                     else
                     {
@@ -122,15 +122,15 @@ public class QuestScreen : MonoBehaviour
                     }
                     return;
 
-                case QuestState.Failure:
+                case QuestState.Failed:
                     HandleQuestFailure(currQuest);
                     break;
 
-                case QuestState.Complete:
+                case QuestState.Completed:
                     HandleQuestComplete(currQuest);
                     return;
 
-                case QuestState.InProgress:
+                case QuestState.Started:
                     HandleQuestInProgress(currQuest);
                     break;
                 case QuestState.Restart:
@@ -297,7 +297,7 @@ public class QuestScreen : MonoBehaviour
 			ShowTravelWindow(currQuest.where);
 		} else if (currQuest.questType == Enums.QuestType.Travel) {
 
-            currQuest.questState = (currQuest.followUpOptions != null && currQuest.followUpOptions.Count > 0) ? QuestState.Complete : QuestState.Delivered;
+            currQuest.questState = (currQuest.followUpOptions != null && currQuest.followUpOptions.Count > 0) ? QuestState.Completed : QuestState.Delivered;
             Close();
             currQuest.ShowChatAndUpdateQuestState();
 

@@ -154,7 +154,7 @@ public class SecretEncounter : MonoBehaviour
 		}
 		PopulateChat();
 		subIndex = 0;
-		questState = SecretEncounterState.initialChat;
+		questState = SecretEncounterState.Started;
 	}
 
 	/// <summary>
@@ -175,7 +175,7 @@ public class SecretEncounter : MonoBehaviour
 		get { return _questState; }
 		set { 
 			_questState = value;
-			if (_questState == SecretEncounterState.initialChat)
+			if (_questState == SecretEncounterState.Started)
 				UpdateQuestState();
 			SaveManager.Instance.SaveSecretEncounter();
 		}
@@ -187,11 +187,11 @@ public class SecretEncounter : MonoBehaviour
 		{ 
 			// In middleChat, the text falls back to the initial story when no middle story was
 			// loaded.
-			if (questState == SecretEncounterState.initialChat)
+			if (questState == SecretEncounterState.Started)
 				return storyInitial;
-			else if (questState == SecretEncounterState.middleChat)
+			else if (questState == SecretEncounterState.Completed)
 				return storyMiddle.Length > 0 ? storyMiddle : storyInitial;
-			else if (questState == SecretEncounterState.endChat)
+			else if (questState == SecretEncounterState.Delivered)
 				return storyEnd;
 			else 
 				return storyFailed;
@@ -205,11 +205,11 @@ public class SecretEncounter : MonoBehaviour
 	{
 		get 
 		{
-			if (questState == SecretEncounterState.initialChat)
+			if (questState == SecretEncounterState.Started)
 				return storyInitialSpeaker;
-			else if (questState == SecretEncounterState.middleChat)
+			else if (questState == SecretEncounterState.Completed)
 				return storyMiddle.Length > 0 ? storyMiddleSpeaker : storyInitialSpeaker;
-			else if (questState == SecretEncounterState.endChat)
+			else if (questState == SecretEncounterState.Delivered)
 				return storyEndSpeaker;
 			else 
 				return storyFailedSpeaker;
@@ -241,26 +241,26 @@ public class SecretEncounter : MonoBehaviour
 		while (_updateQuestate != null)// wait the updateQuest to finish.
 			yield return new WaitForSeconds(0.1f);
 
-		if (questState == SecretEncounterState.initialChat)
+		if (questState == SecretEncounterState.Started)
 		{			
 			initialChatOver = true;
 			// The ongoingChat assignment does not trigger an update in the setter, hence the
 			// explicit call after it.
-			questState = SecretEncounterState.ongoingChat;
+			questState = SecretEncounterState.OnGoing;
 			UpdateQuestState();
 		}
-		else if (questState == SecretEncounterState.ongoingChat)
+		else if (questState == SecretEncounterState.OnGoing)
 		{
 			// When subIndex has passed the last stage, the else branch moves the encounter on to
 			// middleChat.
 			if (subIndex < subEncounters.Count)
 			{	
-				if (currentSubEncounter.encounterState == SubEncounterState.initialChat)
+				if (currentSubEncounter.encounterState == SubEncounterState.Started)
 				{
-					currentSubEncounter.encounterState = SubEncounterState.gameplay;
+					currentSubEncounter.encounterState = SubEncounterState.Ongoing;
 					UpdateQuestState();
 				}
-				else if (currentSubEncounter.encounterState == SubEncounterState.gameplay)
+				else if (currentSubEncounter.encounterState == SubEncounterState.Ongoing)
 				{
 					if (currentSubEncounter.secretEncounterType == SecretEncounterType.Battle)
 					{			
@@ -286,13 +286,13 @@ public class SecretEncounter : MonoBehaviour
 						
 						// Zero successes lead to chatFailed; one or more lead to chatSuccess.
 						if (rand > 0)
-							currentSubEncounter.encounterState = SubEncounterState.chatSuccess;
+							currentSubEncounter.encounterState = SubEncounterState.Success;
 						else
-							currentSubEncounter.encounterState = SubEncounterState.chatFailed;
+							currentSubEncounter.encounterState = SubEncounterState.Failed;
 					}
 					else if (currentSubEncounter.secretEncounterType == SecretEncounterType.Treasure)
 					{
-						currentSubEncounter.encounterState = SubEncounterState.chatSuccess;
+						currentSubEncounter.encounterState = SubEncounterState.Success;
 					}
 					else if (currentSubEncounter.secretEncounterType == SecretEncounterType.Riddle)
 					{
@@ -321,7 +321,7 @@ public class SecretEncounter : MonoBehaviour
 									GameManager.Instance.RemoveItemFromInventory(GameLibrary.Instance.GetItem(secretTrigger.What));
 							}
 
-							currentSubEncounter.encounterState = SubEncounterState.chatSuccess;
+							currentSubEncounter.encounterState = SubEncounterState.Success;
 						}
 						else
 						{
@@ -329,16 +329,16 @@ public class SecretEncounter : MonoBehaviour
 							// this stage that later succeeds grants nothing.
 							currentSubEncounter.prizeItem = string.Empty;
 							chatballoon.Destroy();
-							currentSubEncounter.encounterState = SubEncounterState.chatFailed;
+							currentSubEncounter.encounterState = SubEncounterState.Failed;
 						}
 					}
 					else if (currentSubEncounter.secretEncounterType == SecretEncounterType.TravelTime)
 					{
-						currentSubEncounter.encounterState = SubEncounterState.chatSuccess;
+						currentSubEncounter.encounterState = SubEncounterState.Success;
 					}
 					else if (currentSubEncounter.secretEncounterType == SecretEncounterType.Dungeon)
 					{
-						currentSubEncounter.encounterState = SubEncounterState.chatSuccess;
+						currentSubEncounter.encounterState = SubEncounterState.Success;
 					}
 					else if (currentSubEncounter.secretEncounterType == SecretEncounterType.Options)
 					{
@@ -368,30 +368,30 @@ public class SecretEncounter : MonoBehaviour
 								SaveManager.Instance.CampaignSave.PinkTroglodytes = true;
 
 							chatballoon.Destroy();
-							currentSubEncounter.encounterState = SubEncounterState.chatSuccess;
+							currentSubEncounter.encounterState = SubEncounterState.Success;
 						}
 					}
 					else
 					{
-						currentSubEncounter.encounterState = SubEncounterState.chatSuccess;
+						currentSubEncounter.encounterState = SubEncounterState.Success;
 					}
 
 					// With the new stage state set, this queues the success or failure chat, or
 					// steps on directly when that chat is empty.
 					UpdateQuestState();
 				}
-				else if (currentSubEncounter.encounterState == SubEncounterState.chatSuccess)
+				else if (currentSubEncounter.encounterState == SubEncounterState.Success)
 				{
 					// Give Reward
 					yield return StartCoroutine(GiveReward());
 
 					// The stage is marked end and saved immediately after the reward coroutine
 					// finishes.
-					currentSubEncounter.encounterState = SubEncounterState.end;
+					currentSubEncounter.encounterState = SubEncounterState.Done;
 					SaveManager.Instance.SaveSecretEncounter();
 					UpdateQuestState();
 				}
-				else if (currentSubEncounter.encounterState == SubEncounterState.chatFailed)
+				else if (currentSubEncounter.encounterState == SubEncounterState.Failed)
 				{
 					if (subIndex < subEncounters.Count)
 					{
@@ -409,19 +409,19 @@ public class SecretEncounter : MonoBehaviour
 						// and then the gameplay.
 						if (!currentSubEncounter.CanTryAgain)
 						{
-							currentSubEncounter.encounterState = SubEncounterState.end;
+							currentSubEncounter.encounterState = SubEncounterState.Done;
 							SaveManager.Instance.SaveSecretEncounter();
 						}
 						else
 						{
-							currentSubEncounter.encounterState = SubEncounterState.initialChat;
+							currentSubEncounter.encounterState = SubEncounterState.Started;
 							currentSubEncounter.initialChatOver = false;
 						}
 					}
 					
 					UpdateQuestState(); 
 				}
-				else if (currentSubEncounter.encounterState == SubEncounterState.end)
+				else if (currentSubEncounter.encounterState == SubEncounterState.Done)
 				{
 					// Moving past the last stage makes subIndex equal Count, which the next step
 					// turns into middleChat.
@@ -431,20 +431,20 @@ public class SecretEncounter : MonoBehaviour
 			}
 			else
 			{
-				questState = SecretEncounterState.middleChat;
+				questState = SecretEncounterState.Completed;
 				UpdateQuestState();
 			}
 		}
-		else if (questState == SecretEncounterState.middleChat)
+		else if (questState == SecretEncounterState.Completed)
 		{
-			questState = SecretEncounterState.endChat;
+			questState = SecretEncounterState.Delivered;
 			UpdateQuestState();
 		}
-		else if (questState == SecretEncounterState.endChat)
+		else if (questState == SecretEncounterState.Delivered)
 		{
 			QuestCompleteAndDelivered();
 		}
-		else if (questState == SecretEncounterState.failed)
+		else if (questState == SecretEncounterState.Failed)
 		{
 			// Without a retry, the encounter clears the global flags and destroys itself. With a
 			// retry, it resets the current stage and returns to initialChat; because
@@ -460,8 +460,8 @@ public class SecretEncounter : MonoBehaviour
 			else
 			{
 				currentSubEncounter.initialChatOver = false;
-				currentSubEncounter.encounterState = SubEncounterState.initialChat;
-				questState = SecretEncounterState.initialChat;
+				currentSubEncounter.encounterState = SubEncounterState.Started;
+				questState = SecretEncounterState.Started;
 				ScreenHelper.Instance.Trigger(PanelStates.Background);
 			}
 		}
@@ -596,7 +596,7 @@ public class SecretEncounter : MonoBehaviour
 	/// </summary>
 	IEnumerator UpdateQuestStateCo()
 	{
-		if (questState == SecretEncounterState.initialChat)
+		if (questState == SecretEncounterState.Started)
 		{
 			if (initialChatOver)
 			{
@@ -617,7 +617,7 @@ public class SecretEncounter : MonoBehaviour
 				StartCoroutine(ChatEnded());
 			}
 		}
-		else if (questState == SecretEncounterState.ongoingChat)
+		else if (questState == SecretEncounterState.OnGoing)
 		{			
 			if (subEncounters.Count <= subIndex)
 			{
@@ -628,7 +628,7 @@ public class SecretEncounter : MonoBehaviour
 				yield break;
 			}
 
-			if (currentSubEncounter.encounterState == SubEncounterState.initialChat)
+			if (currentSubEncounter.encounterState == SubEncounterState.Started)
 			{
 				if (currentSubEncounter.chatOngoing.Count > 0)
 				{
@@ -639,11 +639,11 @@ public class SecretEncounter : MonoBehaviour
 					StartCoroutine(ChatEnded());
 				}
 			}
-			else if (currentSubEncounter.encounterState == SubEncounterState.gameplay) 
+			else if (currentSubEncounter.encounterState == SubEncounterState.Ongoing) 
 			{
 				StartCoroutine(ChatEnded());
 			}
-			else if (currentSubEncounter.encounterState == SubEncounterState.chatSuccess)
+			else if (currentSubEncounter.encounterState == SubEncounterState.Success)
 			{
 				if (currentSubEncounter.chatSuccess.Count > 0)
 				{
@@ -654,7 +654,7 @@ public class SecretEncounter : MonoBehaviour
 					StartCoroutine(ChatEnded());
 				}
 			}
-			else if (currentSubEncounter.encounterState == SubEncounterState.chatFailed)
+			else if (currentSubEncounter.encounterState == SubEncounterState.Failed)
 			{
 				if (currentSubEncounter.chatFailed.Count > 0)
 				{
@@ -670,7 +670,7 @@ public class SecretEncounter : MonoBehaviour
 				StartCoroutine(ChatEnded());
 			}
 		}
-		else if (questState == SecretEncounterState.middleChat)
+		else if (questState == SecretEncounterState.Completed)
 		{
 			if (chatMiddle.Count > 0)
 			{
@@ -681,7 +681,7 @@ public class SecretEncounter : MonoBehaviour
 				StartCoroutine(ChatEnded());
 			}
 		}
-		else if (questState == SecretEncounterState.endChat)
+		else if (questState == SecretEncounterState.Delivered)
 		{
 			if (chatEnd.Count > 0)
 			{
@@ -692,7 +692,7 @@ public class SecretEncounter : MonoBehaviour
 				StartCoroutine(ChatEnded());
 			}
 		}
-		else if (questState == SecretEncounterState.failed)
+		else if (questState == SecretEncounterState.Failed)
 		{
 			if (chatFailed.Count > 0)
 			{

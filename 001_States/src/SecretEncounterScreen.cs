@@ -13,13 +13,13 @@ public class SecretEncounterScreen : MonoBehaviour
 	public void UpdateState()
 	{
 		SecretEncounter secretEncounter = GameManager.Instance.currentSecretEncounter;
-		if (secretEncounter.questState == SecretEncounterState.initQuest)
+		if (secretEncounter.questState == SecretEncounterState.OnGoing)
 		{
 
 
 			if (secretEncounter.subIndex < secretEncounter.subEncounters.Count)
 			{
-				if (secretEncounter.subEncounters[secretEncounter.subIndex].encounterState == SubEncounterState.subEncounterComplete)
+				if (secretEncounter.subEncounters[secretEncounter.subIndex].encounterState == SubEncounterState.Done)
 				{
 					secretEncounter.subIndex++;
 					secretEncounter.UpdateQuestState();
@@ -33,20 +33,20 @@ public class SecretEncounterScreen : MonoBehaviour
 			else
 			{
 				ScreenHelper.Instance.Trigger(PanelStates.Background);
-				secretEncounter.questState = SecretEncounterState.questComplete;
+				secretEncounter.questState = SecretEncounterState.Completed;
 				secretEncounter.UpdateQuestState();
 			}
 			return;
 		}
 		
-		if (secretEncounter.questState == SecretEncounterState.questMotivationIntro)
+		if (secretEncounter.questState == SecretEncounterState.Started)
 		{
 			ScreenHelper.Instance.Trigger(PanelStates.Background);
 			secretEncounter.UpdateQuestState();
 			return;
 		}
 		
-		if (secretEncounter.questState == SecretEncounterState.questCompleteAndDeliveredAnimation)
+		if (secretEncounter.questState == SecretEncounterState.Delivered)
 		{
 			ScreenHelper.Instance.Trigger(PanelStates.Background);
 			
@@ -54,7 +54,7 @@ public class SecretEncounterScreen : MonoBehaviour
 			secretEncounter.UpdateQuestState();
 			return;
 		} 
-		if(secretEncounter.questState == SecretEncounterState.questComplete)
+		if(secretEncounter.questState == SecretEncounterState.Completed)
 		{
 			ScreenHelper.Instance.Trigger(PanelStates.Background);
 			secretEncounter.UpdateQuestState();

@@ -55,6 +55,11 @@ public abstract class ShopCustomization
 		get { return 0; }
 	}
 
+	public int EmptyStashSlots( int itemCount ) {
+		int perLine = Mathf.Max( 1, shopRef.stashSlotsPerLine );
+		return Mathf.Max( MinItemSlots, ( ( itemCount + perLine - 1 ) / perLine + ExtraItemLines ) * perLine ) - itemCount;
+	}
+
 	public virtual bool HasBackground {
 		get { return false; }
 	}

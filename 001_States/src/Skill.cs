@@ -97,9 +97,9 @@ public class Skill : MonoBehaviour {
 
 	// Conditions
 	public Condition condition;
-	public Condition.ConditionType activationCondition = Condition.ConditionType.none;
+	public Condition.ConditionType activationCondition = Condition.ConditionType.None;
 	public Buff.DeactivateCondition buffDeactivateCondition;
-	public Condition.ConditionType immuneCondition = Condition.ConditionType.none;
+	public Condition.ConditionType immuneCondition = Condition.ConditionType.None;
 
 	// State variables
 	public List<Condition.ConditionType> _preventUsageConditions = new List<Condition.ConditionType>();
@@ -531,7 +531,7 @@ public class Skill : MonoBehaviour {
 
 			}
         }
-        if (this.Duration <= 0 && buffGO.deactivateCondition == Buff.DeactivateCondition.None) {
+        if (this.Duration <= 0 && buffGO.deactivateCondition == Buff.DeactivateCondition.none) {
             buffGO.Deactivate();
         }
     }
@@ -556,7 +556,7 @@ public class Skill : MonoBehaviour {
         bf.Setup(this, target);
 
         if (hasEffect) {
-            if (this.Duration > 0 || bf.deactivateCondition != Buff.DeactivateCondition.None)
+            if (this.Duration > 0 || bf.deactivateCondition != Buff.DeactivateCondition.none)
                 bf.effect = this._effectGO;
         }
 

@@ -22,7 +22,8 @@ public enum GoodieSlot
     CenterBackWallLeft,
     CenterTableItemLeft,
     Floor,
-    Walls
+    Walls,
+    Pocket6
 }
 
 namespace SaveData

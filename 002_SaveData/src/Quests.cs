@@ -9,7 +9,8 @@ public enum QuestState
     Delivered,
     Failed,
     Restart,
-    Option
+    Option,
+    MidQuest
 };
 
 public enum SecretEncounterState
@@ -19,7 +20,8 @@ public enum SecretEncounterState
     OnGoing,
     Completed,
     Delivered,
-    Failed
+    Failed,
+    questHelpPartyAnimation
 };
 
 public enum SubEncounterState
