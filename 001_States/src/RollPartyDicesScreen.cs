@@ -158,7 +158,7 @@ public class RollPartyDicesScreen : MonoBehaviour
 	/// <returns>The party dices damage when failed.</returns>
 	/// <param name="rollBonuses">Roll bonuses.</param>
 	/// <param name="singleDieDuration">Single die duration.</param>
-	public IEnumerator RollPartyDicesDamageWhenFailed(int[] rollBonuses, float singleDieDuration = 0.4f, bool useLabelEffects = true, bool rest = false)
+	public IEnumerator RollPartyDicesDamageWhenFailed(int[] rollBonuses, float singleDieDuration = 0.4f, bool useLabelEffects = true)
 	{
 		_successList = new List<bool>();
 		if (_dices.Count == 0)
@@ -228,7 +228,7 @@ public class RollPartyDicesScreen : MonoBehaviour
 	}
 
 	// party rolls need the option to return a list of bools so that they can data can be put into arrays and more functions can be performed
-	public IEnumerator RollPartyDices(int[] rollBonuses, float singleDieDuration = 0.4f, bool returnlist = false, bool useLabelEffects = true)
+	public IEnumerator RollPartyDices(int[] rollBonuses, float singleDieDuration = 0.4f, bool returnlist = false, bool useLabelEffects = true, bool rest = false)
 	{
 		if (rollBonuses == null)
 		{
