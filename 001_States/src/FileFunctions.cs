@@ -220,7 +220,7 @@ public static class FileFunctions
 		}
 		
 		SaveManager.SaveFileCollection collection = new SaveManager.SaveFileCollection();
-		collection.campaigns = new List<Campaign>();
+		collection.campaigns = new List<SaveData.Campaign>();
 		
 		BinaryReader reader = new BinaryReader(iStream, System.Text.Encoding.UTF8);
 		string str;

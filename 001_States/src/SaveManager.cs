@@ -43,6 +43,9 @@ public class SaveManager
 	public SaveData.Campaign CampaignSave { get; private set; }
 
 	private bool restoring;
+	private bool sharedDirty;
+	private bool campaignDirty;
+	private SaveFlusher flusher;
 
 	public bool IntroShown
 	{
@@ -108,17 +111,64 @@ public class SaveManager
 		if (FirstBoot)
 		{
 			SharedSave.FirstBoot = false;
-			SaveSharedToDisk(false);
+			SaveSharedToDisk();
 		}
 	}
 
-	// updatePlayedTime: the save marks progress, so the last played time (used to tell the newer of
-	// a local and a cloud save) moves to now.
-	public void SaveSharedToDisk(bool updatePlayedTime = true)
+	// immediate: write the file now; otherwise the write waits for the end of the frame, so the many
+	// saves a single action makes are written once.
+	public void SaveSharedToDisk(bool immediate = true)
 	{
-		if (updatePlayedTime)
+		sharedDirty = true;
+		if (immediate)
+			Flush();
+		else
+			ScheduleFlush();
+	}
+
+	// Writes the saves that wait for the end of the frame.
+	public void Flush()
+	{
+		if (sharedDirty)
+		{
+			sharedDirty = false;
 			SharedSave.LastPlayedTime = DateTime.Now;
-		SharedSave.SaveToDisk();
+			SharedSave.SaveToDisk();
+		}
+		if (campaignDirty)
+		{
+			campaignDirty = false;
+			if (CampaignSave != null)
+			{
+				CampaignSave.LastSaved = DateTime.Now;
+				CampaignSave.SaveToDisk();
+			}
+		}
+	}
+
+	private void ScheduleFlush()
+	{
+		if (flusher == null)
+		{
+			var go = new GameObject("SaveManager");
+			UnityEngine.Object.DontDestroyOnLoad(go);
+			flusher = go.AddComponent<SaveFlusher>();
+		}
+		flusher.enabled = true;
+	}
+
+	private class SaveFlusher : MonoBehaviour
+	{
+		void Update()
+		{
+			Instance.Flush();
+			enabled = false;
+		}
+
+		void OnApplicationQuit()
+		{
+			Instance.Flush();
+		}
 	}
 
 	#endregion
@@ -149,6 +199,7 @@ public class SaveManager
 				FileFunctions.DeleteFile(SharedSave.SaveGameNames[index]);
 
 			var fileName = CampaignFileName(index);
+			Flush();
 			CampaignSave = SaveData.Campaign.Create(fileName, index);
 			SharedSave.SaveGameNames[index] = fileName;
 			SharedSave.LastPlayedSaveGameIndex = index;
@@ -164,13 +215,15 @@ public class SaveManager
 		}
 	}
 
-	public void SaveCampaignToDisk(bool updatePlayedTime = true)
+	public void SaveCampaignToDisk(bool immediate = true)
 	{
 		if (CampaignSave == null || restoring)
 			return;
-		if (updatePlayedTime)
-			CampaignSave.LastSaved = DateTime.Now;
-		CampaignSave.SaveToDisk();
+		campaignDirty = true;
+		if (immediate)
+			Flush();
+		else
+			ScheduleFlush();
 	}
 
 	public void DeleteSave(int index)
@@ -179,14 +232,18 @@ public class SaveManager
 		if (!SharedSave.SaveGameNames.TryGetValue(index, out fileName))
 			return;
 		if (CampaignSave != null && CampaignSave.fileName == fileName)
+		{
+			campaignDirty = false;
 			CampaignSave = null;
+		}
 		FileFunctions.DeleteFile(fileName);
 		SharedSave.SaveGameNames.Remove(index);
-		SaveSharedToDisk(false);
+		SaveSharedToDisk();
 	}
 
 	public void UnloadSave()
 	{
+		Flush();
 		CampaignSave = null;
 	}
 
@@ -195,13 +252,14 @@ public class SaveManager
 	{
 		foreach (var fileName in SharedSave.SaveGameNames.Values)
 			FileFunctions.DeleteFile(fileName);
+		campaignDirty = false;
 		CampaignSave = null;
 
 		SharedSave = collection.general;
 		SharedSave.fileName = SharedFileName;
 		foreach (var campaign in collection.campaigns)
 			campaign.SaveToDisk();
-		SaveSharedToDisk(false);
+		SaveSharedToDisk();
 	}
 
 	// At the end of the campaign: the same slot plays the campaign again with the party, its items
