@@ -107,6 +107,8 @@ public class SaveManager
 		}
 		SharedSave.fileName = SharedFileName;
 
+		AppDomain.CurrentDomain.ProcessExit += (sender, args) => Flush();
+
 		FirstBoot = SharedSave.FirstBoot;
 		if (FirstBoot)
 		{
