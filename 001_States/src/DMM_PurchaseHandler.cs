@@ -31,7 +31,15 @@ public static class DMM_PurchaseHandler
 		var save = SaveManager.Instance;
 		if (save.CampaignSave == null)
 			return;
-		var magazine = ScreenHelper.Instance.GetScreen<MagazineScreen>("Panel-Magazine");
+		MagazineScreen magazine;
+		try
+		{
+			magazine = ScreenHelper.Instance.GetScreen<MagazineScreen>("Panel-Magazine");
+		}
+		catch (KeyNotFoundException)
+		{
+			return;
+		}
 		if (magazine == null)
 			return;
 		foreach (var id in new List<string>(save.SharedSave.MagazineContentUnlocked))

@@ -9,7 +9,6 @@ public class ParadoxLoginPopup : MonoBehaviour
 	public UIInput emailInput;
 	public UIInput passwordInput;
 	public UILabel errorLabel;
-	public JalririaSimpleButton loginButton;
 
 	public Action<bool> completeDel;
 
