@@ -281,8 +281,6 @@ public class SaveManager
 		campaign.CurrentSecretEncounter = null;
 		campaign.InitialQuestCompleted = false;
 		campaign.Place = GameLibrary.Instance.campaigns[0].initialPlace;
-		GameManager.Instance.CurrentQuest = null;
-		GameManager.Instance.currentSecretEncounter = null;
 		SaveCampaignToDisk();
 	}
 
