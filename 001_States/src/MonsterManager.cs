@@ -24,6 +24,15 @@ public class MonsterManager
 	private const float BackRowHeight = 45f;
 
 	private List<Place> _slots = new List<Place>();
+
+	private List<Place> Slots
+	{
+		get
+		{
+			FindSlots(true);
+			return _slots;
+		}
+	}
 	private Transform _parent;
 	private int _nextChatIndex;
 
@@ -32,32 +41,48 @@ public class MonsterManager
 	// How many can be alive at once now: every slot not held by a dead monster.
 	public int TrueMaxMonsterCount
 	{
-		get { return _slots.FindAll(X => X.monster == null || !X.monster.isDead).Count; }
+		get { return Slots.FindAll(X => X.monster == null || !X.monster.isDead).Count; }
 	}
 
 	public int MonstersAlive
 	{
-		get { return _slots.FindAll(X => X.monster != null && !X.monster.isDead).Count; }
+		get { return Slots.FindAll(X => X.monster != null && !X.monster.isDead).Count; }
 	}
 
 	public int FirstFreeSlot
 	{
 		get
 		{
-			Place place = _slots.Find(X => X.monster == null);
+			Place place = Slots.Find(X => X.monster == null);
 			return place != null ? place.index : -1;
 		}
 	}
 
 	public void Initialize()
 	{
+		_parent = null;
+		_slots.Clear();
+		FindSlots(false);
+	}
+
+	// Binds the slots under "MonsterSlots", making what is missing. Until a monster comes, a
+	// scene that has no such object yet is looked at again later.
+	private void FindSlots(bool create)
+	{
+		if (_parent != null)
+		{
+			return;
+		}
 		GameObject root = GameObject.Find("MonsterSlots");
 		if (root == null)
 		{
+			if (!create)
+			{
+				return;
+			}
 			root = new GameObject("MonsterSlots");
 		}
 		_parent = root.transform;
-		_slots.Clear();
 		List<Transform> children = new List<Transform>();
 		for (int i = 0; i < _parent.childCount; i++)
 		{
@@ -87,6 +112,7 @@ public class MonsterManager
 
 	public void Reset()
 	{
+		FindSlots(false);
 		for (int i = 0; i < _slots.Count; i++)
 		{
 			RemoveMonster(i);
@@ -102,7 +128,7 @@ public class MonsterManager
 
 	public void AddMonsterMidBattle(Character monster, int fillIndex)
 	{
-		int slot = fillIndex >= 0 && fillIndex < _slots.Count && _slots[fillIndex].monster == null ? fillIndex : FirstFreeSlot;
+		int slot = fillIndex >= 0 && fillIndex < Slots.Count && Slots[fillIndex].monster == null ? fillIndex : FirstFreeSlot;
 		Character added = PutMonster(monster, slot);
 		if (added == null)
 		{
@@ -131,7 +157,7 @@ public class MonsterManager
 
 	public int TryGetFreeBackRowSlot()
 	{
-		Place place = _slots.Find(X => X.monster == null && !IsInFrontRow(X.index));
+		Place place = Slots.Find(X => X.monster == null && !IsInFrontRow(X.index));
 		return place != null ? place.index : -1;
 	}
 
@@ -153,17 +179,17 @@ public class MonsterManager
 			return true;
 		}
 		int taken = 1 + (int)monster.enemySize;
-		_slots.ForEach(X => { if (X.monster != null) taken += 1 + (int)X.monster.enemySize; });
-		return taken <= _slots.Count;
+		Slots.ForEach(X => { if (X.monster != null) taken += 1 + (int)X.monster.enemySize; });
+		return taken <= Slots.Count;
 	}
 
 	public void RemoveMonster(int index)
 	{
-		if (index < 0 || index >= _slots.Count)
+		if (index < 0 || index >= Slots.Count)
 		{
 			return;
 		}
-		Place place = _slots[index];
+		Place place = Slots[index];
 		if (place.monster != null)
 		{
 			if (LastAddedMonster == place.monster)
@@ -178,11 +204,11 @@ public class MonsterManager
 
 	public Character GetMonster(int index)
 	{
-		if (index < 0 || index >= _slots.Count)
+		if (index < 0 || index >= Slots.Count)
 		{
 			return null;
 		}
-		return _slots[index].monster;
+		return Slots[index].monster;
 	}
 
 	public bool IsMonsterDead(int index)
@@ -194,7 +220,7 @@ public class MonsterManager
 	public List<Character> GetAllMonsters(bool includeDead = false)
 	{
 		List<Character> list = new List<Character>();
-		_slots.ForEach(X => { if (X.monster != null && (includeDead || !X.monster.isDead)) list.Add(X.monster); });
+		Slots.ForEach(X => { if (X.monster != null && (includeDead || !X.monster.isDead)) list.Add(X.monster); });
 		return list;
 	}
 
@@ -219,7 +245,7 @@ public class MonsterManager
 
 	public Place GetSlotForMonster(Character monster)
 	{
-		return _slots.Find(X => X.monster == monster);
+		return Slots.Find(X => X.monster == monster);
 	}
 
 	public bool IsInFrontRow(int index)
@@ -244,10 +270,10 @@ public class MonsterManager
 		{
 			return;
 		}
-		Character monster = _slots[index].monster;
-		_slots[index].monster = null;
-		_slots[index].monsterSlot.gameObject.SetActive(false);
-		_slots[target].monster = monster;
+		Character monster = Slots[index].monster;
+		Slots[index].monster = null;
+		Slots[index].monsterSlot.gameObject.SetActive(false);
+		Slots[target].monster = monster;
 		monster.Position = target;
 		UpdateAllPositions(false);
 		UpdateDepths();
@@ -262,12 +288,12 @@ public class MonsterManager
 		if (closeGaps && !MasterManager.Instance.IsInBattleMode)
 		{
 			List<Character> monsters = GetAllMonsters(true);
-			for (int i = 0; i < _slots.Count; i++)
+			for (int i = 0; i < Slots.Count; i++)
 			{
-				_slots[i].monster = i < monsters.Count ? monsters[i] : null;
+				Slots[i].monster = i < monsters.Count ? monsters[i] : null;
 			}
 		}
-		foreach (Place place in _slots)
+		foreach (Place place in Slots)
 		{
 			if (place.monster == null)
 			{
@@ -283,7 +309,7 @@ public class MonsterManager
 	// Back-row monsters are drawn behind the front row.
 	public void UpdateDepths()
 	{
-		foreach (Place place in _slots)
+		foreach (Place place in Slots)
 		{
 			if (place.monster == null)
 			{
@@ -314,7 +340,7 @@ public class MonsterManager
 	// A slot is clickable while its monster lives; its collider covers the monster's sprite.
 	public void ResizeColliders()
 	{
-		foreach (Place place in _slots)
+		foreach (Place place in Slots)
 		{
 			bool alive = place.monster != null && !place.monster.isDead;
 			place.monsterSlot.gameObject.SetActive(alive);
@@ -331,9 +357,9 @@ public class MonsterManager
 
 	public void ActivateMonsterSlot(int index)
 	{
-		if (index >= 0 && index < _slots.Count && _slots[index].monster != null)
+		if (index >= 0 && index < Slots.Count && Slots[index].monster != null)
 		{
-			_slots[index].monsterSlot.gameObject.SetActive(true);
+			Slots[index].monsterSlot.gameObject.SetActive(true);
 			ResizeColliders();
 		}
 	}
@@ -353,11 +379,11 @@ public class MonsterManager
 	// clampInBattle keeps it within the row.
 	public Vector3 GetMonsterPos(int index, bool clampInBattle = false, bool local = true)
 	{
-		if (_slots.Count == 0)
+		if (Slots.Count == 0)
 		{
 			return Vector3.zero;
 		}
-		Place place = _slots[Mathf.Clamp(index, 0, _slots.Count - 1)];
+		Place place = Slots[Mathf.Clamp(index, 0, Slots.Count - 1)];
 		Vector3 pos = place.monsterSlot.localPosition;
 		if (place.monster != null)
 		{
@@ -365,7 +391,7 @@ public class MonsterManager
 		}
 		if (clampInBattle && MasterManager.Instance.IsInBattleMode)
 		{
-			float maxX = (_slots.Count - 1) * 0.5f * SlotSpacing;
+			float maxX = (Slots.Count - 1) * 0.5f * SlotSpacing;
 			pos.x = Mathf.Clamp(pos.x, -maxX, maxX);
 		}
 		return local ? pos : place.monsterSlot.position + (pos - place.monsterSlot.localPosition);
@@ -379,7 +405,7 @@ public class MonsterManager
 
 	private Character PutMonster(Character prefab, int index)
 	{
-		if (prefab == null || index < 0 || index >= _slots.Count || _slots[index].monster != null)
+		if (prefab == null || index < 0 || index >= Slots.Count || Slots[index].monster != null)
 		{
 			return null;
 		}
@@ -396,7 +422,7 @@ public class MonsterManager
 			mc.ChatIndex = _nextChatIndex;
 		}
 		_nextChatIndex++;
-		Place place = _slots[index];
+		Place place = Slots[index];
 		place.monster = monster;
 		Snap(place);
 		place.monsterSlot.gameObject.SetActive(true);
@@ -424,11 +450,11 @@ public class MonsterManager
 		{
 			return -1;
 		}
-		if (index - 1 >= 0 && _slots[index - 1].monster == null)
+		if (index - 1 >= 0 && Slots[index - 1].monster == null)
 		{
 			return index - 1;
 		}
-		if (index + 1 < _slots.Count && _slots[index + 1].monster == null)
+		if (index + 1 < Slots.Count && Slots[index + 1].monster == null)
 		{
 			return index + 1;
 		}
