@@ -55,10 +55,15 @@ public class EventDelegate
 	public string methodName;
 	public Parameter[] parameters;
 	public bool oneShot;
-	Callback mCallback;
+	[NonSerialized] Callback mCallback;
 
 	public EventDelegate() {}
-	public EventDelegate(Callback call) { mCallback = call; }
+	// A callback on a component is also kept as target and method name, so that a copied object calls its own component.
+	public EventDelegate(Callback call)
+	{
+		mCallback = call;
+		if (call != null && call.Target is MonoBehaviour && !call.Method.Name.Contains("<")) { target = (MonoBehaviour)call.Target; methodName = call.Method.Name; }
+	}
 	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
 
 	public bool isValid { get { return mCallback != null || (target != null && !string.IsNullOrEmpty(methodName)); } }
@@ -69,8 +74,12 @@ public class EventDelegate
 		if (target == null || string.IsNullOrEmpty(methodName)) return false;
 		List<Component> owners = new List<Component> { target };
 		owners.AddRange(target.GetComponents<MonoBehaviour>());
+		int count = parameters != null ? parameters.Length : 0;
 		foreach (Component c in owners) {
-			MethodInfo m = c.GetType().GetMethod(methodName, Flags);
+			MethodInfo m = null;
+			for (Type t = c.GetType(); t != null && m == null; t = t.BaseType)
+				foreach (MethodInfo mi in t.GetMethods(Flags | BindingFlags.DeclaredOnly))
+					if (mi.Name == methodName && (m == null || mi.GetParameters().Length == count)) m = mi;
 			if (m == null) continue;
 			ParameterInfo[] pi = m.GetParameters();
 			object[] args = new object[pi.Length];
@@ -533,8 +542,6 @@ public class UIDrawCall : MonoBehaviour
 
 public class UIPanel : UIRect
 {
-	public static List<UIPanel> list = new List<UIPanel>();
-
 	public int depth;
 	public float mAlpha = 1f;
 	public Vector4 baseClipRegion;
@@ -568,18 +575,13 @@ public class UIPanel : UIRect
 		return NGUIMath.ConstrainRect(min, max, new Vector2(c[0].x, c[0].y), new Vector2(c[2].x, c[2].y));
 	}
 
-	protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
-	protected virtual void OnDisable() { list.Remove(this); }
 }
 
 public class UIRoot : MonoBehaviour
 {
-	public static List<UIRoot> list = new List<UIRoot>();
+	public static List<UIRoot> list { get { return new List<UIRoot>(FindObjectsOfType<UIRoot>()); } }
 	public int manualHeight = 720;
 	public int activeHeight { get { return manualHeight; } }
-
-	protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
-	protected virtual void OnDisable() { list.Remove(this); }
 }
 
 [Serializable]
@@ -1030,8 +1032,6 @@ public class UIScrollView : MonoBehaviour
 {
 	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
 
-	public static List<UIScrollView> list = new List<UIScrollView>();
-
 	public Movement movement = Movement.Horizontal;
 	public bool restrictWithinPanel = true;
 	public UIProgressBar horizontalScrollBar;
@@ -1045,9 +1045,6 @@ public class UIScrollView : MonoBehaviour
 	public bool canMoveHorizontally { get { return movement != Movement.Vertical; } }
 	public bool canMoveVertically { get { return movement != Movement.Horizontal; } }
 	public Bounds bounds { get { return NGUIMath.CalculateRelativeWidgetBounds(transform, transform); } }
-
-	protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
-	protected virtual void OnDisable() { list.Remove(this); }
 
 	protected virtual void Start()
 	{
