@@ -1,2 +1,0 @@
-// placeholders, being replaced
-public class UICamera { public enum ControlScheme{} public static UnityEngine.GameObject hoveredObject; }
