@@ -768,7 +768,19 @@ public class UIProgressBar : UIWidgetContainer
 	protected virtual void Start() { ForceUpdate(); }
 }
 
-public class UISlider : UIProgressBar {}
+public class UISlider : UIProgressBar
+{
+	// Arrow keys step the selected slider along its direction.
+	protected virtual void OnKey(KeyCode key)
+	{
+		if (!enabled) return;
+		float step = numberOfSteps > 1 ? 1f / (numberOfSteps - 1) : 0.125f;
+		KeyCode less = isHorizontal ? KeyCode.LeftArrow : KeyCode.DownArrow, more = isHorizontal ? KeyCode.RightArrow : KeyCode.UpArrow;
+		if (isInverted) { KeyCode k = less; less = more; more = k; }
+		if (key == less) value = mValue - step;
+		else if (key == more) value = mValue + step;
+	}
+}
 
 public class UIInput : MonoBehaviour
 {
