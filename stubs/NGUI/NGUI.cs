@@ -486,7 +486,8 @@ public class UISprite : UIBasicSprite
 	{
 		base.MakePixelPerfect();
 		UISpriteData sp = GetAtlasSprite();
-		if (sp == null || (type != Type.Simple && type != Type.Filled)) return;
+		// A sprite listed without its size leaves the widget's size as it is.
+		if (sp == null || sp.width <= 0 || sp.height <= 0 || (type != Type.Simple && type != Type.Filled)) return;
 		width = sp.width + sp.paddingLeft + sp.paddingRight;
 		height = sp.height + sp.paddingTop + sp.paddingBottom;
 	}
