@@ -117,7 +117,9 @@ public class EventDelegate
 	public static bool IsValid(List<EventDelegate> list) { return list != null && list.Exists(d => d != null && d.isValid); }
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
 	{
-		EventDelegate del = new EventDelegate(callback) { oneShot = oneShot };
+		EventDelegate del = list == null ? null : list.Find(d => d != null && d.mCallback == callback);
+		if (del != null) return del;
+		del = new EventDelegate(callback) { oneShot = oneShot };
 		Add(list, del, oneShot);
 		return del;
 	}
