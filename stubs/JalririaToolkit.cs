@@ -22,6 +22,13 @@ namespace BasicTools.ButtonInspector { static class NamespaceMarker { } }
 
 public static class JalririaExtensions
 {
+	public static void AddOrIncrement<TKey>(this Dictionary<TKey, int> dict, TKey key, int amount)
+	{
+		int value;
+		dict.TryGetValue(key, out value);
+		dict[key] = value + amount;
+	}
+
 	static readonly Dictionary<GameObject, List<GameObject>> pools = new Dictionary<GameObject, List<GameObject>>();
 	static readonly Dictionary<GameObject, GameObject> spawned = new Dictionary<GameObject, GameObject>();
 
