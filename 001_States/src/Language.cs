@@ -92,7 +92,7 @@ public static class Language
 		var row = FindRow(key, sheetTitle);
 		if (row == null)
 		{
-			if (warnIfMissing)
+			if (warnIfMissing && SheetExists(sheetTitle))
 				Debug.LogWarning("Localisation key not found: " + key + " (" + sheetTitle + ")");
 			return MissingMarker + key + MissingMarker;
 		}

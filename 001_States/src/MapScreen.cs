@@ -38,7 +38,6 @@ public class MapScreen : MonoBehaviour
 
 	public void Refresh()
 	{
-		var gm = GameManager.Instance;
 		if (titleLabel != null)
 			titleLabel.text = Language.Get("Map_Title", "Interface");
 		if (travelLabel != null)
@@ -75,7 +74,7 @@ public class MapScreen : MonoBehaviour
 	{
 		var gm = GameManager.Instance;
 		var r = new List<Place.Connection>();
-		if (gm.placeGO == null)
+		if (gm == null || gm.placeGO == null)
 			return r;
 		foreach (var conn in gm.placeGO.ConnectedTo)
 		{

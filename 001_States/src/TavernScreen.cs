@@ -38,6 +38,8 @@ public class TavernScreen : MonoBehaviour
 		if (titleLabel != null)
 			titleLabel.text = Language.Get("Tavern_Title", "Interface");
 		var gm = GameManager.Instance;
+		if (gm == null || gm.players == null)
+			return;
 		Clear(partyNest);
 		Clear(tavernNest);
 
