@@ -33,13 +33,10 @@ public static class Program
 		library.SetActive(true);
 
 		var root = new GameObject("UI Root");
-		root.SetActive(false);
 		ScreenHelper screens = root.AddComponent<ScreenHelper>();
-		screens.newPanels = Resources.LoadAll<GameObject>("Panels").ToList();
-		root.SetActive(true);
-
 		foreach (GameObject manager in Resources.LoadAll<GameObject>("Scene"))
 			UnityEngine.Object.Instantiate(manager).name = manager.name;
+		screens.newPanels = Resources.LoadAll<GameObject>("Panels").ToList();
 		Engine.Run(1f);
 		return root.transform;
 	}

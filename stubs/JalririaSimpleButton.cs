@@ -59,7 +59,8 @@ public class JalririaSimpleButton : MonoBehaviour
 		}
 	}
 
-	/// <summary>On click, calls the named method of the target with the arguments; they are also kept in the object's JalririaDelegateDataholder.</summary>
+	/// <summary>On click, calls the named method of the target with the arguments; they are also kept in the object's JalririaDelegateDataholder,
+	/// which a prefab sets for a delegate chosen in the editor.</summary>
 	public void SetClickDelegate(string method, MonoBehaviour target, params object[] args)
 	{
 		clickMethod = method;
@@ -93,7 +94,9 @@ public class JalririaSimpleButton : MonoBehaviour
 		bool isDouble = now - lastClickTime <= DoubleClickTime;
 		lastClickTime = isDouble ? float.MinValue : now;
 		EventDelegate.Execute(onClick);
-		Call(clickMethod, clickTarget, clickArgs);
+		JalririaDelegateDataholder data = GetComponent<JalririaDelegateDataholder>();
+		if (string.IsNullOrEmpty(clickMethod) && data != null) Call(data.methodName, data.target, new object[] { data.intParamValue });
+		else Call(clickMethod, clickTarget, clickArgs);
 		if (isDouble) Call(doubleClickMethod, doubleClickTarget, doubleClickArgs);
 	}
 

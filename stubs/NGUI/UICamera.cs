@@ -43,9 +43,10 @@ public class UICamera : MonoBehaviour
 
 	static bool IsClickable(GameObject go)
 	{
+		Collider collider = go.GetComponent<Collider>();
+		if (collider != null) return collider.enabled;
 		foreach (Component c in go.GetComponents<Component>())
 		{
-			if (c is Collider col && col.enabled) return true;
 			if (c is MonoBehaviour mb && mb.enabled)
 				foreach (string m in new[] { "OnClick", "OnPress", "OnDrop", "OnDragStart" })
 				{
@@ -99,6 +100,7 @@ public class UICamera : MonoBehaviour
 			{
 				GameObject go = Target(rest, output);
 				if (go == null) return true;
+				if (!IsClickable(go)) { output.WriteLine(rest + " can't be clicked"); return true; }
 				hoveredObject = go;
 				Notify(go, "OnPress", true);
 				Notify(go, "OnPress", false);
@@ -149,11 +151,13 @@ public class UICamera : MonoBehaviour
 		return go;
 	}
 
-	/// <summary>Prints each active panel under the root: its labels' text and, in brackets, what can be clicked.</summary>
+	/// <summary>Prints each active panel under the root (and each panel at the top of the scene): its labels' text and, in brackets, what can be clicked.</summary>
 	public static void PrintScreen(Transform root, TextWriter output)
 	{
 		if (root == null) return;
-		foreach (Transform panel in root)
+		var panels = root.Cast<Transform>().ToList();
+		panels.AddRange(UnityEngine.Object.FindObjectsOfType<UIPanel>().Select(p => p.transform).Where(t => t.parent == null));
+		foreach (Transform panel in panels)
 		{
 			if (!panel.gameObject.activeInHierarchy) continue;
 			var lines = new List<string>();

@@ -85,6 +85,25 @@ namespace UnityEngine
 			return fieldCache[type] = list.ToArray();
 		}
 
+		/// <summary>As Unity's serializer leaves them: serialized strings, lists, arrays and [Serializable] objects are never null.</summary>
+		internal static void InitSerialized(object target, int depth = 0)
+		{
+			foreach (FieldInfo f in SerializedFields(target.GetType()))
+			{
+				Type t = f.FieldType;
+				if (f.GetValue(target) != null || f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+				if (t == typeof(string)) f.SetValue(target, "");
+				else if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(t));
+				else if (depth < 4 && t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)
+				{
+					object o = Activator.CreateInstance(t);
+					InitSerialized(o, depth + 1);
+					f.SetValue(target, o);
+				}
+			}
+		}
+
 		static void CopyFields(object source, object target, Dictionary<Object, Object> map)
 		{
 			foreach (FieldInfo f in SerializedFields(source.GetType()))

@@ -127,6 +127,7 @@ namespace UnityEngine
 			if (type == typeof(Transform)) return transform;
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
+			Cloner.InitSerialized(c);
 			components.Add(c);
 			Engine.ComponentAdded(c);
 			return c;
