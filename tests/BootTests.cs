@@ -11,7 +11,7 @@ public class BootTests
 			string screen = game.Play("show", "quit");
 			Assert.Contains("[Panel-Menu]", screen);
 			Assert.Contains("[NewGame]", screen);
-			Assert.Contains("[LoadGame]", screen);
+			Assert.Contains("[LoadGame] Load Game", screen);
 			Assert.Contains(File.ReadAllText(Path.Combine("Resources", "Version.txt")).Trim(), screen);
 			Assert.NotEmpty(Directory.GetFiles(game.SaveFolder));
 		}
