@@ -38,6 +38,7 @@ public static class Program
 			UnityEngine.Object.Instantiate(manager).name = manager.name;
 		screens.newPanels = Resources.LoadAll<GameObject>("Panels").ToList();
 		Engine.Run(1f);
+		lib.fadeToBlack = root.transform.Find("Panel-ScreenOverlays/FadeToBlack").GetComponent<UISprite>();
 		return root.transform;
 	}
 

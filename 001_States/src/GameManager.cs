@@ -2866,8 +2866,10 @@ public class GameManager : MonoBehaviour
         }
 
         players.Clear();
+        HUD.UpdatePlayerHudVisibility();
 
         SaveManager.Instance.IntroShown = true;
+        SaveManager.Instance.SaveCharacters();
 
         EnableAvailableChairs();
         SetChairColliders(true);

@@ -67,11 +67,15 @@ public class UICamera : MonoBehaviour
 		foreach (Transform c in t) foreach (GameObject g in Active(c)) yield return g;
 	}
 
-	/// <summary>Finds an active object by its name or (the end of) its path; clickable ones first, the last drawn first.</summary>
+	/// <summary>Finds an active object by its name or (the end of) its path; clickable ones first, the last drawn first.
+	/// NAME#N picks the N-th of the objects so named, in screen order (as list entries made from one prefab).</summary>
 	public static GameObject FindTarget(string name)
 	{
+		int hash = name.LastIndexOf('#'), nth = 0;
+		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash);
 		var roots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList();
 		var found = roots.SelectMany(r => Active(r)).Where(g => g.name == name || PathOf(g.transform) == name || PathOf(g.transform).EndsWith("/" + name)).ToList();
+		if (nth > 0) return (found.Any(IsClickable) ? found.Where(IsClickable) : found).ElementAtOrDefault(nth - 1);
 		return found.Where(IsClickable).LastOrDefault() ?? found.LastOrDefault();
 	}
 
