@@ -1,4 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
+using SaveData;
 using Xunit;
 
 public class NewGameTests
@@ -60,6 +66,51 @@ public class NewGameTests
 			screen = game.Play("click LoadGame", "click Delete", "click Ok", "wait 0.5", "show");
 			Assert.DoesNotContain("Throne Room", screen);
 			Assert.False(File.Exists(Path.Combine(game.SaveFolder, "campaign0.sav")));
+		}
+	}
+
+	[Fact]
+	public void BothSaveKindsAreWrittenEncryptedAndReadBackWholeAlsoInACollection()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		UnityEngine.Application.persistentDataPath = folder;
+		FileFunctions.InitCrypto(Enumerable.Range(1, 32).Select(X => (byte)X).ToArray(), Enumerable.Range(7, 16).Select(X => (byte)X).ToArray());
+		try
+		{
+			var general = General.Create("general.sav");
+			general.Gold = 1234;
+			general.LanguagePreference = "French";
+			general.SaveGameNames[1] = "campaign1.sav";
+			general.LastPlayedSaveGameIndex = 1;
+			general.AllTimeCompletedQuests.Add("C1MQ01_Tutorial");
+			general.Goodies.UnlockedGoodies.Add("Rug_Dragon");
+			var campaign = SaveData.Campaign.Create("campaign1.sav", 1);
+			campaign.Place = "Place_OldMine";
+			campaign.IntroShown = true;
+			campaign.CampaingDuration = 7;
+			campaign.CurrentQuest = new SaveData.Quest { Name = "C1MQ02_Goblins", State = QuestState.MidQuest, CurrentHowMany = 2 };
+			campaign.Inventory.Add(new SaveData.Item { Name = "Light Healing Potion", Quantity = 3 });
+			var jock = new SaveData.Character { CharacterName = "Player-Jock", ClassName = "Barbarian", Level = 4, Health = 20, Position = 1 };
+			jock.Weapons.Add(new SaveData.Item { Name = "Iron Sword", Charm = "Fire Charm", EnchantmentLevel = 2, Quantity = 1 });
+			jock.SkillLevels.AddRange(new[] { 2, 1 });
+			campaign.TableCharacters.Add(jock);
+			campaign.PlacesVisited["Place_OldMine"] = 3;
+
+			general.SaveToDisk();
+			campaign.SaveToDisk();
+			Assert.DoesNotContain("Place_OldMine", Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(folder, "campaign1.sav"))));
+			Assert.Equal(JsonConvert.SerializeObject(general), JsonConvert.SerializeObject(FileFunctions.ReadFromFile<General>("general.sav")));
+			Assert.Equal(JsonConvert.SerializeObject(campaign), JsonConvert.SerializeObject(FileFunctions.ReadFromFile<SaveData.Campaign>("campaign1.sav")));
+
+			var packed = new MemoryStream();
+			FileFunctions.PackFileCollection(packed, new List<string> { "general.sav", "campaign1.sav" });
+			var collection = FileFunctions.UnpackFileCollection(new MemoryStream(packed.ToArray()));
+			Assert.Equal(JsonConvert.SerializeObject(general), JsonConvert.SerializeObject(collection.general));
+			Assert.Equal(JsonConvert.SerializeObject(campaign), JsonConvert.SerializeObject(collection.campaigns.Single()));
+		}
+		finally
+		{
+			Directory.Delete(folder, true);
 		}
 	}
 }

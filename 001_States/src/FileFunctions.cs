@@ -277,7 +277,7 @@ public static class FileFunctions
 				}
 				else 
 				{
-					collection.campaigns.Add((SaveData.Campaign)model.Deserialize(csEncrypt, null, typeof(Campaign)));	
+					collection.campaigns.Add((SaveData.Campaign)model.Deserialize(csEncrypt, null, typeof(SaveData.Campaign)));	
 				}
 			}
 		}
