@@ -45,6 +45,15 @@ public static class Program
 	{
 		string saveFolder = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "saves");
 		Transform screen = Boot(saveFolder);
+		// the game's one scene opens again on a level load; the scene objects go, as Unity unloads them
+		Application.LevelLoader = level =>
+		{
+			if (!(level is int i && i == 0)) { Debug.LogError("no scene " + level + " in this build"); return; }
+			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToList())
+				UnityEngine.Object.Destroy(go);
+			Engine.Frame();
+			screen = Boot(saveFolder);
+		};
 		string line;
 		while (!Application.isQuitting && (line = Console.ReadLine()) != null)
 			if (!UICamera.Execute(line, screen, Console.Out)) break;
