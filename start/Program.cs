@@ -33,6 +33,7 @@ public static class Program
 		library.SetActive(true);
 
 		var root = new GameObject("UI Root");
+		root.AddComponent<UIRoot>();
 		ScreenHelper screens = root.AddComponent<ScreenHelper>();
 		foreach (GameObject manager in Resources.LoadAll<GameObject>("Scene"))
 			UnityEngine.Object.Instantiate(manager).name = manager.name;

@@ -44,6 +44,7 @@ public class SystemScreen : MonoBehaviour, OnLanguageChange
 
     private float currSound;
     private float currMusic;
+    private float openSound, openMusic;
 
     private IEnumerator _immersioncoroutine;
     private IEnumerator _everyplaycoroutine;
@@ -75,6 +76,8 @@ public class SystemScreen : MonoBehaviour, OnLanguageChange
         Helper.PauseGame(true);
         currSound = SaveManager.Instance.SharedSave.SoundVolume;
         currMusic = SaveManager.Instance.SharedSave.MusicVolume;
+        openSound = currSound;
+        openMusic = currMusic;
 
         exitButton.SetActive(GameManager.Instance.IsCampaignLoaded);
 
@@ -451,22 +454,22 @@ public class SystemScreen : MonoBehaviour, OnLanguageChange
             sound.volume = SaveManager.Instance.SharedSave.SoundVolume;
         }
 
-        if (SaveManager.Instance.SharedSave.MusicVolume > currMusic)
+        if (SaveManager.Instance.SharedSave.MusicVolume > openMusic)
         {
             ChatManager.Instance.RandomChat(ChatCategory.IncreaseMusic);
         }
-        else if (SaveManager.Instance.SharedSave.MusicVolume < currMusic)
+        else if (SaveManager.Instance.SharedSave.MusicVolume < openMusic)
         {
             if (SaveManager.Instance.SharedSave.MusicVolume == 0)
                 ChatManager.Instance.RandomChat(ChatCategory.OffMusic);
             else
                 ChatManager.Instance.RandomChat(ChatCategory.DecreaseMusic);
         }
-        else if (SaveManager.Instance.SharedSave.SoundVolume > currSound)
+        else if (SaveManager.Instance.SharedSave.SoundVolume > openSound)
         {
             ChatManager.Instance.RandomChat(ChatCategory.IncreaseAudio);
         }
-        else if (SaveManager.Instance.SharedSave.SoundVolume < currSound)
+        else if (SaveManager.Instance.SharedSave.SoundVolume < openSound)
         {
             if (SaveManager.Instance.SharedSave.SoundVolume == 0)
                 ChatManager.Instance.RandomChat(ChatCategory.OffAudio);

@@ -132,6 +132,8 @@ public class UICamera : MonoBehaviour
 				string[] nt = rest.Split(new[] { ' ' }, 2);
 				GameObject go = Target(nt[0], output);
 				UIInput input = go == null ? null : go.GetComponentInChildren<UIInput>();
+				UISlider slider = go == null || input != null ? null : go.GetComponentInChildren<UISlider>();
+				if (slider != null && nt.Length > 1 && float.TryParse(nt[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float v)) { slider.value = v; Engine.Frame(); return true; }
 				if (input == null) { if (go != null) output.WriteLine("not a text field: " + nt[0]); return true; }
 				selectedObject = go;
 				input.value = nt.Length > 1 ? nt[1] : "";

@@ -310,6 +310,7 @@ namespace UnityEngine
 				pendingDestroys.Remove(d);
 				DestroyNow(d.Key);
 			}
+			Input.NextFrame();
 		}
 
 		/// <summary>Runs frames for the given simulated seconds.</summary>
