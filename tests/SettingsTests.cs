@@ -7,7 +7,7 @@ public class SettingsTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Settings", "type Music 0.3", "click French", "show", "click Yes", "wait 0.1", "show", "click Close", "quit");
+			string screen = game.Play("click Settings", "type Music 0.3", "click French", "show", "click Ok", "wait 0.1", "show", "click Close", "quit");
 			Assert.Contains("Music: [5A8956]30", screen);
 			Assert.Contains("Switch the game to [559911]French[-]?", screen);
 			Assert.Contains("Musique : [5A8956]30", screen);
@@ -25,7 +25,7 @@ public class SettingsTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Settings", "click French", "click No", "wait 0.1", "click Close", "show", "quit");
+			string screen = game.Play("click Settings", "click French", "click Cancel", "wait 0.1", "click Close", "show", "quit");
 			Assert.Contains("[NewGame] New Game", screen);
 			Assert.DoesNotContain("Nouvelle partie", screen);
 		}
@@ -56,7 +56,7 @@ public class SettingsTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Settings", "key Escape", "show", "key Escape", "show", "click No", "wait 0.1", "show", "key Escape", "click Yes", "wait 0.1", "show");
+			string screen = game.Play("click Settings", "key Escape", "show", "key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 0.1", "show");
 			string[] shows = screen.Split("[Panel-Menu]");
 			Assert.Equal(4, shows.Length);
 			Assert.DoesNotContain("[Panel-System]", shows[1]);
