@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using SaveData;
 
@@ -5,6 +7,35 @@ using SaveData;
 // A recipe reward that no longer exists or is already unlocked pays gold instead, as the screen does.
 public static class DailyChallengeExtensions
 {
+	// How many of each kind of action a challenge asks for, in the order of DailyChallenge.ChallengeType.
+	static readonly int[] Required = { 3, 2, 2, 5, 2, 1, 5 };
+	const int GoldPerAction = 50;
+
+	// Hands out one challenge for each day since the last check (a full set on the first), up to max,
+	// the kinds taking turns day after day; returns the active challenges.
+	public static List<DailyChallenge> HandOut(General save, int max)
+	{
+		if (save.ActiveDailyChallenges == null)
+			save.ActiveDailyChallenges = new List<DailyChallenge>();
+		DateTime today = DateTime.Now.Date;
+		if (save.FirstDailyChallengeCheck == DateTime.MinValue)
+			save.FirstDailyChallengeCheck = today;
+		int missed = save.LastDailyChallengeCheck == DateTime.MinValue ? max : Math.Min((today - save.LastDailyChallengeCheck.Date).Days, max);
+		if (missed <= 0)
+			return save.ActiveDailyChallenges;
+		int day = (today - save.FirstDailyChallengeCheck.Date).Days;
+		for (int i = missed - 1; i >= 0 && save.ActiveDailyChallenges.Count < max; i--)
+		{
+			int id = day + max - 1 - i;
+			var type = (DailyChallenge.ChallengeType)(id % Required.Length);
+			save.ActiveDailyChallenges.Add(new DailyChallenge { id = id, type = type, totalRequired = Required[(int)type],
+				rewardType = DailyChallenge.RewardType.Gold, rewardBonus = GoldPerAction * Required[(int)type] });
+		}
+		save.LastDailyChallengeCheck = today;
+		SaveManager.Instance.SaveSharedToDisk(false);
+		return save.ActiveDailyChallenges;
+	}
+
 	public static bool Completed(this DailyChallenge challenge)
 	{
 		return challenge.completedSoFar >= challenge.totalRequired;

@@ -57,6 +57,9 @@ public class DailyChallengeScreen : MonoBehaviour
 
 	private void UpdateChallenges()
 	{
+		List<DailyChallenge> challenges = DailyChallengeExtensions.HandOut(SaveManager.Instance.SharedSave, MaxChallenges);
+		listBox.SetItems(challenges.ConvertAll(DailyChallengeListItemAdapter.Converter));
+		listBox.UpdateSelectedIndex(Mathf.Max(0, Mathf.Min(listBox.SelectedIndex, challenges.Count - 1)));
 	}
 
 	private void ItemDoubleClick(int index)

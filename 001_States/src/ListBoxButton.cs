@@ -9,4 +9,10 @@ public class ListBoxButton : MonoBehaviour
 	public UILabel label;
 	public UILabel progressLabel;
 	public UISprite bg;
+
+	// Rows are told apart by their place in the list.
+	void Start()
+	{
+		name = "ListBoxButton" + (transform.GetSiblingIndex() + 1);
+	}
 }
