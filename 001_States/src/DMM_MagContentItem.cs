@@ -16,6 +16,7 @@ public class DMM_MagContentItem : MonoBehaviour
 	public void SetArticle(MagazineInfo.Article article, Action onSelected)
 	{
 		this.article = article;
+		name = article.id;
 		selected = onSelected;
 		UIEventListener.Get(gameObject).onClick = X =>
 		{

@@ -1,5 +1,7 @@
+using UnityEngine;
+
 // A view of one magazine issue (its cover in the magazine list, the cover column beside its articles).
-public interface DMM_Magazine
+public abstract class DMM_Magazine : MonoBehaviour
 {
-	void SetMagInfo(MagazineInfo info, bool showDetails = false);
+	public abstract void SetMagInfo(MagazineInfo info, bool showDetails = false);
 }

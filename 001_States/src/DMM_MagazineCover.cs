@@ -1,14 +1,14 @@
 using UnityEngine;
 
 // The magazine cover that shows an issue: title, description, how much of it is unlocked, cover art.
-public class DMM_MagazineCover : MonoBehaviour, DMM_Magazine
+public class DMM_MagazineCover : DMM_Magazine
 {
 	public UILabel titleLabel;
 	public UILabel descriptionLabel;
 	public UILabel unlockedLabel;
 	public UISprite cover;
 
-	public void SetMagInfo(MagazineInfo info, bool showDetails = false)
+	public override void SetMagInfo(MagazineInfo info, bool showDetails = false)
 	{
 		titleLabel.text = info.color + info.Title;
 		if (descriptionLabel != null)

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class MagazineScreen : MonoBehaviour, OnLanguageChange
 {
-	const string tweets_url = "http://services.example/head/feeds/KoPP2/content";
+	static string tweets_url { get { return (ParadoxAccountManager.Setting("MAGAZINE_FEED_URL", "magazine_feed.txt") ?? "http://services.example") + "/head/feeds/KoPP2/content"; } }
 	const string ads_url = "http://203.0.113.100/ads.json";
 
 	public GameObject magazinesView;

@@ -62,17 +62,20 @@ public class ParadoxAccountManager
 
 	public static string ServerUrl
 	{
-		get
+		get { return Setting(ServerSetting, "account_server.txt"); }
+	}
+
+	// A server address set by an environment variable, else by the first line of a file in the save folder.
+	public static string Setting(string variable, string fileName)
+	{
+		var url = Environment.GetEnvironmentVariable(variable);
+		if (string.IsNullOrEmpty(url))
 		{
-			var url = Environment.GetEnvironmentVariable(ServerSetting);
-			if (string.IsNullOrEmpty(url))
-			{
-				var file = FileFunctions.FilePath("account_server.txt");
-				if (File.Exists(file))
-					url = File.ReadAllText(file).Split('\n')[0].Trim();
-			}
-			return string.IsNullOrEmpty(url) ? null : url.TrimEnd('/');
+			var file = FileFunctions.FilePath(fileName);
+			if (File.Exists(file))
+				url = File.ReadAllText(file).Split('\n')[0].Trim();
 		}
+		return string.IsNullOrEmpty(url) ? null : url.TrimEnd('/');
 	}
 
 	private static SaveData.ParadoxAccount Account

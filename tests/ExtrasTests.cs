@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+public class ExtrasTests
+{
+	/// <summary>Plays as GameRun does, but at a player's pace: after each "wait" the game gets a moment of real time,
+	/// so that what it sent over the network is answered before the next command.</summary>
+	static string PlayPaced(GameRun game, params string[] commands)
+	{
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + game.SaveFolder + "\"")
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
+		};
+		using (Process p = Process.Start(info))
+		{
+			var output = p.StandardOutput.ReadToEndAsync();
+			var error = p.StandardError.ReadToEndAsync();
+			foreach (string c in commands)
+			{
+				p.StandardInput.WriteLine(c);
+				p.StandardInput.Flush();
+				if (c.StartsWith("wait")) Thread.Sleep(2000);
+			}
+			p.StandardInput.Close();
+			if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.Result); }
+			return output.Result + error.Result;
+		}
+	}
+
+	static int FreePort()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	static void PointAt(GameRun game, string settingFile, string url)
+	{
+		Directory.CreateDirectory(game.SaveFolder);
+		File.WriteAllText(Path.Combine(game.SaveFolder, settingFile), url);
+	}
+
+	[Fact]
+	public void TheMagazineShowsAnArticleAndTheFetchedFeed()
+	{
+		string feed = Path.Combine(Path.GetTempPath(), "feed-" + System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(feed);
+		File.WriteAllText(Path.Combine(feed, "posts.json"),
+			"[{\"tweetId\":\"1\",\"tweetText\":\"Dice night at the tavern!\",\"tweeterName\":\"Game Master\",\"tweeterScreenName\":\"gm\",\"created\":\"Wed Dec 16 10:00:00 +00:00 2026\"}]");
+		using (var server = Stubs.FeedServer.Start(FreePort(), feed))
+		using (var game = new GameRun())
+		{
+			PointAt(game, "magazine_feed.txt", server.Url);
+			string screen = PlayPaced(game, "click Magazine", "wait 1", "show", "click MagazineCover(Clone)", "click Mag1_Article1", "show",
+				"click Magazine", "click Magazine", "click CommunityNews", "show", "quit");
+			Assert.Contains("[MagazineCover(Clone)] [5C4436]The Adventurer's Almanac | Issue 1: Tales of the Table", screen);
+			Assert.Contains("Welcome, adventurers! Every story starts at a table", screen);
+			Assert.Contains("Dice night at the tavern!", screen);
+			Assert.Contains("Game Master @gm", screen);
+		}
+		Directory.Delete(feed, true);
+	}
+
+	[Fact]
+	public void WithTheFeedServerDownTheMagazineStillOpens()
+	{
+		using (var game = new GameRun())
+		{
+			PointAt(game, "magazine_feed.txt", "http://127.0.0.1:" + FreePort());
+			string screen = game.Play("click Magazine", "wait 1", "click CommunityNews", "show", "quit");
+			Assert.Contains("[CommunityNews] Paperos Daily: community news | Loading the news...", screen);
+			Assert.Contains("[MagazineCover(Clone)]", screen);
+		}
+	}
+}
