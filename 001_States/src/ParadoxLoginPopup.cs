@@ -3,7 +3,8 @@ using System.Collections;
 using UnityEngine;
 
 // The account log-in popup (Panel-ParadoxLogin): e-mail and password, "Login", "Register" (opens the
-// register popup) and "Cancel". completeDel hears whether the player ended up logged in.
+// register popup) and "Cancel". completeDel hears whether the player ended up logged in; with none
+// (opened from the main menu), logging in opens the cloud save screen.
 public class ParadoxLoginPopup : MonoBehaviour
 {
 	public UIInput emailInput;
@@ -75,6 +76,8 @@ public class ParadoxLoginPopup : MonoBehaviour
 		Destroy(gameObject);
 		if (del != null)
 			del(success);
+		else if (success)
+			ScreenHelper.Instance.Trigger(PanelStates.CloudSave); // logged in from the main menu: compare the local and cloud saves
 	}
 
 	private void ShowError(string key)
