@@ -79,4 +79,36 @@ public class ExtrasTests
 			Assert.Contains("[MagazineCover(Clone)]", screen);
 		}
 	}
+
+	[Fact]
+	public void AGoodieIsBoughtPlacedReplacedAndStandsAfterARestart()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play("click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
+				"click GoodieShop", "wait 0.1", "click Buy", "show", "click Ok", "wait 0.1", "show",
+				"click NextGoodie", "click Buy", "click Ok", "wait 0.1", "show", "quit");
+			Assert.Contains("Buy [22AA22]Bear Rug[-] for [F0D209][icon_gold][000000]50[-]?", screen);
+			Assert.Contains("A warm bear skin rug. The party gains 5% more experience.\n  [Buy] Remove", screen.Replace("\r", ""));
+			Assert.Contains("The party finds 5% more gold.\n  [Buy] Remove", screen.Replace("\r", ""));
+			Assert.Contains("[icon_gold]0", screen);
+
+			screen = game.Play("click GoodieShop", "wait 0.1", "show", "click PreviousGoodie", "show", "quit");
+			Assert.Contains("The party finds 5% more gold.\n  [Buy] Remove", screen.Replace("\r", ""));
+			Assert.Contains("A warm bear skin rug. The party gains 5% more experience.\n  [Buy] Place", screen.Replace("\r", ""));
+		}
+	}
+
+	[Fact]
+	public void AGoodieTooDearIsRefused()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play("click GoodieShop", "wait 0.1", "click TableTop", "click Buy", "show", "click Ok", "wait 0.1", "show", "click Ok",
+				"click Close", "click GoodieShop", "wait 0.1", "click NextSlot", "show", "quit");
+			Assert.Contains("Buy [22AA22]Golden Table[-] for [F0D209][icon_gold][000000]100,000[-]?", screen);
+			Assert.Contains("Not enough gold", screen);
+			Assert.Contains("A table of solid gold. The party finds 10% more gold.\n  [Buy] Buy (100000 gold)", screen.Replace("\r", ""));
+		}
+	}
 }
