@@ -8,7 +8,7 @@ using Xunit;
 
 public class ExtrasTests
 {
-	/// <summary>Plays as GameRun does, but at a player's pace: after each "wait" the game gets a moment of real time,
+	/// <summary>Plays as GameRun does, but at a player's pace: before each "wait 1" the game gets a moment of real time,
 	/// so that what it sent over the network is answered before the next command.</summary>
 	static string PlayPaced(GameRun game, params string[] commands)
 	{
@@ -22,9 +22,9 @@ public class ExtrasTests
 			var error = p.StandardError.ReadToEndAsync();
 			foreach (string c in commands)
 			{
+				if (c.StartsWith("wait 1")) Thread.Sleep(2000);
 				p.StandardInput.WriteLine(c);
 				p.StandardInput.Flush();
-				if (c.StartsWith("wait")) Thread.Sleep(2000);
 			}
 			p.StandardInput.Close();
 			if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.Result); }
@@ -110,5 +110,34 @@ public class ExtrasTests
 			Assert.Contains("Not enough gold", screen);
 			Assert.Contains("A table of solid gold. The party finds 10% more gold.\n  [Buy] Buy (100000 gold)", screen.Replace("\r", ""));
 		}
+	}
+
+	[Fact]
+	public void SavesGoUpToTheCloudAndComeBackDown()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "accounts-" + Guid.NewGuid().ToString("N"));
+		using (var server = Stubs.AccountServer.Start(FreePort(), folder))
+		using (var game = new GameRun())
+		{
+			PointAt(game, "account_server.txt", server.Url);
+			string screen = PlayPaced(game, "click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
+				"click Paradox", "click Register", "type Email ann@example.org", "type Password secret", "type PasswordRepeat secret",
+				"click Register", "wait 1", "wait 1", "show", "click Upload", "wait 1", "show",
+				"click GoodieShop", "wait 0.1", "click Buy", "click Ok", "wait 0.1", "click Close",
+				"click Paradox", "type Password wrong", "click Login", "wait 1", "show",
+				"type Password secret", "click Login", "wait 1", "wait 1", "show", "click Download", "wait 0.1", "show", "quit");
+			string[] shows = screen.Replace("\r", "").Split("[Panel-Menu]");
+			Assert.Contains("No save in the cloud yet.", screen);
+			Assert.Contains("Wrong e-mail or password.", screen);
+			Assert.Contains("Gold: 100\n  Cloud: [FF0000]older", screen.Replace("\r", ""));
+			Assert.Contains("Gold: 150\n  [Upload] Upload\n  [Download] Download", screen.Replace("\r", ""));
+			Assert.Contains("[icon_gold]150", shows[shows.Length - 1]);
+			Assert.Single(Directory.GetFiles(Path.Combine(folder, "saves")));
+
+			screen = game.Play("click GoodieShop", "wait 0.1", "show", "quit");
+			Assert.Contains("[icon_gold]150", screen);
+			Assert.Contains("[Buy] Buy (50 gold)", screen);
+		}
+		Directory.Delete(folder, true);
 	}
 }
