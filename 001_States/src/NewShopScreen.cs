@@ -219,7 +219,7 @@ public class NewShopScreen : MonoBehaviour {
 
 		currentItems.Clear();
 
-        var tabItems = GetTabItems(inventory.itemsList);
+        var tabItems = GetTabItems(custom.Items);
         int tabItemsCount = tabItems.Count;
 
         const int loopSize = 100;
