@@ -20,6 +20,8 @@ public class UICamera : MonoBehaviour
 	public static Vector3 lastWorldPosition;
 	public static bool inputHasFocus;
 	static readonly Stack<GameObject> selectedStack = new Stack<GameObject>();
+	static GameObject lastClicked;
+	static float lastClickTime;
 
 	public bool useKeyboard = true;
 	public bool useMouse = true;
@@ -105,6 +107,9 @@ public class UICamera : MonoBehaviour
 				Notify(go, "OnPress", true);
 				Notify(go, "OnPress", false);
 				Notify(go, "OnClick", null);
+				// a second click on the same object soon after is a double click, as NGUI tells it
+				if (go == lastClicked && Time.realtimeSinceStartup - lastClickTime < 0.35f) { Notify(go, "OnDoubleClick", null); lastClicked = null; }
+				else { lastClicked = go; lastClickTime = Time.realtimeSinceStartup; }
 				selectedObject = go;
 				Engine.Frame();
 				return true;
