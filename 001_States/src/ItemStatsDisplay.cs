@@ -17,7 +17,9 @@ public class ItemStatsDisplay : MonoBehaviour
 			return;
 		}
 		string text = item.Description;
-		Show(item.SpriteName, item.ItemName(), text != null ? text : string.Empty, item.UseDescription);
+		// a charmed item names its charm (ItemName) and lists the charm's powers after its own
+		string stats = item.UseDescription + (item.CharmItem != null ? item.CharmItem.UseDescription : string.Empty);
+		Show(item.SpriteName, item.ItemName(), text != null ? text : string.Empty, stats);
 	}
 
 	public void ShowSpecialInfo(string spriteName, string titleText, string text)
