@@ -1110,7 +1110,7 @@ public class Quest : MonoBehaviour
 
     public void QuestCompleteAndDelivered()
     {
-        questState = QuestState.Completed;
+        questState = QuestState.Delivered;
 
         if (questType == QuestType.Collect || questType == QuestType.Craft)
         {
