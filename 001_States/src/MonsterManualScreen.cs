@@ -107,7 +107,7 @@ public class MonsterManualScreen : MonoBehaviour
         var sorted = new List<Character>(Monsters);
         sorted.Sort((x, y) => x.Level - y.Level);
 
-        _monsterPage = new MonsterManualPage(sorted[_monsterIndex].spriteName);
+        _monsterPage = new MonsterManualPage(sorted[_monsterIndex].name);
         _xpSlider.value = _monsterPage.LevelProgress != -1 ? _monsterPage.LevelProgress : 1;
         _slayedLabel.text = string.Format(Language.Get("Bestiary_Kills"), _monsterPage.KillCount);
         _sprite.spriteName = _monsterPage.Picture + "-idle-1";
