@@ -661,6 +661,8 @@ public class Dungeon : Place
 	List<int> _path = new List<int>();
 	int FindPathList(int orig, int dest, DungeonFloor floor)
 	{
+		if(orig == dest)
+			return 1;
 		_path.Clear();
 		_roomChecked.Clear();
 		int checkerFail = 0; // we have checker to damn, if no real path, lets function call end and send straigh line.
