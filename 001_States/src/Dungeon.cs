@@ -1607,7 +1607,7 @@ public class Dungeon : Place
 				{
 					AllowMasterMenu = true;
 				}
-				break;
+				yield break;
 			}
 			default:
 			{
