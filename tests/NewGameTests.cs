@@ -88,7 +88,7 @@ public class NewGameTests
 			campaign.Place = "Place_OldMine";
 			campaign.IntroShown = true;
 			campaign.CampaingDuration = 7;
-			campaign.CurrentQuest = new SaveData.Quest { Name = "C1MQ02_Goblins", State = QuestState.MidQuest, CurrentHowMany = 2 };
+			campaign.CurrentQuest = new SaveData.Quest { Name = "C1MQ01_Goblins", State = QuestState.MidQuest, CurrentHowMany = 2 };
 			campaign.Inventory.Add(new SaveData.Item { Name = "Light Healing Potion", Quantity = 3 });
 			var jock = new SaveData.Character { CharacterName = "Player-Jock", ClassName = "Barbarian", Level = 4, Health = 20, Position = 1 };
 			jock.Weapons.Add(new SaveData.Item { Name = "Iron Sword", Charm = "Fire Charm", EnchantmentLevel = 2, Quantity = 1 });
