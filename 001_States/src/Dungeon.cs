@@ -1551,7 +1551,7 @@ public class Dungeon : Place
 				}
 				else
 				{
-					_currentTempEvent = currentRoom.currentEvent.dungeonEvents[UnityEngine.Random.Range(currentRoom.currentEvent.subEventCounts[0], currentRoom.currentEvent.subEventCounts[0]+currentRoom.currentEvent.subEventCounts[1])];
+					_currentTempEvent = currentRoom.currentEvent.dungeonEvents[UnityEngine.Random.Range(currentRoom.currentEvent.subEventCounts[0], currentRoom.currentEvent.subEventCounts[1])];
 				}
 				break;
 			}

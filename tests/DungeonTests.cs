@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+public class DungeonTests
+{
+	/// <summary>A game played one command at a time, reading the screen between commands, as a player looks before clicking.</summary>
+	sealed class LiveGame : IDisposable
+	{
+		const string Mark = "click __end_of_command__";
+		readonly Process p;
+		public readonly StringBuilder Seen = new StringBuilder();
+
+		public LiveGame(string saveFolder)
+		{
+			var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + saveFolder + "\"")
+			{
+				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
+			};
+			p = Process.Start(info);
+			p.ErrorDataReceived += (s, e) => { };
+			p.BeginErrorReadLine();
+		}
+
+		public string Do(params string[] commands)
+		{
+			var output = new StringBuilder();
+			foreach (string c in commands)
+			{
+				p.StandardInput.WriteLine(c);
+				p.StandardInput.WriteLine(Mark);
+				p.StandardInput.Flush();
+				string line;
+				while ((line = p.StandardOutput.ReadLine()) != null && !line.Contains("__end_of_command__"))
+					output.AppendLine(line);
+			}
+			Seen.Append(output);
+			return output.ToString();
+		}
+
+		public string Show() { return Do("show"); }
+
+		public void Dispose()
+		{
+			try { p.StandardInput.WriteLine("quit"); p.StandardInput.Close(); if (!p.WaitForExit(30000)) p.Kill(); } catch (Exception) { }
+			p.Dispose();
+		}
+	}
+
+	static List<string> Rooms(string screen)
+	{
+		return screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[Room(Clone)]")).ToList();
+	}
+
+	/// <summary>Plays out what the room brings: chats, options (the second), rolls and questions (yes), battles (attack), rewards.</summary>
+	static void PlayOut(LiveGame game)
+	{
+		for (int idle = 0, steps = 0; idle < 6 && steps < 60; steps++)
+		{
+			string s = game.Show();
+			if (s.Contains("[Panel-PlayerBattle]") && s.Contains("[Attack]")) game.Do("click Attack", "wait 0.5", "click MonsterSlot1", "wait 3");
+			else if (s.Contains("[Option(Clone)]")) game.Do("click Option(Clone)#2", "wait 2");
+			else if (s.Contains("[Continue]")) game.Do("click Continue", "wait 2");
+			else if (s.Contains("[Ok]")) game.Do("click Ok", "wait 3");
+			else if (s.Contains("[Panel-GoToNextChat]")) game.Do("click Panel-GoToNextChat/Button", "wait 1.5");
+			else { game.Do("wait 1"); idle++; continue; }
+			idle = 0;
+		}
+	}
+
+	static string OpenMap(LiveGame game)
+	{
+		PlayOut(game);
+		return game.Do("click DungeonMaster", "wait 1", "click Dungeon", "wait 1", "show");
+	}
+
+	/// <summary>Opens the map and walks into an unexplored room next to the party, through explored ones if it must.</summary>
+	static readonly Random random = new Random();
+
+	static bool VisitNewRoom(LiveGame game)
+	{
+		for (int tries = 0; tries < 40; tries++)
+		{
+			string map = tries == 0 ? OpenMap(game) : game.Show();
+			if (!map.Contains("[Panel-Dungeon]"))
+				map = OpenMap(game);
+			List<string> rooms = Rooms(map);
+			for (int i = 0; i < rooms.Count; i++)
+			{
+				if (!rooms[i].Contains("unexplored")) continue;
+				if (!game.Do("click Room(Clone)#" + (i + 1), "wait 1.5", "show").Contains("[Panel-Dungeon]"))
+				{
+					PlayOut(game);
+					return true;
+				}
+			}
+			// no unexplored room next to this one: step into an explored neighbour
+			List<int> explored = Enumerable.Range(0, rooms.Count).Where(i => !rooms[i].Contains("unexplored")).ToList();
+			if (explored.Count == 0) return false;
+			if (!game.Do("click Room(Clone)#" + (explored[random.Next(explored.Count)] + 1), "wait 1.5", "show").Contains("[Panel-Dungeon]"))
+				PlayOut(game);
+		}
+		return false;
+	}
+
+	static int Unexplored(string map) { return Rooms(map).Count(r => r.Contains("unexplored")); }
+
+	// A new game with two players, the code that takes the party to the old mine, then the dungeon.
+	static readonly string[] ToTheOldMine = { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1",
+		"click Chair2", "click Add", "click Ok", "wait 1", "click Chair4", "click Add", "click Ok", "wait 2",
+		"click Settings", "type CodeField place=Place_OldMine", "click Redeem", "wait 1", "click Ok", "wait 1", "click Close", "wait 1" };
+
+	[Fact]
+	public void TheDungeonIsExploredRoomByRoomSavedAndLoadedInsideAndLeft()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			string map;
+			using (var game = new LiveGame(folder))
+			{
+				game.Do(ToTheOldMine);
+				map = OpenMap(game);
+				Assert.Contains("[Panel-Dungeon]", map);
+				Assert.Contains("Old Mine  Level 1", map);
+				Assert.Contains("[Exit] Leave dungeon", map);
+				int rooms = Rooms(map).Count;
+				Assert.True(rooms >= 9, map);
+				Assert.Equal(rooms - 1, Unexplored(map));
+
+				for (int i = 0; i < 3; i++)
+					Assert.True(VisitNewRoom(game), game.Seen.ToString());
+				// every room holds one of the sheet's events, each kind told by the narrator
+				string seen = game.Seen.ToString();
+				string[] eventTexts = File.ReadAllLines(Path.Combine("Resources", "Localization", "Dungeons.txt")).Skip(1)
+					.Select(l => l.Split('\t')).Where(c => !c[0].EndsWith("_Reward") && !c[0].EndsWith("_Attributes") && !c[1].StartsWith("[")).Select(c => c[1]).ToArray();
+				Assert.True(eventTexts.Count(seen.Contains) >= 3, seen);
+
+				map = OpenMap(game);
+				Assert.True(Unexplored(map) <= rooms - 4, map);
+				game.Do("click Close", "wait 1");
+			}
+			Assert.True(File.Exists(Path.Combine(folder, "campaign0.sav")));
+
+			using (var game = new LiveGame(folder))
+			{
+				game.Do("click LoadGame", "wait 1", "click Load#1", "wait 4");
+				string loaded = OpenMap(game);
+				Assert.Contains("Old Mine  Level 1", loaded);
+				Assert.Equal(Rooms(map), Rooms(loaded));
+
+				game.Do("click Exit", "wait 3");
+				string left = "";
+				for (int i = 0; i < 3 && !left.Contains("[Panel-Master]"); i++)
+				{
+					PlayOut(game);
+					left = game.Do("click DungeonMaster", "wait 1", "show");
+				}
+				Assert.DoesNotContain("[Panel-Dungeon]", left);
+				Assert.True(left.Contains("[Panel-Master]"), game.Seen.ToString());
+				Assert.DoesNotContain("[Dungeon] Dungeon", left);
+				Assert.Contains("[Search] Search", left);
+			}
+		}
+		finally
+		{
+			if (Directory.Exists(folder)) Directory.Delete(folder, true);
+		}
+	}
+
+	[Fact]
+	public void TheStairsOfTheFirstLevelLeadDownToTheSecond()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			using (var game = new LiveGame(folder))
+			{
+				game.Do(ToTheOldMine);
+				for (int i = 0; i < 12 && !game.Seen.ToString().Contains("Go down to the next level?"); i++)
+					Assert.True(VisitNewRoom(game), game.Seen.ToString());
+				string seen = game.Seen.ToString();
+				Assert.Contains("Go down to the next level?", seen);
+				Assert.Contains("You climb down into the darkness.", seen);
+				string map = OpenMap(game);
+				Assert.Contains("Old Mine  Level 2", map);
+				Assert.True(Unexplored(map) > 0, map);
+			}
+		}
+		finally
+		{
+			if (Directory.Exists(folder)) Directory.Delete(folder, true);
+		}
+	}
+}
