@@ -2393,7 +2393,7 @@ public class GameManager : MonoBehaviour
         var option = new List<string>();
         option.Add(GetChatEntry("Campaign01_Tutorial_Option_1", sheet, Speaker.Player, false).Text);
         option.Add(GetChatEntry("Campaign01_Tutorial_Option_2", sheet, Speaker.Player, false).Text);
-        var chatballoon = ChatBalloonOption.Create(option);
+        var chatballoon = ChatBalloonOption.Create(option, true);
 
         while (chatballoon._selection == -1)
         {
