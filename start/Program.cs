@@ -33,11 +33,13 @@ public static class Program
 		library.SetActive(true);
 
 		var root = new GameObject("UI Root");
+		root.AddComponent<UIRoot>();
 		ScreenHelper screens = root.AddComponent<ScreenHelper>();
 		foreach (GameObject manager in Resources.LoadAll<GameObject>("Scene"))
 			UnityEngine.Object.Instantiate(manager).name = manager.name;
 		screens.newPanels = Resources.LoadAll<GameObject>("Panels").ToList();
 		Engine.Run(1f);
+		lib.fadeToBlack = root.transform.Find("Panel-ScreenOverlays/FadeToBlack").GetComponent<UISprite>();
 		return root.transform;
 	}
 
