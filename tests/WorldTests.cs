@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+public class WorldTests
+{
+	// A new game in slot 1, the intro skipped, two players seated, the first quest (the tutorial) talked through
+	// and skipped by its second option, its reward taken.
+	static readonly string[] NewGameWithParty = {
+		"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
+		"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
+		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
+		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "show",
+		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" };
+
+	// Quest menu: pick the n-th quest of the list and start it.
+	static string[] Pick(int n)
+	{
+		return new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show", "click ListBoxButton" + n, "click Create", "wait 1", "show" };
+	}
+
+	static readonly string[] OpenQuest = { "click DungeonMaster", "wait 1", "click Quest", "wait 2" };
+
+	static string[] Play(params string[][] parts)
+	{
+		return parts.SelectMany(X => X).ToArray();
+	}
+
+	[Fact]
+	public void AQuestIsTalkedThroughWithAChoiceAndDeliveredAnotherRestartsAndIsAbandoned()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play(Play(NewGameWithParty,
+				Pick(2), new[] { "click Button", "wait 1", "show", "click Button", "wait 1", "click Button", "wait 1", "show",
+					"click Option(Clone)#1", "wait 1", "click Button", "wait 1", "show", "click Button", "wait 1", "show", "click Continue", "wait 2" },
+				Pick(2), new[] { "click Button", "wait 2", "show", "click Ok", "wait 1" },
+				OpenQuest, new[] { "click Button", "wait 1", "show", "click Accept", "wait 1", "show", "click Button", "wait 2", "click Ok", "wait 1" },
+				OpenQuest, new[] { "click Button", "wait 1", "click Abandon", "wait 1", "show", "click Ok", "wait 1", "click Quest", "wait 1", "show" }));
+			// the tutorial, skipped by its option, is delivered with its reward
+			Assert.Contains("We know how to fight. Skip it.", screen);
+			// the side quest: clicking goes on line by line, the option picks the branch, the branch is delivered
+			Assert.Contains("[ListBoxButton2] The Crossroads", screen);
+			Assert.Contains("A messenger bursts into the throne room.", screen);
+			Assert.Contains("[Option(Clone)] The east road, to the hermit", screen);
+			Assert.Contains("The old hermit shares his tea and his stories, and thanks you with a few coins.", screen);
+			Assert.DoesNotContain("The travellers share their camp", screen);
+			Assert.Equal(2, Count(screen, "Quest complete!"));
+			// the toll cannot be paid: the quest fails, restarts from its first line, and is abandoned
+			Assert.Contains("You cannot pay the toll.", screen);
+			Assert.Contains("The quest failed. Try again?", screen);
+			Assert.Equal(2, Count(screen, "The royal toll keeper sells passes for the bridges: 500 gold."));
+			Assert.Contains("Abandon [11AA00]The Royal Toll [-]?", screen);
+			string after = screen.Substring(screen.LastIndexOf("[Panel-QuestCreate]"));
+			Assert.Contains("] The Royal Toll", after);
+			Assert.DoesNotContain("The Crossroads", after);
+		}
+	}
+
+	[Fact]
+	public void TravelIsRefusedWithoutGoldPaidWithItArrivesAndIsKeptAfterLoad()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play(Play(NewGameWithParty,
+				new[] { "click DungeonMaster", "wait 1", "click Map", "wait 1", "click Place_SteamFlats", "click Travel", "wait 1", "show", "click Ok", "wait 1", "click Panel-Map/Close", "wait 1", "click DungeonMaster", "wait 1" },
+				// two small quests pay for the journey
+				Pick(2), new[] { "click Button", "wait 1", "click Button", "wait 1", "click Button", "wait 1", "click Option(Clone)#1", "wait 1",
+					"click Button", "wait 1", "click Button", "wait 1", "click Continue", "wait 2" },
+				Pick(3), new[] { "click Button", "wait 2" }, OpenQuest, new[] { "click Continue", "wait 2" },
+				Pick(3), new[] { "click Button", "wait 1", "show", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 1", "show", "wait 3", "show" }));
+			Assert.Contains("[Place_SteamFlats] Steam Flats [icon_gold]5", screen);
+			int refused = screen.IndexOf("[Panel-Question(Clone)]");
+			Assert.True(refused > 0);
+			Assert.DoesNotContain("Travelling to Steam Flats", screen.Substring(0, refused));
+			Assert.Contains("Travel to [00CC00]Steam Flats[-].", screen);
+			Assert.Contains("Travelling to Steam Flats", screen);
+			string arrived = screen.Substring(screen.LastIndexOf("Travelling to Steam Flats"));
+			Assert.Contains("[Panel-Background]\n  Steam Flats", arrived.Replace("\r", ""));
+			Assert.Contains("[Search] Search", arrived);
+			Assert.Contains("[icon_gold]0", arrived);
+
+			// the campaign, read back from its save, is at the Steam Flats
+			screen = game.Play("click LoadGame", "wait 1", "show");
+			Assert.Contains("[Load] Steam Flats |", screen);
+		}
+	}
+
+	static int Count(string text, string part)
+	{
+		int n = 0;
+		for (int i = text.IndexOf(part); i >= 0; i = text.IndexOf(part, i + part.Length)) n++;
+		return n;
+	}
+}
