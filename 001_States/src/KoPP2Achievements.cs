@@ -49,7 +49,7 @@ public static class KoPP2Achievements
 			case AchievementID.TheBigSpender:		return 9001;
 			case AchievementID.FengShuiMaster:		return 5;
 			case AchievementID.Collector:			return 10;
-			case AchievementID.JustLooking:			return 5;
+			case AchievementID.ImJustLooking:			return 5;
 			default:								return 1;
 		}
 	}
@@ -58,7 +58,7 @@ public static class KoPP2Achievements
 	{
 		switch (id)
 		{
-			case AchievementID.JustLooking:			return ProgressType.Campaign;
+			case AchievementID.ImJustLooking:			return ProgressType.Campaign;
 			case AchievementID.Collector:			return ProgressType.Campaign;
 			default:								return ProgressType.Global;
 		}
@@ -68,7 +68,7 @@ public static class KoPP2Achievements
 	{
 		foreach (AchievementID id in achievementMap.Keys)
 		{
-			if (id == AchievementID.Kills) //hardcode check to avoid clutter, this achievement does not work with this
+			if (id == AchievementID.MonstersKilled) //hardcode check to avoid clutter, this achievement does not work with this
 				continue;
 
 			if (GetAchievementProgress(id, GetProgressType(id)) >= GetRequiredProgress(id))
@@ -84,8 +84,8 @@ public static class KoPP2Achievements
 	{
 		if (article.contentType == MagazineInfo.Article.ContentType.CharacterClass && article.content.Count > 0 && article.content[0] == "ClassWarlock")
 		{
-			IncrementAchievementProgress(AchievementID.Warlock, 1);
-			ReportAchievement(AchievementID.Warlock);
+			IncrementAchievementProgress(AchievementID.ClassWarlock, 1);
+			ReportAchievement(AchievementID.ClassWarlock);
 		}
 	}
 
@@ -95,13 +95,13 @@ public static class KoPP2Achievements
 		{
 			if (cclass.gameObject.name == "ClassBarbarian" && cclass.IsUnlocked)
 			{
-				IncrementAchievementProgress(AchievementID.Barbarian, 1);
-				ReportAchievement(AchievementID.Barbarian);
+				IncrementAchievementProgress(AchievementID.ClassBarbarian, 1);
+				ReportAchievement(AchievementID.ClassBarbarian);
 			}
 			else if (cclass.gameObject.name == "ClassNinja" && cclass.IsUnlocked)
 			{
-				IncrementAchievementProgress(AchievementID.Ninja, 1);
-				ReportAchievement(AchievementID.Ninja);
+				IncrementAchievementProgress(AchievementID.ClassNinja, 1);
+				ReportAchievement(AchievementID.ClassNinja);
 			}
 		}
 	}
@@ -139,8 +139,8 @@ public static class KoPP2Achievements
 
 	static void StatsCenter_WonBossFightEvent()
 	{
-		IncrementAchievementProgress(AchievementID.NJ, 1);
-		ReportAchievement(AchievementID.NJ);
+		IncrementAchievementProgress(AchievementID.BringItOn, 1);
+		ReportAchievement(AchievementID.BringItOn);
 	}
 
 	static void StatsCenter_GameCompletedEvent()
@@ -191,22 +191,22 @@ public static class KoPP2Achievements
 
 	static void StatsCenter_DungeonCompletedEvent()
 	{
-		ReportAchievement(AchievementID.DungeonDeler);
+		ReportAchievement(AchievementID.DungeonDelver);
 	}
 
     static void AchievementIdMapping() {
-        AddIdMapping(AchievementID.Kills,           "Monsters Killed", 	"KoPP2_Leaderboard_Kills",	"GOOGLE_PLAY_LEADERBOARD_KILLS", "NOT SET");
+        AddIdMapping(AchievementID.MonstersKilled,           "Monsters Killed", 	"KoPP2_Leaderboard_Kills",	"GOOGLE_PLAY_LEADERBOARD_KILLS", "NOT SET");
 
-        AddIdMapping(AchievementID.PlayerLevel_10,  "Squire", 				"KoPP2_Achievement_lvl10",	"GOOGLE_PLAY_ACHIEVEMENT_SQUIRE", "NOT SET");
-        AddIdMapping(AchievementID.PlayerLevel_20,  "Knight", 				"KoPP2_Achievement_lvl20",	"GOOGLE_PLAY_ACHIEVEMENT_KNIGHT", "NOT SET");
-        AddIdMapping(AchievementID.PlayerLevel_30,  "Champion", 			"KoPP2_Achievement_lvl30",	"GOOGLE_PLAY_ACHIEVEMENT_CHAMPION", "NOT SET");
-        AddIdMapping(AchievementID.Sd,              "Sudden Death", 		"KoPP2_Achievement_SD",	    "GOOGLE_PLAY_ACHIEVEMENT_SUDDEN_DEATH", "NOT SET");
+        AddIdMapping(AchievementID.Squire,  "Squire", 				"KoPP2_Achievement_lvl10",	"GOOGLE_PLAY_ACHIEVEMENT_SQUIRE", "NOT SET");
+        AddIdMapping(AchievementID.Knight,  "Knight", 				"KoPP2_Achievement_lvl20",	"GOOGLE_PLAY_ACHIEVEMENT_KNIGHT", "NOT SET");
+        AddIdMapping(AchievementID.Champion,  "Champion", 			"KoPP2_Achievement_lvl30",	"GOOGLE_PLAY_ACHIEVEMENT_CHAMPION", "NOT SET");
+        AddIdMapping(AchievementID.SuddenDeath,              "Sudden Death", 		"KoPP2_Achievement_SD",	    "GOOGLE_PLAY_ACHIEVEMENT_SUDDEN_DEATH", "NOT SET");
         AddIdMapping(AchievementID.MadScientist,    "Mad Scientist", 		"KoPP2_Achievement_MS",	    "GOOGLE_PLAY_ACHIEVEMENT_MAD_SCIENTIST", "NOT SET");
-        AddIdMapping(AchievementID.CraftLevel_3,  	"Crafting_1", 			"KoPP2_Achievement_C1",	    "GOOGLE_PLAY_ACHIEVEMENT_CRAFTING_1", "NOT SET");
-        AddIdMapping(AchievementID.CraftLevel_6,  	"Crafting_2", 			"KoPP2_Achievement_C2",	    "GOOGLE_PLAY_ACHIEVEMENT_CRAFTING_2", "NOT SET");
-        AddIdMapping(AchievementID.CraftLevel_9,  	"Crafting_3", 			"KoPP2_Achievement_C3",	    "GOOGLE_PLAY_ACHIEVEMENT_CRAFTING_3", "NOT SET");
-        AddIdMapping(AchievementID.DungeonDeler,    "Dungeon Delver", 		"NOT SET",	    "GOOGLE_PLAY_ACHIEVEMENT_DUNGEON_DELVER", "NOT SET");
-        AddIdMapping(AchievementID.JustLooking,     "Just Looking", 		"KoPP2_Achievement_IJL",    "GOOGLE_PLAY_ACHIEVEMENT_JUST_LOOKING", "NOT SET");
+        AddIdMapping(AchievementID.Crafting1,  	"Crafting_1", 			"KoPP2_Achievement_C1",	    "GOOGLE_PLAY_ACHIEVEMENT_CRAFTING_1", "NOT SET");
+        AddIdMapping(AchievementID.Crafting2,  	"Crafting_2", 			"KoPP2_Achievement_C2",	    "GOOGLE_PLAY_ACHIEVEMENT_CRAFTING_2", "NOT SET");
+        AddIdMapping(AchievementID.Crafting3,  	"Crafting_3", 			"KoPP2_Achievement_C3",	    "GOOGLE_PLAY_ACHIEVEMENT_CRAFTING_3", "NOT SET");
+        AddIdMapping(AchievementID.DungeonDelver,    "Dungeon Delver", 		"NOT SET",	    "GOOGLE_PLAY_ACHIEVEMENT_DUNGEON_DELVER", "NOT SET");
+        AddIdMapping(AchievementID.ImJustLooking,     "Just Looking", 		"KoPP2_Achievement_IJL",    "GOOGLE_PLAY_ACHIEVEMENT_JUST_LOOKING", "NOT SET");
         AddIdMapping(AchievementID.Collector,       "Collector", 			"KoPP2_Achievement_CR",	    "GOOGLE_PLAY_ACHIEVEMENT_COLLECTOR", "NOT SET");
         AddIdMapping(AchievementID.BeardedLady,     "Bearded Lady", 		"KoPP2_Achievement_DU",     "GOOGLE_PLAY_ACHIEVEMENT_BEARDED_LADY", "NOT SET");
         AddIdMapping(AchievementID.Specialist,      "Specialist", 			"KoPP2_Achievement_s15",	"GOOGLE_PLAY_ACHIEVEMENT_SPECIALIST", "NOT SET");
@@ -214,11 +214,11 @@ public static class KoPP2Achievements
         AddIdMapping(AchievementID.FengShuiMaster,  "Feng Shui Master", 	"KoPP2_Achievement_f5",    	"GOOGLE_PLAY_ACHIEVEMENT_FENG_SHUI_MASTER", "NOT SET");
         AddIdMapping(AchievementID.DressUp,     	"Dress Up", 			"NOT SET",    				"GOOGLE_PLAY_ACHIEVEMENT_DRESS_UP", "NOT SET");
         AddIdMapping(AchievementID.HerosJourney,    "Heros Journey", 		"KoPP2_Achievement_HJ",    	"GOOGLE_PLAY_ACHIEVEMENT_HEROS_JOURNEY", "NOT SET");
-        AddIdMapping(AchievementID.NJ,              "Bring It On", 			"KoPP2_Achievement_BIO",    "GOOGLE_PLAY_ACHIEVEMENT_BRING_IT_ON", "NOT SET");
+        AddIdMapping(AchievementID.BringItOn,              "Bring It On", 			"KoPP2_Achievement_BIO",    "GOOGLE_PLAY_ACHIEVEMENT_BRING_IT_ON", "NOT SET");
         AddIdMapping(AchievementID.TheExplorer,     "The Explorer", 		"KoPP2_Achievement_TE",    	"GOOGLE_PLAY_ACHIEVEMENT_THE_EXPLORER", "NOT SET");
-        AddIdMapping(AchievementID.Barbarian,       "Class Barbarian", 		"KoPP2_Achievement_CB",    	"GOOGLE_PLAY_ACHIEVEMENT_CLASS_BARBARIAN", "NOT SET");
-        AddIdMapping(AchievementID.Ninja,           "Class Ninja", 			"KoPP2_Achievement_CN",   	"GOOGLE_PLAY_ACHIEVEMENT_CLASS_NINJA", "NOT SET");
-        AddIdMapping(AchievementID.Warlock,         "Class Warlock", 		"KoPP2_Achievement_CW",    	"GOOGLE_PLAY_ACHIEVEMENT_CLASS_WARLOCK", "NOT SET");
+        AddIdMapping(AchievementID.ClassBarbarian,       "Class Barbarian", 		"KoPP2_Achievement_CB",    	"GOOGLE_PLAY_ACHIEVEMENT_CLASS_BARBARIAN", "NOT SET");
+        AddIdMapping(AchievementID.ClassNinja,           "Class Ninja", 			"KoPP2_Achievement_CN",   	"GOOGLE_PLAY_ACHIEVEMENT_CLASS_NINJA", "NOT SET");
+        AddIdMapping(AchievementID.ClassWarlock,         "Class Warlock", 		"KoPP2_Achievement_CW",    	"GOOGLE_PLAY_ACHIEVEMENT_CLASS_WARLOCK", "NOT SET");
         AddIdMapping(AchievementID.Unlucky,         "Unlucky", 				"KoPP2_Achievement_UY",   	"GOOGLE_PLAY_ACHIEVEMENT_UNLUCKY", "NOT SET");
         AddIdMapping(AchievementID.Lucky,           "Lucky", 				"KoPP2_Achievement_LY",    	"GOOGLE_PLAY_ACHIEVEMENT_LUCKY", "NOT SET");
         AddIdMapping(AchievementID.TheBigSpender,   "The Big Spender", 		"KoPP2_Achievement_TBS",    "GOOGLE_PLAY_ACHIEVEMENT_THE_BIG_SPENDER", "NOT SET");
@@ -281,11 +281,11 @@ public static class KoPP2Achievements
 
 	static void StatsCenter_AllSearchCluesFoundEvent()
 	{
-		IncrementAchievementProgress(AchievementID.JustLooking, 1);
+		IncrementAchievementProgress(AchievementID.ImJustLooking, 1);
 
-		if (GetAchievementProgress(AchievementID.JustLooking, ProgressType.Campaign) >= 5)
+		if (GetAchievementProgress(AchievementID.ImJustLooking, ProgressType.Campaign) >= 5)
 		{
-			ReportAchievement(AchievementID.JustLooking);
+			ReportAchievement(AchievementID.ImJustLooking);
 		}
 	}
 
@@ -300,24 +300,24 @@ public static class KoPP2Achievements
 		switch (item.EnchantmentLevel)
 		{
 			case 1:
-				IncrementAchievementProgress(AchievementID.CraftLevel_3, 1);
-				ReportAchievement(AchievementID.CraftLevel_3);
+				IncrementAchievementProgress(AchievementID.Crafting1, 1);
+				ReportAchievement(AchievementID.Crafting1);
 				break;
 			case 2:
-				IncrementAchievementProgress(AchievementID.CraftLevel_6, 1);
-				ReportAchievement(AchievementID.CraftLevel_6);
+				IncrementAchievementProgress(AchievementID.Crafting2, 1);
+				ReportAchievement(AchievementID.Crafting2);
 				break;
 			case 3:
-				IncrementAchievementProgress(AchievementID.CraftLevel_9, 1);
-				ReportAchievement(AchievementID.CraftLevel_9);
+				IncrementAchievementProgress(AchievementID.Crafting3, 1);
+				ReportAchievement(AchievementID.Crafting3);
 				break;
 		}
 	}
 
 	static void StatsCenter_SuddenDeathEvent(Character obj)
 	{
-		IncrementAchievementProgress(AchievementID.Sd, 1);
-		ReportAchievement(AchievementID.Sd);
+		IncrementAchievementProgress(AchievementID.SuddenDeath, 1);
+		ReportAchievement(AchievementID.SuddenDeath);
 	}
 
 	static void StatsCenter_CharacterLeveledEvent(PlayerCharacter c)
@@ -325,27 +325,27 @@ public static class KoPP2Achievements
 		switch (c.Level)
 		{
 			case 10:
-				IncrementAchievementProgress(AchievementID.PlayerLevel_10, 1);
-				ReportAchievement(AchievementID.PlayerLevel_10);
+				IncrementAchievementProgress(AchievementID.Squire, 1);
+				ReportAchievement(AchievementID.Squire);
 				break;
 			case 20:
-				IncrementAchievementProgress(AchievementID.PlayerLevel_20, 1);
-				ReportAchievement(AchievementID.PlayerLevel_20);
+				IncrementAchievementProgress(AchievementID.Knight, 1);
+				ReportAchievement(AchievementID.Knight);
 				break;
 			case 30:
-				IncrementAchievementProgress(AchievementID.PlayerLevel_30, 1);
-				ReportAchievement(AchievementID.PlayerLevel_30);
+				IncrementAchievementProgress(AchievementID.Champion, 1);
+				ReportAchievement(AchievementID.Champion);
 				break;
 		}
 	}
 
 	static void StatsCenter_KilledMonsterEvent(MonsterCharacter monster)
 	{
-		IncrementAchievementProgress(AchievementID.Kills, 1);
+		IncrementAchievementProgress(AchievementID.MonstersKilled, 1);
 
-		var kills = GetAchievementProgress(AchievementID.Kills, ProgressType.Global);
+		var kills = GetAchievementProgress(AchievementID.MonstersKilled, ProgressType.Global);
 
-		ReportScore(AchievementID.Kills, kills);
+		ReportScore(AchievementID.MonstersKilled, kills);
 	}
 	#endregion
 

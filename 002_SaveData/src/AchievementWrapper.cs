@@ -29,22 +29,7 @@ public enum AchievementID
     Unlucky,
     Lucky,
     TheBigSpender,
-    MonstersKilled,
-    // the names KoPP2Achievements uses for the same achievements
-    Kills = MonstersKilled,
-    PlayerLevel_10 = Squire,
-    PlayerLevel_20 = Knight,
-    PlayerLevel_30 = Champion,
-    Sd = SuddenDeath,
-    CraftLevel_3 = Crafting1,
-    CraftLevel_6 = Crafting2,
-    CraftLevel_9 = Crafting3,
-    DungeonDeler = DungeonDelver,
-    JustLooking = ImJustLooking,
-    NJ = BringItOn,
-    Barbarian = ClassBarbarian,
-    Ninja = ClassNinja,
-    Warlock = ClassWarlock
+    MonstersKilled
 }
 
 namespace SaveData
