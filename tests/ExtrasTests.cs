@@ -108,7 +108,7 @@ public class ExtrasTests
 				"click Close", "click GoodieShop", "wait 0.1", "click NextSlot", "show", "quit");
 			Assert.Contains("Buy [22AA22]Golden Table[-] for [F0D209][icon_gold][000000]100,000[-]?", screen);
 			Assert.Contains("Not enough gold", screen);
-			Assert.Contains("A table of solid gold. The party finds 10% more gold.\n  [Buy] Buy (100000 gold)", screen.Replace("\r", ""));
+			Assert.Contains("A table of solid gold. The party finds 10% more gold.\n  [Buy] Buy [icon_gold]100000", screen.Replace("\r", ""));
 		}
 	}
 
@@ -136,7 +136,7 @@ public class ExtrasTests
 
 			screen = game.Play("click GoodieShop", "wait 0.1", "show", "quit");
 			Assert.Contains("[icon_gold]150", screen);
-			Assert.Contains("[Buy] Buy (50 gold)", screen);
+			Assert.Contains("[Buy] Buy [icon_gold]50", screen);
 		}
 		Directory.Delete(folder, true);
 	}
