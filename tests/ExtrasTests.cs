@@ -140,4 +140,24 @@ public class ExtrasTests
 		}
 		Directory.Delete(folder, true);
 	}
+
+	[Fact]
+	public void DailyChallengesAreHandedOutOnceADayAndWaitForPlay()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play("click Daily", "wait 0.1", "click ListBoxButton2", "show", "click Claim", "quit");
+			Assert.Contains("[ListBoxButton1] Cast spells | 0/3", screen);
+			Assert.Contains("[ListBoxButton2] Sell items | 0/2", screen);
+			Assert.Contains("[ListBoxButton4] Slay monsters | 0/5", screen);
+			Assert.Contains("Sell 2 more items in a shop.", screen);
+			Assert.Contains("The party receives 100 gold.", screen);
+			Assert.DoesNotContain("[Claim]", screen);
+
+			screen = game.Play("click Daily", "wait 0.1", "show", "quit");
+			Assert.Contains("[ListBoxButton4] Slay monsters | 0/5", screen);
+			Assert.DoesNotContain("ListBoxButton5", screen);
+			Assert.Contains("[icon_gold]0", screen);
+		}
+	}
 }
