@@ -108,7 +108,7 @@ public class ExtrasTests
 				"click Close", "click GoodieShop", "wait 0.1", "click NextSlot", "show", "quit");
 			Assert.Contains("Buy [22AA22]Golden Table[-] for [F0D209][icon_gold][000000]100,000[-]?", screen);
 			Assert.Contains("Not enough gold", screen);
-			Assert.Contains("A table of solid gold. The party finds 10% more gold.\n  [Buy] Buy (100000 gold)", screen.Replace("\r", ""));
+			Assert.Contains("A table of solid gold. The party finds 10% more gold.\n  [Buy] Buy [icon_gold]100000", screen.Replace("\r", ""));
 		}
 	}
 
@@ -136,8 +136,28 @@ public class ExtrasTests
 
 			screen = game.Play("click GoodieShop", "wait 0.1", "show", "quit");
 			Assert.Contains("[icon_gold]150", screen);
-			Assert.Contains("[Buy] Buy (50 gold)", screen);
+			Assert.Contains("[Buy] Buy [icon_gold]50", screen);
 		}
 		Directory.Delete(folder, true);
+	}
+
+	[Fact]
+	public void DailyChallengesAreHandedOutOnceADayAndWaitForPlay()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play("click Daily", "wait 0.1", "click ListBoxButton2", "show", "click Claim", "quit");
+			Assert.Contains("[ListBoxButton1] Cast spells | 0/3", screen);
+			Assert.Contains("[ListBoxButton2] Sell items | 0/2", screen);
+			Assert.Contains("[ListBoxButton4] Slay monsters | 0/5", screen);
+			Assert.Contains("Sell 2 more items in a shop.", screen);
+			Assert.Contains("The party receives 100 gold.", screen);
+			Assert.DoesNotContain("[Claim]", screen);
+
+			screen = game.Play("click Daily", "wait 0.1", "show", "quit");
+			Assert.Contains("[ListBoxButton4] Slay monsters | 0/5", screen);
+			Assert.DoesNotContain("ListBoxButton5", screen);
+			Assert.Contains("[icon_gold]0", screen);
+		}
 	}
 }
