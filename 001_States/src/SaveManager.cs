@@ -441,8 +441,8 @@ public class SaveManager
 		save.RaceName = character.characterRace != null ? character.characterRace.name : null;
 		save.Level = character.Level;
 		save.XP = character.experience;
-		save.Health = character.hp;
-		save.Energy = character.mp;
+		save.Health = character.hpTarget;
+		save.Energy = character.mpTarget;
 		save.IsDead = character.isDead;
 		save.Position = character.Position;
 		if (character.Equipment != null)
