@@ -20,6 +20,8 @@ public class UICamera : MonoBehaviour
 	public static Vector3 lastWorldPosition;
 	public static bool inputHasFocus;
 	static readonly Stack<GameObject> selectedStack = new Stack<GameObject>();
+	static GameObject lastClicked;
+	static float lastClickTime;
 
 	public bool useKeyboard = true;
 	public bool useMouse = true;
@@ -67,11 +69,15 @@ public class UICamera : MonoBehaviour
 		foreach (Transform c in t) foreach (GameObject g in Active(c)) yield return g;
 	}
 
-	/// <summary>Finds an active object by its name or (the end of) its path; clickable ones first, the last drawn first.</summary>
+	/// <summary>Finds an active object by its name or (the end of) its path; clickable ones first, the last drawn first.
+	/// NAME#N picks the N-th of the objects so named, in screen order (as list entries made from one prefab).</summary>
 	public static GameObject FindTarget(string name)
 	{
+		int hash = name.LastIndexOf('#'), nth = 0;
+		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash);
 		var roots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList();
 		var found = roots.SelectMany(r => Active(r)).Where(g => g.name == name || PathOf(g.transform) == name || PathOf(g.transform).EndsWith("/" + name)).ToList();
+		if (nth > 0) return (found.Any(IsClickable) ? found.Where(IsClickable) : found).ElementAtOrDefault(nth - 1);
 		return found.Where(IsClickable).LastOrDefault() ?? found.LastOrDefault();
 	}
 
@@ -105,6 +111,9 @@ public class UICamera : MonoBehaviour
 				Notify(go, "OnPress", true);
 				Notify(go, "OnPress", false);
 				Notify(go, "OnClick", null);
+				// a second click on the same object soon after is a double click, as NGUI tells it
+				if (go == lastClicked && Time.realtimeSinceStartup - lastClickTime < 0.35f) { Notify(go, "OnDoubleClick", null); lastClicked = null; }
+				else { lastClicked = go; lastClickTime = Time.realtimeSinceStartup; }
 				selectedObject = go;
 				Engine.Frame();
 				return true;
@@ -132,6 +141,8 @@ public class UICamera : MonoBehaviour
 				string[] nt = rest.Split(new[] { ' ' }, 2);
 				GameObject go = Target(nt[0], output);
 				UIInput input = go == null ? null : go.GetComponentInChildren<UIInput>();
+				UISlider slider = go == null || input != null ? null : go.GetComponentInChildren<UISlider>();
+				if (slider != null && nt.Length > 1 && float.TryParse(nt[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float v)) { slider.value = v; Engine.Frame(); return true; }
 				if (input == null) { if (go != null) output.WriteLine("not a text field: " + nt[0]); return true; }
 				selectedObject = go;
 				input.value = nt.Length > 1 ? nt[1] : "";

@@ -1,0 +1,143 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+public class ExtrasTests
+{
+	/// <summary>Plays as GameRun does, but at a player's pace: before each "wait 1" the game gets a moment of real time,
+	/// so that what it sent over the network is answered before the next command.</summary>
+	static string PlayPaced(GameRun game, params string[] commands)
+	{
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + game.SaveFolder + "\"")
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
+		};
+		using (Process p = Process.Start(info))
+		{
+			var output = p.StandardOutput.ReadToEndAsync();
+			var error = p.StandardError.ReadToEndAsync();
+			foreach (string c in commands)
+			{
+				if (c.StartsWith("wait 1")) Thread.Sleep(2000);
+				p.StandardInput.WriteLine(c);
+				p.StandardInput.Flush();
+			}
+			p.StandardInput.Close();
+			if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.Result); }
+			return output.Result + error.Result;
+		}
+	}
+
+	static int FreePort()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	static void PointAt(GameRun game, string settingFile, string url)
+	{
+		Directory.CreateDirectory(game.SaveFolder);
+		File.WriteAllText(Path.Combine(game.SaveFolder, settingFile), url);
+	}
+
+	[Fact]
+	public void TheMagazineShowsAnArticleAndTheFetchedFeed()
+	{
+		string feed = Path.Combine(Path.GetTempPath(), "feed-" + System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(feed);
+		File.WriteAllText(Path.Combine(feed, "posts.json"),
+			"[{\"tweetId\":\"1\",\"tweetText\":\"Dice night at the tavern!\",\"tweeterName\":\"Game Master\",\"tweeterScreenName\":\"gm\",\"created\":\"Wed Dec 16 10:00:00 +00:00 2026\"}]");
+		using (var server = Stubs.FeedServer.Start(FreePort(), feed))
+		using (var game = new GameRun())
+		{
+			PointAt(game, "magazine_feed.txt", server.Url);
+			string screen = PlayPaced(game, "click Magazine", "wait 1", "show", "click MagazineCover(Clone)", "click Mag1_Article1", "show",
+				"click Magazine", "click Magazine", "click CommunityNews", "show", "quit");
+			Assert.Contains("[MagazineCover(Clone)] [5C4436]The Adventurer's Almanac | Issue 1: Tales of the Table", screen);
+			Assert.Contains("Welcome, adventurers! Every story starts at a table", screen);
+			Assert.Contains("Dice night at the tavern!", screen);
+			Assert.Contains("Game Master @gm", screen);
+		}
+		Directory.Delete(feed, true);
+	}
+
+	[Fact]
+	public void WithTheFeedServerDownTheMagazineStillOpens()
+	{
+		using (var game = new GameRun())
+		{
+			PointAt(game, "magazine_feed.txt", "http://127.0.0.1:" + FreePort());
+			string screen = game.Play("click Magazine", "wait 1", "click CommunityNews", "show", "quit");
+			Assert.Contains("[CommunityNews] Paperos Daily: community news | Loading the news...", screen);
+			Assert.Contains("[MagazineCover(Clone)]", screen);
+		}
+	}
+
+	[Fact]
+	public void AGoodieIsBoughtPlacedReplacedAndStandsAfterARestart()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play("click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
+				"click GoodieShop", "wait 0.1", "click Buy", "show", "click Ok", "wait 0.1", "show",
+				"click NextGoodie", "click Buy", "click Ok", "wait 0.1", "show", "quit");
+			Assert.Contains("Buy [22AA22]Bear Rug[-] for [F0D209][icon_gold][000000]50[-]?", screen);
+			Assert.Contains("A warm bear skin rug. The party gains 5% more experience.\n  [Buy] Remove", screen.Replace("\r", ""));
+			Assert.Contains("The party finds 5% more gold.\n  [Buy] Remove", screen.Replace("\r", ""));
+			Assert.Contains("[icon_gold]0", screen);
+
+			screen = game.Play("click GoodieShop", "wait 0.1", "show", "click PreviousGoodie", "show", "quit");
+			Assert.Contains("The party finds 5% more gold.\n  [Buy] Remove", screen.Replace("\r", ""));
+			Assert.Contains("A warm bear skin rug. The party gains 5% more experience.\n  [Buy] Place", screen.Replace("\r", ""));
+		}
+	}
+
+	[Fact]
+	public void AGoodieTooDearIsRefused()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play("click GoodieShop", "wait 0.1", "click TableTop", "click Buy", "show", "click Ok", "wait 0.1", "show", "click Ok",
+				"click Close", "click GoodieShop", "wait 0.1", "click NextSlot", "show", "quit");
+			Assert.Contains("Buy [22AA22]Golden Table[-] for [F0D209][icon_gold][000000]100,000[-]?", screen);
+			Assert.Contains("Not enough gold", screen);
+			Assert.Contains("A table of solid gold. The party finds 10% more gold.\n  [Buy] Buy (100000 gold)", screen.Replace("\r", ""));
+		}
+	}
+
+	[Fact]
+	public void SavesGoUpToTheCloudAndComeBackDown()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "accounts-" + Guid.NewGuid().ToString("N"));
+		using (var server = Stubs.AccountServer.Start(FreePort(), folder))
+		using (var game = new GameRun())
+		{
+			PointAt(game, "account_server.txt", server.Url);
+			string screen = PlayPaced(game, "click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
+				"click Paradox", "click Register", "type Email ann@example.org", "type Password secret", "type PasswordRepeat secret",
+				"click Register", "wait 1", "wait 1", "show", "click Upload", "wait 1", "show",
+				"click GoodieShop", "wait 0.1", "click Buy", "click Ok", "wait 0.1", "click Close",
+				"click Paradox", "type Password wrong", "click Login", "wait 1", "show",
+				"type Password secret", "click Login", "wait 1", "wait 1", "show", "click Download", "wait 0.1", "show", "quit");
+			string[] shows = screen.Replace("\r", "").Split("[Panel-Menu]");
+			Assert.Contains("No save in the cloud yet.", screen);
+			Assert.Contains("Wrong e-mail or password.", screen);
+			Assert.Contains("Gold: 100\n  Cloud: [FF0000]older", screen.Replace("\r", ""));
+			Assert.Contains("Gold: 150\n  [Upload] Upload\n  [Download] Download", screen.Replace("\r", ""));
+			Assert.Contains("[icon_gold]150", shows[shows.Length - 1]);
+			Assert.Single(Directory.GetFiles(Path.Combine(folder, "saves")));
+
+			screen = game.Play("click GoodieShop", "wait 0.1", "show", "quit");
+			Assert.Contains("[icon_gold]150", screen);
+			Assert.Contains("[Buy] Buy (50 gold)", screen);
+		}
+		Directory.Delete(folder, true);
+	}
+}
