@@ -65,6 +65,13 @@ public class TavernScreen : MonoBehaviour
 			Listen(go, "Sheet", () => ShowSheet(tavernIndex + 5));
 			Listen(go, "Reset", () => ResetPlayer(tavernIndex));
 			Hide(go, "Dismiss");
+			// While the first party forms, players are remade from their sheet at the table (NewPlayerScreen counts
+			// the index from the chairs then), so a waiting player offers neither sheet nor reset.
+			if (gm.FormingInitialParty)
+			{
+				Hide(go, "Sheet");
+				Hide(go, "Reset");
+			}
 		}
 
 		if (emptyLabel != null)

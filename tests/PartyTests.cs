@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class PartyTests
+{
+	static readonly string[] NewGame = { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2" };
+
+	// At the left chair: Bookworm, a human barbarian, picked from the drop-downs.
+	static readonly string[] ChosenPlayer = { "click Chair2", "click ChooseCharacter", "click NewPlayerDropdownButton(Clone)#1",
+		"click ChooseRace", "click NewPlayerDropdownButton(Clone)#2", "click ChooseClass", "click NewPlayerDropdownButton(Clone)#1",
+		"show", "click Add", "show", "click Ok", "wait 1" };
+
+	// At the right chair: whatever the screen picked at random.
+	static readonly string[] RandomPlayer = { "click Chair4", "show", "click Add", "click Ok", "wait 1" };
+
+	static string[] Party(params string[] then)
+	{
+		return NewGame.Concat(ChosenPlayer).Concat(RandomPlayer).Concat(then).ToArray();
+	}
+
+	[Fact]
+	public void TwoPlayersAreCreatedOneChosenOneAtRandomAndSitAtTheTableAfterLoad()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play(Party());
+			Assert.Contains("[ChooseCharacter] Player | Bookworm", screen);
+			Assert.Contains("[ChooseRace] Race | Human", screen);
+			Assert.Contains("[ChooseClass] Class | Barbarian", screen);
+			Assert.Contains("Add [44AA44]Bookworm[-], the [44AA44]Human[-] [44AA44]Barbarian[-], to the party?", screen);
+			// Bookworm sits already, so the random pick is the other player.
+			Assert.Contains("[ChooseCharacter] Player | Jock", screen);
+
+			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show", "click Close", "click Chair4", "wait 0.2", "show");
+			Assert.Contains("Bookworm, Human, Barbarian", screen);
+			Assert.Contains("Jock, ", screen);
+		}
+	}
+
+	[Fact]
+	public void APlayerIsResetToAnotherClassAndOneIsDismissedAndHiredBackInTheTavern()
+	{
+		using (var game = new GameRun())
+		{
+			// Bookworm the barbarian becomes a ninja: the class list holds his own class and the one nobody has.
+			string screen = game.Play(Party("click Chair2", "click EditCharacter", "wait 0.2", "show", "click ChooseClass",
+				"click NewPlayerDropdownButton(Clone)#2", "click Add", "show", "click Ok", "wait 1", "show", "click Close",
+				"click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "click Party-1/Dismiss", "wait 0.2", "show",
+				"click Tavern-0/Hire", "wait 0.2", "show", "click Close", "wait 0.2", "click Chair4", "wait 0.2", "show"));
+			Assert.Contains("[Add] Reset", screen);
+			Assert.Contains("Make [44AA44]Bookworm[-] a [44AA44]Human[-] [44AA44]", screen);
+			Assert.Matches("Bookworm, Human, (Ninja|Thief)", screen);
+			Assert.Matches(@"At the table\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Bookworm - Lv. 1\s+\[Hire\] Hire", screen);
+			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
+			Assert.Contains("Jock, ", screen);
+
+			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show");
+			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
+		}
+	}
+
+	[Fact]
+	public void TheSheetShowsAPlayersStatsAndASkillPointIsSpentOnASkill()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play(Party("click Chair2", "wait 0.2", "show", "click Skill3", "show", "click Upgrade", "show",
+				"click Ok", "wait 0.5", "show", "click Next", "wait 0.2", "show"));
+			Assert.Contains("Bookworm, Human, Barbarian", screen);
+			Assert.Contains("1 skill point", screen);
+			Assert.Contains("[Skill3] 0", screen);
+			Assert.Matches(@"Learn Frenzied ?Strike\?", screen);
+			Assert.Contains("[Skill3] 1", screen);
+			Assert.Contains("Jock, ", screen);
+
+			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show");
+			Assert.Contains("[Skill3] 1", screen);
+			Assert.DoesNotContain("skill point", screen);
+		}
+	}
+
+	// A campaign saved by the game after the tutorial: Bookworm and Jock at the table, Jock hurt (5 of 21 health), and in the
+	// party's bag an iron sword, leather armour, a lucky charm and one light healing potion.
+	static string[] LoadCampaign(GameRun game, params string[] then)
+	{
+		string data = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "data", "party");
+		Directory.CreateDirectory(game.SaveFolder);
+		if (!File.Exists(Path.Combine(game.SaveFolder, "campaign0.sav")))
+			foreach (string file in Directory.GetFiles(data))
+				File.Copy(file, Path.Combine(game.SaveFolder, Path.GetFileName(file)));
+		return new[] { "click LoadGame", "click Load#1", "wait 2", "click Chair4", "wait 0.2" }.Concat(then).ToArray();
+	}
+
+	[Fact]
+	public void AWeaponIsEquippedAndUnequippedAndAPotionIsConsumedFromTheInventory()
+	{
+		using (var game = new GameRun())
+		{
+			// The bag's first item is selected on opening; a quick second tap equips it.
+			string screen = game.Play(LoadCampaign(game, "show", "click Inventory", "wait 0.2", "show", "click Slot1/Foreground", "click Slot1/Foreground",
+				"wait 1", "click Sheet", "wait 0.2", "show"));
+			Assert.Contains("Attack\n  4-8", screen.Replace("\r", ""));
+			Assert.Contains("Iron Sword\n  A plain sword forged from ore.", screen.Replace("\r", ""));
+			Assert.Contains("Attack\n  8-12", screen.Replace("\r", ""));
+
+			// After a load the sword is still in Jock's hand; tapping it twice puts it back in the bag.
+			screen = game.Play(LoadCampaign(game, "click Inventory", "wait 0.2", "click Weapon/Foreground", "show", "click Weapon/Foreground", "wait 1"));
+			Assert.Contains("Iron Sword", screen);
+
+			// The hand is empty; the potion (third in the bag) is drunk after two taps and a yes.
+			screen = game.Play(LoadCampaign(game, "click Inventory", "wait 0.2", "click Weapon/Foreground", "show", "click Slot3/Foreground",
+				"click Slot3/Foreground", "show", "click Ok", "wait 1", "click Sheet", "wait 0.2", "show"));
+			Assert.DoesNotContain("Iron Sword", screen);
+			Assert.Contains("Use Light Healing Potion?", screen);
+			Assert.Contains("15 / 21", screen);
+			Assert.Contains("Attack\n  4-8", screen.Replace("\r", ""));
+		}
+	}
+
+	[Fact]
+	public void APotionHealsAHurtPlayerAndIsUsedUp()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play(LoadCampaign(game, "show", "click UseItem", "wait 0.2", "show", "click UseItem(Clone)", "wait 0.2",
+				"click UseItem", "wait 0.2", "click UseItemListItem(Clone)", "show", "click Ok", "wait 2", "show"));
+			Assert.Contains("5 / 21", screen);
+			Assert.Contains("[UseItemListItem(Clone)] Light Healing Potion | +10 health", screen);
+			Assert.Contains("Use Light Healing Potion?", screen);
+			Assert.Contains("15 / 21", screen);
+
+			screen = game.Play(LoadCampaign(game, "show", "click UseItem", "wait 0.2", "show", "click Inventory", "wait 0.2", "show"));
+			Assert.Contains("15 / 21", screen);
+			Assert.DoesNotContain("Light Healing Potion", screen);
+		}
+	}
+}
