@@ -20,6 +20,8 @@ public class UICamera : MonoBehaviour
 	public static Vector3 lastWorldPosition;
 	public static bool inputHasFocus;
 	static readonly Stack<GameObject> selectedStack = new Stack<GameObject>();
+	static GameObject lastClicked;
+	static float lastClickTime;
 
 	public bool useKeyboard = true;
 	public bool useMouse = true;
@@ -109,6 +111,9 @@ public class UICamera : MonoBehaviour
 				Notify(go, "OnPress", true);
 				Notify(go, "OnPress", false);
 				Notify(go, "OnClick", null);
+				// a second click on the same object soon after is a double click, as NGUI tells it
+				if (go == lastClicked && Time.realtimeSinceStartup - lastClickTime < 0.35f) { Notify(go, "OnDoubleClick", null); lastClicked = null; }
+				else { lastClicked = go; lastClickTime = Time.realtimeSinceStartup; }
 				selectedObject = go;
 				Engine.Frame();
 				return true;
@@ -136,6 +141,8 @@ public class UICamera : MonoBehaviour
 				string[] nt = rest.Split(new[] { ' ' }, 2);
 				GameObject go = Target(nt[0], output);
 				UIInput input = go == null ? null : go.GetComponentInChildren<UIInput>();
+				UISlider slider = go == null || input != null ? null : go.GetComponentInChildren<UISlider>();
+				if (slider != null && nt.Length > 1 && float.TryParse(nt[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float v)) { slider.value = v; Engine.Frame(); return true; }
 				if (input == null) { if (go != null) output.WriteLine("not a text field: " + nt[0]); return true; }
 				selectedObject = go;
 				input.value = nt.Length > 1 ? nt[1] : "";
