@@ -7,8 +7,8 @@ public class SettingsTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Settings", "type Music 0.3", "click French", "show", "click Ok", "wait 0.1", "show", "click Close", "quit");
-			Assert.Contains("Music: [5A8956]30", screen);
+			string screen = game.Play("click Settings", "click French", "show", "click Ok", "wait 0.1", "type Music 0.3", "show", "click Close", "wait 1", "show", "quit");
+			Assert.Contains("Trop fort ? Bon, je baisse la musique épique.", screen);
 			Assert.Contains("Switch the game to [559911]French[-]?", screen);
 			Assert.Contains("Musique : [5A8956]30", screen);
 			Assert.Contains("[NewGame] Nouvelle partie", screen);
@@ -52,17 +52,50 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void EscapeClosesSettingsAndAsksBeforeQuittingTheGame()
+	public void InAGameCodesGiveGoldAndItemsAndSaveAndQuitGoesToTheMainMenu()
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Settings", "key Escape", "show", "key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 0.1", "show");
-			string[] shows = screen.Split("[Panel-Menu]");
-			Assert.Equal(4, shows.Length);
-			Assert.DoesNotContain("[Panel-System]", shows[1]);
-			Assert.Contains("Do you want to quit the game?", shows[2]);
-			Assert.DoesNotContain("[Panel-Question", shows[3]);
-			Assert.Contains("[NewGame] New Game", shows[3]);
+			string screen = game.Play(InAGame("click Settings", "show", "type CodeField gold=250", "click Redeem", "wait 0.1", "show", "click Ok",
+				"type CodeField item=Iron Sword", "click Redeem", "wait 0.1", "show", "click Ok", "wait 0.1", "click SaveAndQuit", "wait 0.1", "show",
+				"click Ok", "wait 1", "show"));
+			string[] shows = screen.Split("[Panel-System]");
+			Assert.Contains("[SaveAndQuit] Save and quit", shows[1]);
+			Assert.Contains("Your purse now holds 250 gold.", shows[2]);
+			Assert.Contains("[icon_gold]250", shows[2]);
+			Assert.Contains("Your cheat has been used, enjoy.", shows[3]);
+			Assert.Contains("Save and go back to the main menu?", shows[4]);
+			Assert.Contains("[NewGame] New Game", shows[4]);
+		}
+	}
+
+	static string[] InAGame(params string[] then)
+	{
+		var start = new[] { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1" };
+		var all = new string[start.Length + then.Length];
+		start.CopyTo(all, 0);
+		then.CopyTo(all, start.Length);
+		return all;
+	}
+
+	[Fact]
+	public void EscapeAsksBeforeLeavingAGameOrTheStartAndClosesSettings()
+	{
+		using (var game = new GameRun())
+		{
+			const string toMenu = "Save and go back to the main menu?", quit = "Do you want to quit the game?";
+			string screen = game.Play(InAGame("key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 1", "show"));
+			Assert.Single(screen.Split(toMenu), s => s.Contains("[Panel-Master]") && s.Contains("[NewGame] New Game"));
+			Assert.Equal(2, screen.Split(toMenu).Length);
+
+			screen = game.Play("click Settings", "key Escape", "show", "key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 0.1", "show");
+			string[] asked = screen.Split(quit);
+			Assert.Equal(2, asked.Length);
+			Assert.DoesNotContain("[Panel-System]", asked[0]);
+			Assert.Contains("[NewGame] New Game", asked[1]);
+			Assert.DoesNotContain("[Panel-Question", asked[1]);
+			// yes ended the start: the last show printed nothing
+			Assert.Equal(3, screen.Split("[Panel-Menu]").Length - 1);
 		}
 	}
 }
