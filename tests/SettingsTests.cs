@@ -79,17 +79,24 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void EscapeAsksBeforeLeavingAGameOrTheStartAndClosesSettings()
+	public void EscapeClosesTheTavernAndSettingsAndAsksBeforeLeavingAGameOrTheStart()
 	{
 		using (var game = new GameRun())
 		{
 			const string toMenu = "Save and go back to the main menu?", quit = "Do you want to quit the game?";
-			string screen = game.Play(InAGame("key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 1", "show"));
-			Assert.Single(screen.Split(toMenu), s => s.Contains("[Panel-Master]") && s.Contains("[NewGame] New Game"));
-			Assert.Equal(2, screen.Split(toMenu).Length);
+			string screen = game.Play(InAGame("click Chair2", "click Add", "click Ok", "wait 1", "click Chair4", "click Add", "click Ok", "wait 1",
+				"click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show", "key Escape", "wait 0.2", "show",
+				"key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 1", "show"));
+			string[] asked = screen.Split(toMenu);
+			Assert.Equal(2, asked.Length);
+			string afterTavern = asked[0].Substring(asked[0].IndexOf("In the tavern"));
+			Assert.DoesNotContain("[Panel-Tavern]", afterTavern);
+			Assert.Contains("[Tavern] Tavern", afterTavern);
+			Assert.Contains("[Panel-Master]", asked[1]);
+			Assert.Contains("[NewGame] New Game", asked[1]);
 
 			screen = game.Play("click Settings", "key Escape", "show", "key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 0.1", "show");
-			string[] asked = screen.Split(quit);
+			asked = screen.Split(quit);
 			Assert.Equal(2, asked.Length);
 			Assert.DoesNotContain("[Panel-System]", asked[0]);
 			Assert.Contains("[NewGame] New Game", asked[1]);
