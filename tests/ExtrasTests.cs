@@ -3,32 +3,53 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
 public class ExtrasTests
 {
-	/// <summary>Plays as GameRun does, but at a player's pace: before each "wait 1" the game gets a moment of real time,
-	/// so that what it sent over the network is answered before the next command.</summary>
+	/// <summary>Plays as GameRun does, at a player's pace: "until TEXT" ("until not TEXT") lets the game run (a frame, then a look
+	/// at the screen) until TEXT shows (is gone), for up to 30 seconds of real time, so that what it sent over the network is answered first.</summary>
 	static string PlayPaced(GameRun game, params string[] commands)
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + game.SaveFolder + "\"")
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
 		};
+		var output = new StringBuilder();
 		using (Process p = Process.Start(info))
 		{
-			var output = p.StandardOutput.ReadToEndAsync();
+			p.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (output) output.Append(e.Data).Append('\n'); };
+			p.BeginOutputReadLine();
 			var error = p.StandardError.ReadToEndAsync();
 			foreach (string c in commands)
 			{
-				if (c.StartsWith("wait 1")) Thread.Sleep(2000);
-				p.StandardInput.WriteLine(c);
-				p.StandardInput.Flush();
+				if (!c.StartsWith("until "))
+				{
+					p.StandardInput.WriteLine(c);
+					continue;
+				}
+				bool absent = c.StartsWith("until not ");
+				string text = c.Substring(absent ? 10 : 6), mark = "nothing called ~look~ on the screen\n";
+				int from;
+				lock (output) from = output.Length;
+				for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 30; Thread.Sleep(100))
+				{
+					p.StandardInput.WriteLine("wait 0.05");
+					p.StandardInput.WriteLine("show");
+					p.StandardInput.WriteLine("click ~look~");
+					p.StandardInput.Flush();
+					string seen;
+					lock (output) seen = output.ToString(from, output.Length - from);
+					int end = seen.LastIndexOf(mark), start = end > 0 ? seen.LastIndexOf(mark, end - 1) : -1;
+					if (end >= 0 && seen.Substring(start + 1, end - start - 1).Contains(text) != absent) break;
+				}
 			}
 			p.StandardInput.Close();
-			if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.Result); }
-			return output.Result + error.Result;
+			if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.ToString()); }
+			p.WaitForExit();
+			lock (output) return output + error.Result;
 		}
 	}
 
@@ -58,7 +79,7 @@ public class ExtrasTests
 		using (var game = new GameRun())
 		{
 			PointAt(game, "magazine_feed.txt", server.Url);
-			string screen = PlayPaced(game, "click Magazine", "wait 1", "show", "click MagazineCover(Clone)", "click Mag1_Article1", "show",
+			string screen = PlayPaced(game, "click Magazine", "until Paperos Daily: community news\n", "click MagazineCover(Clone)", "click Mag1_Article1", "show",
 				"click Magazine", "click Magazine", "click CommunityNews", "show", "quit");
 			Assert.Contains("[MagazineCover(Clone)] [5C4436]The Adventurer's Almanac | Issue 1: Tales of the Table", screen);
 			Assert.Contains("Welcome, adventurers! Every story starts at a table", screen);
@@ -122,10 +143,10 @@ public class ExtrasTests
 			PointAt(game, "account_server.txt", server.Url);
 			string screen = PlayPaced(game, "click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
 				"click Paradox", "click Register", "type Email ann@example.org", "type Password secret", "type PasswordRepeat secret",
-				"click Register", "wait 1", "wait 1", "show", "click Upload", "wait 1", "show",
+				"click Register", "until No save in the cloud yet.", "click Upload", "until not [Panel-CloudConflict]",
 				"click GoodieShop", "wait 0.1", "click Buy", "click Ok", "wait 0.1", "click Close",
-				"click Paradox", "type Password wrong", "click Login", "wait 1", "show",
-				"type Password secret", "click Login", "wait 1", "wait 1", "show", "click Download", "wait 0.1", "show", "quit");
+				"click Paradox", "type Password wrong", "click Login", "until Wrong e-mail or password.",
+				"type Password secret", "click Login", "until Cloud: [FF0000]older", "click Download", "wait 0.1", "show", "quit");
 			string[] shows = screen.Replace("\r", "").Split("[Panel-Menu]");
 			Assert.Contains("No save in the cloud yet.", screen);
 			Assert.Contains("Wrong e-mail or password.", screen);
