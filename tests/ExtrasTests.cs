@@ -181,4 +181,20 @@ public class ExtrasTests
 			Assert.Contains("[icon_gold]0", screen);
 		}
 	}
+
+	[Fact]
+	public void AMagazineArticleBoughtWithGoldStaysUnlocked()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play("click Settings", "type CodeField gold=40", "click Redeem", "wait 0.1", "click Ok", "click Close",
+				"click Magazine", "wait 0.2", "click MagazineCover(Clone)", "show", "click Mag1_Article2", "wait 0.1", "show", "click Ok", "wait 0.2", "quit");
+			Assert.Contains("| Unlock for 40 gold", screen);
+			Assert.Contains("Unlock [22AA22]The Healer's Satchel[-] for [000000]40[-] gold?", screen);
+
+			screen = game.Play("click Magazine", "wait 0.2", "click MagazineCover(Clone)", "show", "quit");
+			Assert.Contains("[Mag1_Article2] The Healer's Satchel | A healing potion for the road, delivered to your party. | Unlocked", screen);
+			Assert.Contains("[icon_gold]0", screen);
+		}
+	}
 }
