@@ -56,8 +56,10 @@ public class PartyTests
 			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
 			Assert.Contains("Jock, ", screen);
 
-			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show");
+			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show",
+				"click Party-2/Sheet", "wait 0.2", "show");
 			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
+			Assert.Matches("Bookworm, Human, (Ninja|Thief)", screen);
 		}
 	}
 
@@ -134,6 +136,19 @@ public class PartyTests
 			screen = game.Play(LoadCampaign(game, "show", "click UseItem", "wait 0.2", "show", "click Inventory", "wait 0.2", "show"));
 			Assert.Contains("15 / 21", screen);
 			Assert.DoesNotContain("Light Healing Potion", screen);
+		}
+	}
+
+	[Fact]
+	public void WithBothPlayersTakenNoNewCharacterIsOfferedAndTheLastTwoCannotBeDeleted()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play(LoadCampaign(game).Take(3).Concat(new[] { "click Tavern", "wait 0.5", "click NewCharacter", "wait 0.2",
+				"show", "click Ok", "wait 0.2", "click Party-3/Dismiss", "click Tavern-0/Reset", "wait 0.2", "click Delete", "wait 0.2", "show" }).ToArray());
+			Assert.Contains("Every player is already in your group.", screen);
+			Assert.Contains("You need at least two characters.", screen);
+			Assert.Matches(@"In the tavern\s+Jock - Lv. 1", screen);
 		}
 	}
 }
