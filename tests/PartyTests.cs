@@ -57,7 +57,7 @@ public class PartyTests
 			Assert.Contains("Jock, ", screen);
 
 			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show",
-				"click Party-2/Sheet", "wait 0.2", "show");
+				"click Party-1/Sheet", "wait 0.2", "show");
 			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
 			Assert.Matches("Bookworm, Human, (Ninja|Thief)", screen);
 		}

@@ -84,7 +84,13 @@ public class TavernScreen : MonoBehaviour
 	public void Hire(int tavernIndex)
 	{
 		MediaLibrary.Instance.PlayTapSound();
-		GameManager.Instance.AddCharacterToGroup(-1, tavernIndex);
+		// A chair that is on the table (fewer show while only a small party may sit), else the game's first free one.
+		var gm = GameManager.Instance;
+		int chair = -1;
+		for (int i = 0; i < gm.Chairs.Count && chair < 0; i++)
+			if (gm.Chairs[i].gameObject.activeSelf && !gm.players.ContainsKey(i))
+				chair = i;
+		gm.AddCharacterToGroup(chair, tavernIndex);
 		Changed();
 	}
 
