@@ -65,6 +65,13 @@ public class TavernScreen : MonoBehaviour
 			Listen(go, "Sheet", () => ShowSheet(tavernIndex + 5));
 			Listen(go, "Reset", () => ResetPlayer(tavernIndex));
 			Hide(go, "Dismiss");
+			// While the first party forms, players are remade from their sheet at the table (NewPlayerScreen counts
+			// the index from the chairs then), so a waiting player offers neither sheet nor reset.
+			if (gm.FormingInitialParty)
+			{
+				Hide(go, "Sheet");
+				Hide(go, "Reset");
+			}
 		}
 
 		if (emptyLabel != null)
@@ -77,7 +84,13 @@ public class TavernScreen : MonoBehaviour
 	public void Hire(int tavernIndex)
 	{
 		MediaLibrary.Instance.PlayTapSound();
-		GameManager.Instance.AddCharacterToGroup(-1, tavernIndex);
+		// A chair that is on the table (fewer show while only a small party may sit), else the game's first free one.
+		var gm = GameManager.Instance;
+		int chair = -1;
+		for (int i = 0; i < gm.Chairs.Count && chair < 0; i++)
+			if (gm.Chairs[i].gameObject.activeSelf && !gm.players.ContainsKey(i))
+				chair = i;
+		gm.AddCharacterToGroup(chair, tavernIndex);
 		Changed();
 	}
 
