@@ -126,7 +126,7 @@ public class DungeonTests
 				game.Do(ToTheOldMine);
 				map = OpenMap(game);
 				Assert.Contains("[Panel-Dungeon]", map);
-				Assert.Contains("Old Mine  Level 1", map);
+				Assert.True(map.Contains("Old Mine  Level 1"), game.Seen.ToString());
 				Assert.Contains("[Exit] Leave dungeon", map);
 				int rooms = Rooms(map).Count;
 				Assert.True(rooms >= 9, map);
