@@ -10,7 +10,7 @@ public class WorldTests
 		"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
 		"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
 		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
-		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "show",
+		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "show",
 		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" };
 
 	// Quest menu: pick the n-th quest of the list and start it.
