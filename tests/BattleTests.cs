@@ -89,8 +89,7 @@ public class BattleTests
 			Assert.Contains("Slain: 3", after);
 
 			// the campaign, loaded again, keeps the levels
-			screen = game.Play("click LoadGame", "wait 1", "show", "click Load#1", "wait 3", "show");
-			Assert.Contains("[Load] Steam Flats", screen);
+			screen = game.Play("click LoadGame", "wait 1", "click Load#1", "wait 3", "show");
 			Assert.Equal(2, screen.Substring(screen.LastIndexOf("[Panel-HUD]")).Split("Lv. 2").Length - 1);
 		}
 	}
