@@ -19,7 +19,7 @@ public class NewGameTests
 		{
 			string screen = game.Play(NewGameInSlot1);
 			Assert.Contains("[Panel-OverrideGame]", screen);
-			Assert.Contains("Long ago, the realm was guarded by the Paper Knight.", screen);
+			Assert.Contains("Welcome, adventurer!", screen);
 			Assert.Contains("[Button] Next", screen);
 			Assert.Contains("[Panel-Master]", screen);
 			Assert.Contains("Tap an empty chair to seat a player", screen);
@@ -34,7 +34,7 @@ public class NewGameTests
 		using (var game = new GameRun())
 		{
 			string screen = game.Play("click NewGame", "click Load#1", "wait 8", "click Panel-GoToNextChat/Button", "wait 0.5", "show");
-			Assert.Contains("That's me! Sharp blade, sharper wit.", screen);
+			Assert.Contains("One shot? I brought my level 99 paladin for this!", screen);
 		}
 	}
 
@@ -48,7 +48,7 @@ public class NewGameTests
 			Assert.Contains("[Load] Throne Room | 1 days | Last played", screen);
 			Assert.Contains("[Load] Empty slot", screen);
 			Assert.Contains("[Panel-Master]", screen);
-			Assert.DoesNotContain("Long ago, the realm was guarded by the Paper Knight.", screen);
+			Assert.DoesNotContain("Welcome, adventurer!", screen);
 		}
 	}
 
@@ -60,7 +60,7 @@ public class NewGameTests
 			game.Play(NewGameInSlot1);
 			string screen = game.Play("click NewGame", "click Load#1", "show", "click Cancel", "wait 0.2", "show");
 			Assert.Contains("This slot holds a saved game. It will be lost for good. Go on?", screen);
-			Assert.DoesNotContain("Long ago, the realm was guarded by the Paper Knight.", screen);
+			Assert.DoesNotContain("Welcome, adventurer!", screen);
 			Assert.True(File.Exists(Path.Combine(game.SaveFolder, "campaign0.sav")));
 
 			screen = game.Play("click LoadGame", "click Delete", "click Ok", "wait 0.5", "show");
