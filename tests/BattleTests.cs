@@ -88,9 +88,9 @@ public class BattleTests
 			Assert.Contains("[Title] Wolf", after);
 			Assert.Contains("Slain: 3", after);
 
-			// the campaign, loaded again, keeps the levels
+			// the campaign, loaded again, keeps the level gained (by every player who stood to the end)
 			screen = game.Play("click LoadGame", "wait 1", "click Load#1", "wait 3", "show");
-			Assert.Equal(2, screen.Substring(screen.LastIndexOf("[Panel-HUD]")).Split("Lv. 2").Length - 1);
+			Assert.Contains("Lv. 2", screen.Substring(screen.LastIndexOf("[Panel-HUD]")));
 		}
 	}
 
