@@ -92,4 +92,25 @@ public class WorldTests
 		for (int i = text.IndexOf(part); i >= 0; i = text.IndexOf(part, i + part.Length)) n++;
 		return n;
 	}
+
+	[Fact]
+	public void ASearchPaysItsCostAndFindsTheCluesAndThePlacesSecrets()
+	{
+		using (var game = new GameRun())
+		{
+			// the game's own codes: gold for the search, every die a 20, the party at the Steam Flats
+			string screen = game.Play("click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
+				"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3", "click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
+				"click Settings", "type CodeField gold=50", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=20", "click Redeem", "wait 0.1", "click Ok",
+				"type CodeField place=Place_SteamFlats", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
+				"click DungeonMaster", "wait 1", "click Search", "wait 1", "show", "click Panel-Search/Search", "wait 6", "show");
+			string before = screen.Substring(screen.IndexOf("[Panel-Search]")), after = screen.Substring(screen.LastIndexOf("[Panel-Search]"));
+			Assert.Contains("Clues: 0/1", before);
+			Assert.Contains("[Search] Search (5 gold)", before);
+			Assert.Contains("Clues: 1/1", after);
+			Assert.Contains("Lost Purse", after);
+			// 50, less the search, and the purse's 30
+			Assert.Contains("[icon_gold]75", after);
+		}
+	}
 }
