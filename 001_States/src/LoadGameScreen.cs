@@ -17,7 +17,7 @@ public class LoadGameScreen : MonoBehaviour
 
     private int currentSelectedGame;
 
-    private bool ignoreInput;
+    protected bool ignoreInput;
 
     private void OnEnable()
     {
@@ -81,7 +81,7 @@ public class LoadGameScreen : MonoBehaviour
         }
     }
 
-    public void ChooseButton(int index)
+    public virtual void ChooseButton(int index)
     {
         if (ignoreInput)
         {
