@@ -1275,11 +1275,14 @@ public class UIGrid : UIWidgetContainer
 
 	public bool repositionNow { set { if (value) { mReposition = true; enabled = true; } } }
 
-	public List<Transform> GetChildList()
+	public List<Transform> GetChildList() { return ChildList(transform, hideInactive, sorting, onCustomSort); }
+
+	// The children a grid or a table lays out, in their sorted order.
+	internal static List<Transform> ChildList(Transform parent, bool hideInactive, Sorting sorting, Comparison<Transform> onCustomSort)
 	{
 		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < transform.childCount; i++) {
-			Transform t = transform.GetChild(i);
+		for (int i = 0; i < parent.childCount; i++) {
+			Transform t = parent.GetChild(i);
 			if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
 		}
 		if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
@@ -1318,11 +1321,10 @@ public class UITable : UIWidgetContainer
 {
 	public delegate void OnReposition();
 	public enum Direction { Down, Up }
-	public enum Sorting { None, Alphabetic, Horizontal, Vertical, Custom }
 
 	public int columns;
 	public Direction direction = Direction.Down;
-	public Sorting sorting = Sorting.None;
+	public UIGrid.Sorting sorting = UIGrid.Sorting.None;
 	public bool hideInactive = true;
 	public Vector2 padding = Vector2.zero;
 	public OnReposition onReposition;
@@ -1331,19 +1333,7 @@ public class UITable : UIWidgetContainer
 
 	public bool repositionNow { set { if (value) { mReposition = true; enabled = true; } } }
 
-	public List<Transform> GetChildList()
-	{
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < transform.childCount; i++) {
-			Transform t = transform.GetChild(i);
-			if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
-		}
-		if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-		else if (sorting == Sorting.Horizontal) list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-		else if (sorting == Sorting.Vertical) list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
-		else if (sorting == Sorting.Custom && onCustomSort != null) list.Sort(onCustomSort);
-		return list;
-	}
+	public List<Transform> GetChildList() { return UIGrid.ChildList(transform, hideInactive, sorting, onCustomSort); }
 
 	protected virtual void Start() { Reposition(); }
 	protected virtual void Update() { if (mReposition) Reposition(); }
