@@ -4,14 +4,16 @@ using Xunit;
 
 public class WorldTests
 {
-	// A new game in slot 1, the intro skipped, two players seated, the first quest (the tutorial) talked through
-	// and skipped by its second option, its reward taken.
-	static readonly string[] NewGameWithParty = {
+	// A new game in slot 1, the intro skipped, two players seated.
+	static readonly string[] PartySeated = {
 		"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
 		"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
-		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
+		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3" };
+
+	// Then the first quest (the tutorial) talked through and skipped by its second option, its reward taken.
+	static readonly string[] NewGameWithParty = PartySeated.Concat(new[] {
 		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "show",
-		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" };
+		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" }).ToArray();
 
 	// Quest menu: pick the n-th quest of the list and start it.
 	static string[] Pick(int n)
@@ -99,11 +101,10 @@ public class WorldTests
 		using (var game = new GameRun())
 		{
 			// the game's own codes: gold for the search, every die a 20, the party at the Steam Flats
-			string screen = game.Play("click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
-				"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3", "click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
+			string screen = game.Play(Play(PartySeated, new[] {
 				"click Settings", "type CodeField gold=50", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=20", "click Redeem", "wait 0.1", "click Ok",
 				"type CodeField place=Place_SteamFlats", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
-				"click DungeonMaster", "wait 1", "click Search", "wait 1", "show", "click Panel-Search/Search", "wait 6", "show");
+				"click DungeonMaster", "wait 1", "click Search", "wait 1", "show", "click Panel-Search/Search", "wait 6", "show" }));
 			string before = screen.Substring(screen.IndexOf("[Panel-Search]")), after = screen.Substring(screen.LastIndexOf("[Panel-Search]"));
 			Assert.Contains("Clues: 0/1", before);
 			Assert.Contains("[Search] Search (5 gold)", before);
