@@ -47,14 +47,16 @@ public static class Program
 	{
 		string saveFolder = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "saves");
 		Transform screen = Boot(saveFolder);
-		// the game's one scene opens again on a level load; the scene objects go, as Unity unloads them
+		// level 0 opens the game's scene again, a named level the roots of Resources/Scene-NAME; the scene objects go, as Unity unloads them
 		Application.LevelLoader = level =>
 		{
-			if (!(level is int i && i == 0)) { Debug.LogError("no scene " + level + " in this build"); return; }
+			GameObject[] roots = level is string name ? Resources.LoadAll<GameObject>("Scene-" + name) : null;
+			if (!(level is int i && i == 0) && !(roots?.Length > 0)) { Debug.LogError("no scene " + level + " in this build"); return; }
 			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToList())
 				UnityEngine.Object.Destroy(go);
 			Engine.Frame();
-			screen = Boot(saveFolder);
+			if (roots == null) screen = Boot(saveFolder);
+			else foreach (GameObject root in roots) (screen = UnityEngine.Object.Instantiate(root).transform).name = root.name;
 		};
 		string line;
 		while (!Application.isQuitting && (line = Console.ReadLine()) != null)
