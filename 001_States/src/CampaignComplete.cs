@@ -50,6 +50,7 @@ public class CampaignComplete : MonoBehaviour {
     }
 
     void OnDisable() {
+        Helper.PauseGame(false);
         Application.LoadLevel("Credits");
     }
 }

@@ -17,6 +17,7 @@ public static class KoPP2Achievements
 
 	public static void															Init()
 	{
+		if (achievementMap.Count > 0) return;
 		currentPlatform = Helper.GetPlatform();
 
 		StatsCenter.KilledMonsterEvent += StatsCenter_KilledMonsterEvent;

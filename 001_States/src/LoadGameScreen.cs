@@ -43,7 +43,7 @@ public class LoadGameScreen : MonoBehaviour
             LoadGameButton loadButton = button.GetComponent<LoadGameButton>();
             button.transform.parent = _buttonNest;
             button.transform.localScale = Vector3.one;
-            loadButton.Setup(gameSave, i, ChooseButton, DeleteSave, this);
+            loadButton.Setup(gameSave, i, gameSave != null && gameSave.NewGamePlusAvailable ? (System.Action<int>)GamePlus : ChooseButton, DeleteSave, this);
             button.transform.localPosition = new Vector3(0, _buttonStartHeight + -i * loadButton.ButtonHeight - i * _buttonPadding);
         }
     }
@@ -164,7 +164,7 @@ public class LoadGameScreen : MonoBehaviour
         }
 
         var index = currentSelectedGame;
-        SaveData.Campaign campaign = SaveManager.Instance.CampaignSave;
+        SaveData.Campaign campaign = SaveManager.Instance.GetCampaignSave(index);
 
         if (campaign.NewGamePlusAvailable)
         {
@@ -175,6 +175,7 @@ public class LoadGameScreen : MonoBehaviour
             campaign.CurrentQuest = null;
             campaign.InitialQuestCompleted = false;
             campaign.Place = GameLibrary.Instance.campaigns[0].initialPlace;
+            campaign.SaveToDisk();
         }
 
         ignoreInput = false;

@@ -635,7 +635,8 @@ public class ScreenHelper : MonoBehaviour
         "Panel-GoToNextChat",
         "Panel-PlayerBattle",
         "Panel-CombatEffects",
-        "Panel-ScreenOverlays"
+        "Panel-ScreenOverlays",
+        "Panel-CampaignComplete"
 	};
 	private States.PanelState stateObject = new States.Start();
 }
