@@ -48,7 +48,7 @@ public class QuestScreen : MonoBehaviour
         }
 
         var shouldInform = currQuest.questAlert && currQuest.questState != QuestState.Restart;
-        var shouldDeliver = currQuest.questState == QuestState.Completed && currQuest.IsAtDeliveryPlace && currQuest.justgot;
+        var shouldDeliver = (currQuest.questState == QuestState.Completed || currQuest.questState == QuestState.MidQuest) && currQuest.IsAtDeliveryPlace && currQuest.justgot;
         var hasStory = currQuest.StorySpeaker != string.Empty;
         var hasFollowUp = currQuest.followUp != null;
 
@@ -126,6 +126,7 @@ public class QuestScreen : MonoBehaviour
                     HandleQuestFailure(currQuest);
                     break;
 
+                case QuestState.MidQuest:
                 case QuestState.Completed:
                     HandleQuestComplete(currQuest);
                     return;
