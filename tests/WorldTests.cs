@@ -114,4 +114,25 @@ public class WorldTests
 			Assert.Contains("[icon_gold]75", after);
 		}
 	}
+
+	[Fact]
+	public void ASlayQuestCountsItsKillsAndIsDeliveredBackAtItsDeliveryPlace()
+	{
+		using (var game = new GameRun())
+		{
+			// the goblin quest, with the game's codes for the fares and every die a 20: to the Steam Flats, two goblins slain, back to the throne room
+			string screen = game.Play(Play(NewGameWithParty, new[] {
+				"click Settings", "type CodeField gold=50", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=20", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3" },
+				Pick(1), new[] { "click Button", "wait 2", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 4", "click Quest", "wait 2", "show",
+					"click Accept", "wait 1", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
+				Enumerable.Repeat(new[] { "click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4" }, 4).SelectMany(X => X).ToArray(),
+				new[] { "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "show", "click Button", "wait 2", "show",
+					"click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4", "click Quest", "wait 2", "show" }));
+			Assert.Contains("Slay [00CC00]2[-] more [00CC00]Goblins[-].", screen);
+			Assert.Contains("That should teach them. Back to the throne room!", screen);
+			Assert.Contains("Travel to [00CC00]Throne Room[-].", screen);
+			string delivered = screen.Substring(screen.LastIndexOf("Travel to [00CC00]Throne Room[-]."));
+			Assert.Contains("Quest complete!", delivered);
+		}
+	}
 }
