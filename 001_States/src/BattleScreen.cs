@@ -98,7 +98,7 @@ public class BattleScreen : MonoBehaviour {
 
         bool _questAtDestination = _currentQuest != null && _currentQuest.IsAtDestination;
         if( _questAtDestination ){
-            bool _isKillQuest = ( _currentQuest.questType == QuestType.Kill ) && _currentQuest.what.ToLower() == monster.name.ToLower();
+            bool _isKillQuest = ( _currentQuest.questType == QuestType.Slay ) && _currentQuest.what.ToLower() == monster.name.ToLower();
             bool _isCollectQuest = ( _currentQuest.questType == QuestType.Collect ) && _currentQuest.monstersThatDrop[0] == monster.name;
 
             if( _isKillQuest ){
