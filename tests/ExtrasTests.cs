@@ -139,21 +139,38 @@ public class ExtrasTests
 		string folder = Path.Combine(Path.GetTempPath(), "accounts-" + Guid.NewGuid().ToString("N"));
 		using (var server = Stubs.AccountServer.Start(FreePort(), folder))
 		using (var game = new GameRun())
+		using (var other = new GameRun())
 		{
 			PointAt(game, "account_server.txt", server.Url);
+			PointAt(other, "account_server.txt", server.Url);
+			other.Play("quit"); // another machine, last played before the upload
+			// a game in slot 1 with Bookworm seated; after the upload the slot is deleted here, and comes back with the download
 			string screen = PlayPaced(game, "click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
+				"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click Chair2", "click ChooseCharacter",
+				"click NewPlayerDropdownButton(Clone)#1", "click ChooseRace", "click NewPlayerDropdownButton(Clone)#2", "click ChooseClass",
+				"click NewPlayerDropdownButton(Clone)#1", "click Add", "click Ok", "wait 1", "click Settings", "click SaveAndQuit", "click Ok", "wait 0.5",
 				"click Paradox", "click Register", "type Email ann@example.org", "type Password secret", "type PasswordRepeat secret",
 				"click Register", "until No save in the cloud yet.", "click Upload", "until not [Panel-CloudConflict]",
 				"click GoodieShop", "wait 0.1", "click Buy", "click Ok", "wait 0.1", "click Close",
+				"click LoadGame", "click Delete", "click Ok", "wait 0.5", "click Back",
 				"click Paradox", "type Password wrong", "click Login", "until Wrong e-mail or password.",
-				"type Password secret", "click Login", "until Cloud: [FF0000]older", "click Download", "wait 0.1", "show", "quit");
+				"type Password secret", "click Login", "until Cloud: [FF0000]older", "click Download", "wait 0.1", "show",
+				"click LoadGame", "show", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show", "quit");
 			string[] shows = screen.Replace("\r", "").Split("[Panel-Menu]");
 			Assert.Contains("No save in the cloud yet.", screen);
 			Assert.Contains("Wrong e-mail or password.", screen);
-			Assert.Contains("Gold: 100\n  Cloud: [FF0000]older", screen.Replace("\r", ""));
-			Assert.Contains("Gold: 150\n  [Upload] Upload\n  [Download] Download", screen.Replace("\r", ""));
+			Assert.Contains("Saved games: 0/3\n  Gold: 100\n  Cloud: [FF0000]older", screen.Replace("\r", ""));
+			Assert.Contains("Saved games: 1/3\n  Gold: 150\n  [Upload] Upload\n  [Download] Download", screen.Replace("\r", ""));
 			Assert.Contains("[icon_gold]150", shows[shows.Length - 1]);
 			Assert.Single(Directory.GetFiles(Path.Combine(folder, "saves")));
+			Assert.Contains("[Load] Throne Room | 1 days | Last played", shows[shows.Length - 1]);
+			Assert.Contains("Bookworm, Human, Barbarian", shows[shows.Length - 1]);
+
+			// logging in is not playing: on the other machine the cloud save reads newer and comes down
+			screen = PlayPaced(other, "click Paradox", "type Email ann@example.org", "type Password secret", "click Login",
+				"until Cloud: [00FF00]newer", "click Download", "wait 0.1", "click LoadGame", "show", "quit");
+			Assert.Contains("This machine: [FF0000]older", screen);
+			Assert.Contains("[Load] Throne Room | 1 days | Last played", screen);
 
 			screen = game.Play("click GoodieShop", "wait 0.1", "show", "quit");
 			Assert.Contains("[icon_gold]150", screen);

@@ -124,7 +124,7 @@ public class ParadoxAccountManager
 			account.Token = response.token;
 			account.AccountSet = true;
 			account.OptOut = false;
-			SaveManager.Instance.SaveSharedToDisk(false);
+			SaveManager.Instance.SharedSave.SaveToDisk(); // not SaveSharedToDisk: logging in is not playing, the cloud save screen compares the last played times
 		}
 		Done(result, response);
 	}
