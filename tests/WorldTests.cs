@@ -114,4 +114,39 @@ public class WorldTests
 			Assert.Contains("[icon_gold]75", after);
 		}
 	}
+
+	[Fact]
+	public void ASecretEncounterLosesOneStageWinsTheOtherResumesAfterLoadAndIsRecordedCompleted()
+	{
+		using (var game = new GameRun())
+		{
+			// the trigger's iron ore, every die a 1, at the Steam Flats: the dungeon master opens the hermit's encounter
+			string first = game.Play(Play(PartySeated, new[] {
+				"click Settings", "type CodeField item=Iron Ore", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=1", "click Redeem", "wait 0.1", "click Ok",
+				"type CodeField place=Place_SteamFlats", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
+				"click DungeonMaster", "wait 2", "show", "click Button", "wait 2", "click Button", "wait 7", "show", "click Button", "wait 2", "show" }));
+			// the roll is lost, the second stage is reached; the game ends there
+			Assert.Contains("A hermit spots the iron ore in your pack", first);
+			Assert.Contains("You stumble into a scalding spring.", first);
+			Assert.DoesNotContain("The hermit pays in gold.", first);
+			Assert.Contains("\"One more thing:", first.Substring(first.LastIndexOf("[Panel-ChatBalloon")));
+
+			// loaded, the encounter resumes at its second stage, which is won, and ends
+			string second = game.Play("click LoadGame", "wait 1", "click Load#1", "wait 5", "show", "click SecretEncounter", "wait 2", "show",
+				"click Button", "wait 2", "show", "click Button", "wait 2", "show", "click Ok", "wait 2", "click Button", "wait 3", "show", "click Continue", "wait 3");
+			Assert.Contains("[SecretEncounter] Encounter", second);
+			Assert.DoesNotContain("A hermit spots", second);
+			Assert.DoesNotContain("Find my spectacles", second);
+			Assert.Contains("\"One more thing:", second);
+			Assert.Contains("The hermit hands you a lump of iron ore.", second);
+			Assert.Contains("You found: Iron Ore", second);
+			Assert.Contains("Loot: Lucky Charm", second);
+
+			// the campaign save has it completed: loaded again, with the ore still in the pack, it is not offered again
+			string third = game.Play("click LoadGame", "wait 1", "click Load#1", "wait 5", "show", "wait 2", "show");
+			Assert.Contains("[Search] Search", third);
+			Assert.DoesNotContain("[SecretEncounter]", third);
+			Assert.DoesNotContain("hermit", third);
+		}
+	}
 }

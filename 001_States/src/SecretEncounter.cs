@@ -440,7 +440,7 @@ public class SecretEncounter : MonoBehaviour
 			questState = SecretEncounterState.Delivered;
 			UpdateQuestState();
 		}
-		else if (questState == SecretEncounterState.Delivered)
+		else if (questState == SecretEncounterState.Delivered && !completed)
 		{
 			QuestCompleteAndDelivered();
 		}
