@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -179,6 +180,32 @@ public class ExtrasTests
 			Assert.Contains("[ListBoxButton4] Slay monsters | 0/5", screen);
 			Assert.DoesNotContain("ListBoxButton5", screen);
 			Assert.Contains("[icon_gold]0", screen);
+		}
+	}
+
+	[Fact]
+	public void TwoSalesCompleteTheSellChallengeWhoseGoldIsClaimedOnceAlsoAfterARestart()
+	{
+		using (var game = new GameRun())
+		{
+			string[] sell = { "click Slot1/Foreground", "click Button-Buy", "wait 0.2", "click Ok", "wait 0.5" };
+			string[] shows = game.Play(new[] { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1",
+				"click Chair2", "wait 1", "click Add", "click Ok", "wait 2", "click Chair4", "wait 1", "click Add", "click Ok", "wait 2",
+				"click Settings", "wait 0.5", "type CodeField item=Leather Armor=2", "click Redeem", "wait 0.1", "click Ok", "click Panel-System/Close", "wait 2",
+				"click DungeonMaster", "wait 1", "click Enchanter", "wait 1" }.Concat(sell).Concat(sell).Concat(new[] { "click Daily", "wait 0.1",
+				"click ListBoxButton2", "show", "click Claim", "wait 0.2", "click Ok", "wait 0.5", "show", "click Claim", "wait 0.2", "show", "quit" }).ToArray()).Split("[Panel-DailyChallenge]");
+			Assert.Contains("[ListBoxButton2] Sell items | 2/2", shows[1]);
+			Assert.Contains("[Claim] Claim", shows[1]);
+			Assert.Contains("[icon_gold]30", shows[1]);
+			Assert.Contains("[icon_gold]130", shows[2]);
+			Assert.DoesNotContain("Sell items", shows[2]);
+			Assert.DoesNotContain("[Claim]", shows[2]);
+			Assert.Contains("[icon_gold]130", shows[3]);
+
+			string screen = game.Play("click Daily", "wait 0.1", "show", "quit");
+			Assert.Contains("[ListBoxButton3] Slay monsters | 0/5", screen);
+			Assert.DoesNotContain("Sell items", screen);
+			Assert.Contains("[icon_gold]130", screen);
 		}
 	}
 

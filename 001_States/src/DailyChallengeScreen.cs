@@ -244,6 +244,7 @@ public class DailyChallengeScreen : MonoBehaviour
 			if (challenge.type == type && !challenge.Completed())
 				challenge.completedSoFar += 1;
 		}
+		SaveManager.Instance.SaveSharedToDisk(false);
 	}
 
 	#endregion

@@ -93,7 +93,7 @@ public class NewPlayerScreen : MonoBehaviour
 			{
 				bool b = RandomAvailableCharacter();
 				RandomAvailableRace();
-				b &= RandomAvailableClass();
+				b = b && RandomAvailableClass();
 				
 				if( !b ) return;
 			}
