@@ -21,7 +21,7 @@ public static class Program
 		library.SetActive(false);
 		GameLibrary lib = library.AddComponent<GameLibrary>();
 		lib.campaigns = Resources.LoadAll<Campaign>("Campaigns").ToList();
-		lib.monstersTypes = Resources.LoadAll<Character>("Monsters").ToList();
+		lib.monstersTypes = Resources.LoadAll<Character>("Monsters").Append(Resources.Load<Character>("Tarraskyy")).ToList();
 		lib.playersTypes = Resources.LoadAll<Character>("Characters").ToList();
 		lib.playersRaces = Resources.LoadAll<CharacterRace>("Races").ToList();
 		lib.playersClass = Resources.LoadAll<CharacterClass>("Classes").ToList();

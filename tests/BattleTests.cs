@@ -111,4 +111,36 @@ public class BattleTests
 			Assert.Contains("[Battle] Battle", back);
 		}
 	}
+
+	[Fact]
+	public void ALostBattleWithNoGoldToRaiseThePartyIsGameOverContinuedBackToPlayWhereGoldIsEarnedNotBought()
+	{
+		using (var game = new GameRun())
+		{
+			// at level 3 raising a player costs gold, and the purse is emptied
+			string screen = game.Play(Play(PartyAtTheSteamFlats, new[] { "click Settings", "type CodeField level=3", "click Redeem", "wait 0.1", "click Ok",
+					"type CodeField gold=0", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
+					"click DungeonMaster", "wait 1", "click Battle", "wait 1", "click NextMonster" },
+				Round(5, "click AddMonster", "wait 0.5"), new[] { "click StartBattle", "wait 3" },
+				Round(40, "click Cover", "wait 4"), new[] { "show", "wait 1", "show", "click Panel-GameOver/Continue", "wait 1", "show", "click Ok", "wait 0.5", "show",
+					"wait 5", "click Chair2", "wait 1", "show", "click Panel-PlayerSheet/Close", "wait 1",
+					"click Map", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 1", "show", "click Ok", "wait 1", "show" }));
+			string over = screen.Substring(screen.IndexOf("[Panel-GameOver]"));
+			Assert.Contains("Your whole party has fallen", over);
+			Assert.DoesNotContain("[Panel-Menu]", over);
+			string wake = over.Substring(over.IndexOf("[Panel-Question(Clone)]"));
+			Assert.Contains("Would you like to try this quest again?", wake);
+			string back = wake.Substring(wake.IndexOf("[Panel-ChatBalloon(Clone)]"));
+			Assert.Contains("Even heroes fall.", back);
+			Assert.DoesNotContain("[Panel-GameOver]", back);
+			// the fallen are up again: a chair opens the player's sheet, not the price of raising him
+			Assert.Contains("[Panel-PlayerSheet]", back);
+			Assert.DoesNotContain("Bring this player back to life", back);
+			// a journey the purse cannot pay: on PC the game sells no gold, it tells to earn it, and none is added
+			string refused = back.Substring(back.IndexOf("Not enough gold"));
+			Assert.Contains("You need more gold. Win battles and finish quests to earn some.", refused);
+			Assert.Contains("[icon_gold]0\n", refused.Substring(refused.IndexOf("[Panel-StatusBar]")).Replace("\r", ""));
+			Assert.DoesNotContain("[Panel-Question(Clone)]", screen.Substring(screen.LastIndexOf("[Panel-HUD]")));
+		}
+	}
 }

@@ -255,10 +255,6 @@ public class ScreenHelper : MonoBehaviour
                 this.screens[this.stateObject.ownPanel].SetActive(true);
         }
 
-        if (trigger == PanelStates.GameOver)
-        {
-            StartCoroutine(ForceMainMenu());
-        }
     }
 
     IEnumerator ForceMainMenu()
