@@ -191,6 +191,7 @@ public static class KoPP2Achievements
 
 	static void StatsCenter_DungeonCompletedEvent()
 	{
+		IncrementAchievementProgress(AchievementID.DungeonDelver, 1);
 		ReportAchievement(AchievementID.DungeonDelver);
 	}
 
