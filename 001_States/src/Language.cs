@@ -6,7 +6,7 @@ using UnityEngine;
 // Resources/Localization/<Sheet>.txt: the first line names the columns ("Key" and then language codes,
 // see LanguageCode), every other line is a key and its cells. "\n" in a cell is a line break.
 // A key that no sheet row holds reads as "#!#key#!#": the code tests for that marker to find where
-// numbered rows (Chat_X_1, Chat_X_2, ...) end.
+// numbered rows (Chat_X_1, Chat_X_2, ...) end. A chat without a key (a pause for a tap) has no text.
 public static class Language
 {
 	public const string DefaultSheet = "Interface";
@@ -57,6 +57,8 @@ public static class Language
 
 	public static string Get(string key, string sheetTitle)
 	{
+		if (key == null)
+			return string.Empty;
 		var row = FindRow(key, sheetTitle);
 		if (row == null)
 			return MissingMarker + key + MissingMarker;
