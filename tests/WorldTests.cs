@@ -13,7 +13,7 @@ public class WorldTests
 	// Then the first quest (the tutorial) talked through and skipped by its second option, its reward taken.
 	static readonly string[] NewGameWithParty = PartySeated.Concat(new[] {
 		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "show",
-		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" }).ToArray();
+		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" }).ToArray();
 
 	// Quest menu: pick the n-th quest of the list and start it.
 	static string[] Pick(int n)
@@ -35,7 +35,7 @@ public class WorldTests
 		{
 			string screen = game.Play(Play(NewGameWithParty,
 				Pick(2), new[] { "click Button", "wait 1", "show", "click Button", "wait 1", "click Button", "wait 1", "show",
-					"click Option(Clone)#1", "wait 1", "click Button", "wait 1", "show", "click Button", "wait 1", "show", "click Continue", "wait 2" },
+					"click Option(Clone)#1", "wait 1", "click Button", "wait 1", "show", "click Button", "wait 1", "show", "click Button", "wait 1", "show", "click Continue", "wait 2" },
 				Pick(2), new[] { "click Button", "wait 2", "show", "click Ok", "wait 1" },
 				OpenQuest, new[] { "click Button", "wait 1", "show", "click Accept", "wait 1", "show", "click Button", "wait 2", "click Ok", "wait 1" },
 				OpenQuest, new[] { "click Button", "wait 1", "click Abandon", "wait 1", "show", "click Ok", "wait 1", "click Quest", "wait 1", "show" }));
@@ -47,6 +47,7 @@ public class WorldTests
 			Assert.Contains("[Option(Clone)] The east road, to the hermit", screen);
 			Assert.Contains("The old hermit shares his tea and his stories, and thanks you with a few coins.", screen);
 			Assert.DoesNotContain("The travellers share their camp", screen);
+			Assert.Contains("The hermit thanks you for the company and rewards you.", screen);
 			Assert.Equal(2, Count(screen, "Quest complete!"));
 			// the toll cannot be paid: the quest fails, restarts from its first line, and is abandoned
 			Assert.Contains("You cannot pay the toll.", screen);
@@ -68,7 +69,7 @@ public class WorldTests
 				new[] { "click DungeonMaster", "wait 1", "click Map", "wait 1", "click Place_SteamFlats", "click Travel", "wait 1", "show", "click Ok", "wait 1", "click Panel-Map/Close", "wait 1", "click DungeonMaster", "wait 1" },
 				// two small quests pay for the journey
 				Pick(2), new[] { "click Button", "wait 1", "click Button", "wait 1", "click Button", "wait 1", "click Option(Clone)#1", "wait 1",
-					"click Button", "wait 1", "click Button", "wait 1", "click Continue", "wait 2" },
+					"click Button", "wait 1", "click Button", "wait 1", "click Button", "wait 1", "click Continue", "wait 2" },
 				Pick(3), new[] { "click Button", "wait 2" }, OpenQuest, new[] { "click Continue", "wait 2" },
 				Pick(3), new[] { "click Button", "wait 1", "show", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 1", "show", "wait 3", "show" }));
 			Assert.Contains("[Place_SteamFlats] Steam Flats [icon_gold]5", screen);
@@ -162,11 +163,13 @@ public class WorldTests
 					"click Accept", "wait 1", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
 				Enumerable.Repeat(new[] { "click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4" }, 4).SelectMany(X => X).ToArray(),
 				new[] { "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "show", "click Button", "wait 2", "show",
-					"click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4", "click Quest", "wait 2", "show" }));
+					"click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4", "click Quest", "wait 2", "show", "click Button", "wait 2", "show" }));
 			Assert.Contains("Slay [00CC00]2[-] more [00CC00]Goblins[-].", screen);
 			Assert.Contains("That should teach them. Back to the throne room!", screen);
 			Assert.Contains("Travel to [00CC00]Throne Room[-].", screen);
 			string delivered = screen.Substring(screen.LastIndexOf("Travel to [00CC00]Throne Room[-]."));
+			// its End chat, then the reward
+			Assert.Contains("The realm is safe again. Your campaign is complete!", delivered);
 			Assert.Contains("Quest complete!", delivered);
 		}
 	}

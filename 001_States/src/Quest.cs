@@ -1110,7 +1110,7 @@ public class Quest : MonoBehaviour
 
     public void QuestCompleteAndDelivered()
     {
-        questState = QuestState.Delivered;
+        questState = QuestState.Completed;
 
         if (questType == QuestType.Collect || questType == QuestType.Craft)
         {

@@ -48,13 +48,13 @@ public class QuestScreen : MonoBehaviour
         }
 
         var shouldInform = currQuest.questAlert && currQuest.questState != QuestState.Restart;
-        var shouldDeliver = (currQuest.questState == QuestState.Completed || currQuest.questState == QuestState.MidQuest) && currQuest.IsAtDeliveryPlace && currQuest.justgot;
+        var shouldDeliver = currQuest.questState == QuestState.MidQuest && currQuest.IsAtDeliveryPlace && currQuest.justgot;
         var hasStory = currQuest.StorySpeaker != string.Empty;
         var hasFollowUp = currQuest.followUp != null;
 
         _titleLabel.text = currQuest.questName;
 
-        if (shouldInform && (currQuest.IsAtDestination || currQuest.questState != QuestState.Completed))
+        if (shouldInform && (currQuest.IsAtDestination || currQuest.questState != QuestState.MidQuest))
         {
             gameObject.SetActive(false);
             currQuest.ShowChatAndUpdateQuestState();
@@ -94,10 +94,10 @@ public class QuestScreen : MonoBehaviour
 
             switch (currQuest.questState)
             {
-                case QuestState.Delivered:
+                case QuestState.Completed:
                     if (currQuest.hasOption == true && currQuest.EndChatShown == false)
                     {
-                        currQuest.questState = QuestState.Completed;
+                        currQuest.questState = QuestState.MidQuest;
                     }
                     else
                     {
@@ -127,7 +127,6 @@ public class QuestScreen : MonoBehaviour
                     break;
 
                 case QuestState.MidQuest:
-                case QuestState.Completed:
                     HandleQuestComplete(currQuest);
                     return;
 
@@ -298,7 +297,7 @@ public class QuestScreen : MonoBehaviour
 			ShowTravelWindow(currQuest.where);
 		} else if (currQuest.questType == Enums.QuestType.Travel) {
 
-            currQuest.questState = (currQuest.followUpOptions != null && currQuest.followUpOptions.Count > 0) ? QuestState.Completed : QuestState.Delivered;
+            currQuest.questState = (currQuest.followUpOptions != null && currQuest.followUpOptions.Count > 0) ? QuestState.MidQuest : QuestState.Completed;
             Close();
             currQuest.ShowChatAndUpdateQuestState();
 
