@@ -10,7 +10,7 @@ public class EndingTests
 			"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
 			"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3", "click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
 			"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3",
-			"click Button", "wait 3", "click Option(Clone)#2", "wait 2", "click Button", "wait 2", "click Continue", "wait 2" }.Concat(steps.SelectMany(X => X)).ToArray();
+			"click Button", "wait 3", "click Option(Clone)#2", "wait 2", "click Button", "wait 2", "click Button", "wait 2", "click Continue", "wait 2" }.Concat(steps.SelectMany(X => X)).ToArray();
 	}
 
 	static string[] Code(string code) { return new[] { "click Settings", "type CodeField " + code, "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 1" }; }
@@ -30,7 +30,7 @@ public class EndingTests
 				"click Accept", "wait 1", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3",
 				"click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4", "click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4",
 				"click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4", "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "click Button", "wait 2", "click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4",
-				"click Quest", "wait 2", "click Continue", "wait 3", "show", "click Panel-CampaignComplete", "wait 1", "show", "wait 100", "show" }, LoadSlot1, new[] { "show", "click Ok", "wait 8", "show" }));
+				"click Quest", "wait 2", "click Button", "wait 2", "click Continue", "wait 3", "show", "click Panel-CampaignComplete", "wait 1", "show", "wait 100", "show" }, LoadSlot1, new[] { "show", "click Ok", "wait 8", "show" }));
 			string[] shows = screen.Split("[Panel-CampaignComplete]");
 			Assert.Contains("Campaign complete!", shows[1]);
 			Assert.Contains("[Thanks]\n  Thanks for playing!", shows[1].Replace("\r", ""));
