@@ -21,11 +21,8 @@ public class AchievementTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
-				"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3", "click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
-				"click Settings", "type CodeField gold=50", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=20", "click Redeem", "wait 0.1", "click Ok",
-				"type CodeField place=Place_SteamFlats", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
-				"click DungeonMaster", "wait 1", "click Search", "wait 1", "click Panel-Search/Search", "wait 6", "show", "quit");
+			string screen = game.Play(GameRun.Steps(GameRun.PartySeated, GameRun.Codes("gold=50", "dice=20", "place=Place_SteamFlats"),
+				new[] { "click DungeonMaster", "wait 1", "click Search", "wait 1", "click Panel-Search/Search", "wait 6", "show", "quit" }));
 			Assert.Contains("Clues: 1/1", screen);
 			Assert.True(Read<General>(game.SaveFolder, "general.sav").Achievements.Progress[AchievementID.Lucky] >= 1);
 			Assert.True(Read<SaveData.Campaign>(game.SaveFolder, "campaign0.sav").Achievements.Progress[AchievementID.Lucky] >= 1);

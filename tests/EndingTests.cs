@@ -1,22 +1,11 @@
 using System.Linq;
 using Xunit;
+using static GameRun;
 
 public class EndingTests
 {
-	// A new game with two players, the tutorial skipped by its option, then the given steps.
-	static string[] Play(params string[][] steps)
-	{
-		return new[] {
-			"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
-			"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3", "click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
-			"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3",
-			"click Button", "wait 3", "click Option(Clone)#2", "wait 2", "click Button", "wait 2", "click Button", "wait 2", "click Continue", "wait 2" }.Concat(steps.SelectMany(X => X)).ToArray();
-	}
-
-	static string[] Code(string code) { return new[] { "click Settings", "type CodeField " + code, "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 1" }; }
-
 	// The last campaign quest marked done by the game's code; the finale, picked from the quest menu, takes the party to the ending.
-	static readonly string[] ToTheEnding = Code("done=goblins").Concat(new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show", "click ListBoxButton1", "click Create", "wait 6", "show" }).ToArray();
+	static readonly string[] ToTheEnding = Codes("done=goblins").Concat(new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show", "click ListBoxButton1", "click Create", "wait 6", "show" }).ToArray();
 
 	static readonly string[] LoadSlot1 = { "click LoadGame", "wait 1", "show", "click Load#1", "wait 8" };
 
@@ -25,7 +14,7 @@ public class EndingTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(Code("gold=50"), Code("dice=20"), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "click ListBoxButton1", "click Create", "wait 1",
+			string screen = game.Play(Steps(TutorialSkipped, Codes("gold=50", "dice=20"), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "click ListBoxButton1", "click Create", "wait 1",
 				"click Button", "wait 2", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 4", "click Quest", "wait 2",
 				"click Accept", "wait 1", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3",
 				"click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4", "click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4",
@@ -48,7 +37,7 @@ public class EndingTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(ToTheEnding, new[] { "wait 5", "show", "wait 40", "show", "click Button", "wait 2", "show" }, LoadSlot1,
+			string screen = game.Play(Steps(TutorialSkipped, ToTheEnding, new[] { "wait 5", "show", "wait 40", "show", "click Button", "wait 2", "show" }, LoadSlot1,
 				new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
 			Assert.Contains("[ListBoxButton1] The End", screen);
 			string ending = screen.Substring(screen.IndexOf("And so the heroes rested, for now."));
@@ -72,7 +61,7 @@ public class EndingTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(ToTheEnding, new[] { "click Skip", "wait 60", "show", "click LoadGame", "wait 1", "show" }));
+			string screen = game.Play(Steps(TutorialSkipped, ToTheEnding, new[] { "click Skip", "wait 60", "show", "click LoadGame", "wait 1", "show" }));
 			string after = screen.Substring(screen.LastIndexOf("And so the heroes rested, for now."));
 			Assert.DoesNotContain("Thanks for playing!", after);
 			Assert.Contains("[NewGame] New Game", after);

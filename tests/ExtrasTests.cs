@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -206,11 +205,8 @@ public class ExtrasTests
 		using (var game = new GameRun())
 		{
 			string[] sell = { "click Slot1/Foreground", "click Button-Buy", "wait 0.2", "click Ok", "wait 0.5" };
-			string[] shows = game.Play(new[] { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1",
-				"click Chair2", "wait 1", "click Add", "click Ok", "wait 2", "click Chair4", "wait 1", "click Add", "click Ok", "wait 2",
-				"click Settings", "wait 0.5", "type CodeField item=Leather Armor=2", "click Redeem", "wait 0.1", "click Ok", "click Panel-System/Close", "wait 2",
-				"click DungeonMaster", "wait 1", "click Enchanter", "wait 1" }.Concat(sell).Concat(sell).Concat(new[] { "click Daily", "wait 0.1",
-				"click ListBoxButton2", "show", "click Claim", "wait 0.2", "click Ok", "wait 0.5", "show", "click Claim", "wait 0.2", "show", "quit" }).ToArray()).Split("[Panel-DailyChallenge]");
+			string[] shows = game.Play(GameRun.Steps(GameRun.PartySeated, GameRun.Codes("item=Leather Armor=2"), new[] { "click DungeonMaster", "wait 1", "click Enchanter", "wait 1" },
+				sell, sell, new[] { "click Daily", "wait 0.1", "click ListBoxButton2", "show", "click Claim", "wait 0.2", "click Ok", "wait 0.5", "show", "click Claim", "wait 0.2", "show", "quit" })).Split("[Panel-DailyChallenge]");
 			Assert.Contains("[ListBoxButton2] Sell items | 2/2", shows[1]);
 			Assert.Contains("[Claim] Claim", shows[1]);
 			Assert.Contains("[icon_gold]30", shows[1]);

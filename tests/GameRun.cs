@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 /// <summary>Starts the game as the README does, types the commands on its input and returns what it showed.</summary>
 public sealed class GameRun : IDisposable
@@ -23,6 +25,32 @@ public sealed class GameRun : IDisposable
 			Log = error.Result;
 			return output;
 		}
+	}
+
+	/// <summary>A new game in slot 1, the intro skipped, two players seated.</summary>
+	public static readonly string[] PartySeated = {
+		"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
+		"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
+		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3" };
+
+	/// <summary>Then the first quest (the tutorial) talked through and skipped by its second option, its reward taken.</summary>
+	public static readonly string[] TutorialSkipped = PartySeated.Concat(new[] {
+		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "show",
+		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" }).ToArray();
+
+	/// <summary>The game's own codes, typed in the settings' promo code field, then the settings closed.</summary>
+	public static IEnumerable<string> Codes(params string[] codes)
+	{
+		var r = new List<string> { "click Settings", "wait 0.5" };
+		foreach (string c in codes) r.AddRange(new[] { "type CodeField " + c, "click Redeem", "wait 0.1", "click Ok" });
+		r.AddRange(new[] { "click Panel-System/Close", "wait 2" });
+		return r;
+	}
+
+	/// <summary>The commands of the parts one after another.</summary>
+	public static string[] Steps(params IEnumerable<string>[] parts)
+	{
+		return parts.SelectMany(X => X).ToArray();
 	}
 
 	/// <summary>What the game logged on its last run.</summary>

@@ -1,23 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static GameRun;
 
 public class TradeTests
 {
-	// New game in slot 1, skip the intro, seat two players, back at the dungeon master menu.
-	static readonly string[] NewGameWithParty = { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1",
-		"click Chair2", "wait 1", "click Add", "click Ok", "wait 2", "click Chair4", "wait 1", "click Add", "click Ok", "wait 2" };
-
-	// The game's own codes, typed in the settings' promo code field.
+	// The game's own codes, then the dungeon master menu.
 	static IEnumerable<string> Codes(params string[] codes)
 	{
-		var r = new List<string> { "click Settings", "wait 0.5" };
-		foreach (string c in codes) r.AddRange(new[] { "type CodeField " + c, "click Redeem", "wait 0.1", "click Ok" });
-		r.AddRange(new[] { "click Panel-System/Close", "wait 2", "click DungeonMaster", "wait 1" });
-		return r;
+		return GameRun.Codes(codes).Concat(new[] { "click DungeonMaster", "wait 1" });
 	}
-
-	static string[] Run(params IEnumerable<string>[] parts) { return parts.SelectMany(p => p).ToArray(); }
 
 	static readonly string[] LoadSlot1 = { "click LoadGame", "click Load#1", "wait 3", "click DungeonMaster", "wait 1" };
 
@@ -26,7 +18,7 @@ public class TradeTests
 	{
 		using (var game = new GameRun())
 		{
-			string[] shows = game.Play(Run(NewGameWithParty, Codes("gold=50"), new[] { "click Enchanter", "wait 1", "click TabTrinkets", "show", "click TabEquipment",
+			string[] shows = game.Play(Steps(PartySeated, Codes("gold=50"), new[] { "click Enchanter", "wait 1", "click TabTrinkets", "show", "click TabEquipment",
 				"click Leather Armor", "show", "click Button-Buy", "wait 0.2", "show", "click Ok", "wait 0.5", "show",
 				"click Greatsword", "click Button-Buy", "wait 0.2", "show", "click Ok", "wait 0.3",
 				"click Slot1/Foreground", "show", "click Button-Buy", "wait 0.2", "click Ok", "wait 0.5", "show", "quit" })).Split("[Panel-NewShop]");
@@ -49,14 +41,14 @@ public class TradeTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Run(NewGameWithParty, Codes("item=Leather Armor"), new[] { "click Stash", "wait 1", "show",
+			string screen = game.Play(Steps(PartySeated, Codes("item=Leather Armor"), new[] { "click Stash", "wait 1", "show",
 				"click Slot1/Foreground", "click Button-Buy", "wait 0.5", "show", "quit" }));
 			string[] shows = screen.Split("[Panel-NewShop]");
 			Assert.Contains("  Stash\n", shows[1].Replace("\r", ""));
 			Assert.DoesNotContain("[Leather Armor]", shows[1]);
 			Assert.Contains("[Leather Armor]", shows[2]);
 
-			shows = game.Play(Run(LoadSlot1, new[] { "click Stash", "wait 1", "show", "click Leather Armor", "click Button-Buy", "wait 0.5",
+			shows = game.Play(Steps(LoadSlot1, new[] { "click Stash", "wait 1", "show", "click Leather Armor", "click Button-Buy", "wait 0.5",
 				"click Slot1/Foreground", "show", "quit" })).Split("[Panel-NewShop]");
 			Assert.Contains("[Leather Armor]", shows[1]);
 			Assert.DoesNotContain("[Leather Armor]", shows[2]);
@@ -69,14 +61,14 @@ public class TradeTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Run(NewGameWithParty, Codes("gold=50", "item=Leather Armor", "item=Venom Charm", "item=Enchant Scroll"), new[] { "click Crafting", "wait 1",
+			string screen = game.Play(Steps(PartySeated, Codes("gold=50", "item=Leather Armor", "item=Venom Charm", "item=Enchant Scroll"), new[] { "click Crafting", "wait 1",
 				"click Slot1/Foreground", "click Slot1/Foreground", "click Slot1/Foreground", "click Slot1/Foreground", "click Slot1/Foreground", "click Slot1/Foreground",
 				"click CraftButton", "wait 0.2", "click Ok", "wait 3", "click Close", "wait 1", "click Enchanter", "wait 1", "click Slot1/Foreground", "show", "quit" }));
 			string shop = screen.Split("[Panel-NewShop]")[1];
 			Assert.Contains("Venomous Leather Armor +1", shop);
 			Assert.Contains("Sell [icon_gold]", shop);
 
-			screen = game.Play(Run(LoadSlot1, new[] { "click Enchanter", "wait 1", "click Slot1/Foreground", "show", "quit" }));
+			screen = game.Play(Steps(LoadSlot1, new[] { "click Enchanter", "wait 1", "click Slot1/Foreground", "show", "quit" }));
 			Assert.Contains("Venomous Leather Armor +1", screen.Split("[Panel-NewShop]")[1]);
 		}
 	}
@@ -86,7 +78,7 @@ public class TradeTests
 	{
 		using (var game = new GameRun())
 		{
-			string[] shows = game.Play(Run(NewGameWithParty, Codes("gold=50", "item=Iron Ore=3", "item=Wolf Pelt"), new[] { "click Crafting", "wait 1",
+			string[] shows = game.Play(Steps(PartySeated, Codes("gold=50", "item=Iron Ore=3", "item=Wolf Pelt"), new[] { "click Crafting", "wait 1",
 				"click TabRecipes", "wait 0.5", "show", "click TabCrafting", "wait 0.2", "show",
 				"drag Slot1/Foreground Ingredient1/Foreground", "drag Slot1/Foreground Ingredient2/Foreground", "wait 0.2", "show",
 				"click CraftButton", "wait 0.2", "show", "click Ok", "wait 3",
@@ -107,7 +99,7 @@ public class TradeTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Run(NewGameWithParty, Codes("health=30"), new[] { "click Inn", "wait 1", "show", "wait 8", "click Chair2", "wait 1", "show", "quit" }));
+			string screen = game.Play(Steps(PartySeated, Codes("health=30"), new[] { "click Inn", "wait 1", "show", "wait 8", "click Chair2", "wait 1", "show", "quit" }));
 			Assert.Contains("Resting at the inn...", screen);
 			string sheet = screen.Split("[Panel-PlayerSheet]")[1];
 			Assert.Matches(@"Health\s+(\d+) / \1\s", sheet);
@@ -119,7 +111,7 @@ public class TradeTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Run(NewGameWithParty, Codes("place=Place_SteamFlats", "dice=1"), new[] { "click Camp", "wait 3", "show", "wait 5", "show",
+			string screen = game.Play(Steps(PartySeated, Codes("place=Place_SteamFlats", "dice=1"), new[] { "click Camp", "wait 3", "show", "wait 5", "show",
 				"click Ok", "wait 4", "show", "quit" }));
 			string[] shows = screen.Split("[Panel-Rest]");
 			Assert.Contains("Camping...", shows[1]);

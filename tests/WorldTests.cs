@@ -1,20 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static GameRun;
 
 public class WorldTests
 {
-	// A new game in slot 1, the intro skipped, two players seated.
-	static readonly string[] PartySeated = {
-		"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
-		"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
-		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3" };
-
-	// Then the first quest (the tutorial) talked through and skipped by its second option, its reward taken.
-	static readonly string[] NewGameWithParty = PartySeated.Concat(new[] {
-		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "show",
-		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" }).ToArray();
-
 	// Quest menu: pick the n-th quest of the list and start it.
 	static string[] Pick(int n)
 	{
@@ -23,17 +13,12 @@ public class WorldTests
 
 	static readonly string[] OpenQuest = { "click DungeonMaster", "wait 1", "click Quest", "wait 2" };
 
-	static string[] Play(params string[][] parts)
-	{
-		return parts.SelectMany(X => X).ToArray();
-	}
-
 	[Fact]
 	public void AQuestIsTalkedThroughWithAChoiceAndDeliveredAnotherRestartsAndIsAbandoned()
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(NewGameWithParty,
+			string screen = game.Play(Steps(TutorialSkipped,
 				Pick(2), new[] { "click Button", "wait 1", "show", "click Button", "wait 1", "click Button", "wait 1", "show",
 					"click Option(Clone)#1", "wait 1", "click Button", "wait 1", "show", "click Button", "wait 1", "show", "click Button", "wait 1", "show", "click Continue", "wait 2" },
 				Pick(2), new[] { "click Button", "wait 2", "show", "click Ok", "wait 1" },
@@ -65,7 +50,7 @@ public class WorldTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(NewGameWithParty,
+			string screen = game.Play(Steps(TutorialSkipped,
 				new[] { "click DungeonMaster", "wait 1", "click Map", "wait 1", "click Place_SteamFlats", "click Travel", "wait 1", "show", "click Ok", "wait 1", "click Panel-Map/Close", "wait 1", "click DungeonMaster", "wait 1" },
 				// two small quests pay for the journey
 				Pick(2), new[] { "click Button", "wait 1", "click Button", "wait 1", "click Button", "wait 1", "click Option(Clone)#1", "wait 1",
@@ -102,9 +87,7 @@ public class WorldTests
 		using (var game = new GameRun())
 		{
 			// the game's own codes: gold for the search, every die a 20, the party at the Steam Flats
-			string screen = game.Play(Play(PartySeated, new[] {
-				"click Settings", "type CodeField gold=50", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=20", "click Redeem", "wait 0.1", "click Ok",
-				"type CodeField place=Place_SteamFlats", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
+			string screen = game.Play(Steps(PartySeated, Codes("gold=50", "dice=20", "place=Place_SteamFlats"), new[] {
 				"click DungeonMaster", "wait 1", "click Search", "wait 1", "show", "click Panel-Search/Search", "wait 6", "show" }));
 			string before = screen.Substring(screen.IndexOf("[Panel-Search]")), after = screen.Substring(screen.LastIndexOf("[Panel-Search]"));
 			Assert.Contains("Clues: 0/1", before);
@@ -122,9 +105,7 @@ public class WorldTests
 		using (var game = new GameRun())
 		{
 			// the trigger's iron ore, every die a 1, at the Steam Flats: the dungeon master opens the hermit's encounter
-			string first = game.Play(Play(PartySeated, new[] {
-				"click Settings", "type CodeField item=Iron Ore", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=1", "click Redeem", "wait 0.1", "click Ok",
-				"type CodeField place=Place_SteamFlats", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
+			string first = game.Play(Steps(PartySeated, Codes("item=Iron Ore", "dice=1", "place=Place_SteamFlats"), new[] {
 				"click DungeonMaster", "wait 2", "show", "click Button", "wait 2", "click Button", "wait 7", "show", "click Button", "wait 2", "show" }));
 			// the roll is lost, the second stage is reached; the game ends there
 			Assert.Contains("A hermit spots the iron ore in your pack", first);
@@ -157,11 +138,10 @@ public class WorldTests
 		using (var game = new GameRun())
 		{
 			// the goblin quest, with the game's codes for the fares and every die a 20: to the Steam Flats, two goblins slain, back to the throne room
-			string screen = game.Play(Play(NewGameWithParty, new[] {
-				"click Settings", "type CodeField gold=50", "click Redeem", "wait 0.1", "click Ok", "type CodeField dice=20", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3" },
+			string screen = game.Play(Steps(TutorialSkipped, Codes("gold=50", "dice=20"),
 				Pick(1), new[] { "click Button", "wait 2", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 4", "click Quest", "wait 2", "show",
 					"click Accept", "wait 1", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
-				Enumerable.Repeat(new[] { "click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4" }, 4).SelectMany(X => X).ToArray(),
+				Enumerable.Repeat(new[] { "click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4" }, 4).SelectMany(X => X),
 				new[] { "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "show", "click Button", "wait 2", "show",
 					"click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4", "click Quest", "wait 2", "show", "click Button", "wait 2", "show" }));
 			Assert.Contains("Slay [00CC00]2[-] more [00CC00]Goblins[-].", screen);
