@@ -87,41 +87,46 @@ public class DungeonTests
 		return map;
 	}
 
-	/// <summary>Opens the map and walks into an unexplored room next to the party, through explored ones if it must.</summary>
-	static readonly Random random = new Random();
-
-	static bool VisitNewRoom(LiveGame game)
+	/// <summary>Explores the levels depth first, as the rooms are built (each onto one room before it), so every room, the stairs too,
+	/// is reached: from the party's room it clicks the unexplored rooms (one not next to the party does nothing) and plays out the
+	/// first it enters; with none left next to it, it steps back through the door it came in by. Stops on the given level once the
+	/// party has entered the given number of rooms; returns that number (less if every room was explored first).</summary>
+	static int Explore(LiveGame game, string map, string untilLevel, int untilRooms)
 	{
-		for (int tries = 0; tries < 40; tries++)
+		string level = "";
+		var back = new Stack<int>();
+		var tried = new HashSet<(int, int)>();
+		int here = 0, entered = 0;
+		while (!(map.Contains(untilLevel) && entered >= untilRooms))
 		{
-			string map = tries == 0 ? OpenMap(game) : game.Show();
-			if (!map.Contains("[Panel-Dungeon]"))
-				map = OpenMap(game);
+			Assert.True(map.Contains("[Panel-Dungeon]"), game.Seen.ToString());
 			List<string> rooms = Rooms(map);
-			for (int i = 0; i < rooms.Count; i++)
+			if (level == "" || !map.Contains(level))
 			{
-				if (!rooms[i].Contains("unexplored")) continue;
-				if (!game.Do("click Room(Clone)#" + (i + 1), "wait 1.5", "show").Contains("[Panel-Dungeon]"))
-				{
-					PlayOut(game);
-					return true;
-				}
+				// a level is entered in its last explored room: the first room, or the one below the stairs
+				level = map.Split('\n').Select(l => l.Trim()).First(l => l.Contains("Level"));
+				here = rooms.FindLastIndex(r => !r.Contains("unexplored"));
+				back.Clear();
+				tried.Clear();
 			}
-			// no unexplored room next to this one: step into an explored neighbour
-			List<int> explored = Enumerable.Range(0, rooms.Count).Where(i => !rooms[i].Contains("unexplored")).ToList();
-			if (explored.Count == 0) return false;
-			if (!game.Do("click Room(Clone)#" + (explored[random.Next(explored.Count)] + 1), "wait 1.5", "show").Contains("[Panel-Dungeon]"))
-				PlayOut(game);
+			int next = Enumerable.Range(0, rooms.Count).Reverse().FirstOrDefault(i => rooms[i].Contains("unexplored") && tried.Add((here, i)), -1);
+			if (next < 0 && back.Count == 0) return entered;
+			string after = game.Do("click Room(Clone)#" + ((next < 0 ? back.Peek() : next) + 1), "wait 1.5", "show");
+			if (next < 0) here = back.Pop();
+			else if (after.Contains("[Panel-Dungeon]")) continue;
+			else { back.Push(here); here = next; entered++; }
+			map = after.Contains("[Panel-Dungeon]") ? after : OpenMap(game);
 		}
-		return false;
+		return entered;
 	}
 
 	static int Unexplored(string map) { return Rooms(map).Count(r => r.Contains("unexplored")); }
 
-	// A new game with two players, the codes that make them level 5 (so that a trap and a goblin patrol do not end the test) and take them to the old mine.
+	// A new game with two players, the codes that make them level 5 and roll 20s (so that traps and goblin patrols on two levels do not end the test) and take them to the old mine.
 	static readonly string[] ToTheOldMine = { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1",
 		"click Chair2", "click Add", "click Ok", "wait 1", "click Chair4", "click Add", "click Ok", "wait 2",
 		"click Settings", "type CodeField level=5", "click Redeem", "wait 1", "click Ok", "wait 1",
+		"type CodeField dice=20", "click Redeem", "wait 1", "click Ok", "wait 1",
 		"type CodeField place=Place_OldMine", "click Redeem", "wait 1", "click Ok", "wait 1", "click Close", "wait 1" };
 
 	[Fact]
@@ -142,17 +147,17 @@ public class DungeonTests
 				Assert.True(rooms >= 9, map);
 				Assert.Equal(rooms - 1, Unexplored(map));
 
-				for (int i = 0; i < 3; i++)
-					Assert.True(VisitNewRoom(game), game.Seen.ToString());
-				// the rooms hold the sheet's events, told by the narrator
+				// three rooms entered, the stairs among them, which take the party down a level
+				Assert.True(Explore(game, map, "Old Mine  Level 2", 3) >= 3, game.Seen.ToString());
 				string seen = game.Seen.ToString();
+				Assert.Contains("Go down to the next level?", seen);
+				Assert.Contains("You climb down into the darkness.", seen);
+				// the rooms hold the sheet's events, told by the narrator
 				string[] eventTexts = File.ReadAllLines(Path.Combine("Resources", "Localization", "Dungeons.txt")).Skip(1)
 					.Select(l => l.Split('\t')).Where(c => !c[0].EndsWith("_Reward") && !c[0].EndsWith("_Attributes") && !c[1].StartsWith("[")).Select(c => c[1]).ToArray();
 				Assert.True(eventTexts.Count(seen.Contains) >= 2, seen);
-
 				map = OpenMap(game);
-				// three rooms explored, unless the stairs next to them took the party down a level
-				Assert.True(Unexplored(map) <= rooms - 4 || map.Contains("Old Mine  Level 2"), map);
+				Assert.Contains("Old Mine  Level 2", map);
 				game.Do("click Close", "wait 1");
 			}
 			Assert.True(File.Exists(Path.Combine(folder, "campaign0.sav")));
@@ -161,7 +166,7 @@ public class DungeonTests
 			{
 				game.Do("click LoadGame", "wait 1", "click Load#1", "wait 4");
 				string loaded = OpenMap(game);
-				Assert.Contains(map.Contains("Level 2") ? "Old Mine  Level 2" : "Old Mine  Level 1", loaded);
+				Assert.Contains("Old Mine  Level 2", loaded);
 				Assert.Equal(Rooms(map), Rooms(loaded));
 
 				game.Do("click Exit", "wait 3");
@@ -175,31 +180,6 @@ public class DungeonTests
 				Assert.True(left.Contains("[Panel-Master]"), game.Seen.ToString());
 				Assert.DoesNotContain("[Dungeon] Dungeon", left);
 				Assert.Contains("[Search] Search", left);
-			}
-		}
-		finally
-		{
-			if (Directory.Exists(folder)) Directory.Delete(folder, true);
-		}
-	}
-
-	[Fact(Skip = "passes about three runs in four: the random walk through a generated level sometimes runs out of tries before the stairs")]
-	public void TheStairsOfTheFirstLevelLeadDownToTheSecond()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		try
-		{
-			using (var game = new LiveGame(folder))
-			{
-				game.Do(ToTheOldMine);
-				for (int i = 0; i < 12 && !game.Seen.ToString().Contains("Go down to the next level?"); i++)
-					Assert.True(VisitNewRoom(game), game.Seen.ToString());
-				string seen = game.Seen.ToString();
-				Assert.Contains("Go down to the next level?", seen);
-				Assert.Contains("You climb down into the darkness.", seen);
-				string map = OpenMap(game);
-				Assert.Contains("Old Mine  Level 2", map);
-				Assert.True(Unexplored(map) > 0, map);
 			}
 		}
 		finally
