@@ -123,11 +123,7 @@ public class DungeonTests
 	static int Unexplored(string map) { return Rooms(map).Count(r => r.Contains("unexplored")); }
 
 	// A new game with two players, the codes that make them level 5 and roll 20s (so that traps and goblin patrols on two levels do not end the test) and take them to the old mine.
-	static readonly string[] ToTheOldMine = { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1",
-		"click Chair2", "click Add", "click Ok", "wait 1", "click Chair4", "click Add", "click Ok", "wait 2",
-		"click Settings", "type CodeField level=5", "click Redeem", "wait 1", "click Ok", "wait 1",
-		"type CodeField dice=20", "click Redeem", "wait 1", "click Ok", "wait 1",
-		"type CodeField place=Place_OldMine", "click Redeem", "wait 1", "click Ok", "wait 1", "click Close", "wait 1" };
+	static readonly string[] ToTheOldMine = GameRun.Steps(GameRun.PartySeated, GameRun.Codes("level=5", "dice=20", "place=Place_OldMine"));
 
 	[Fact]
 	public void TheDungeonIsExploredRoomByRoomSavedAndLoadedInsideAndLeft()
