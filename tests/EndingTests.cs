@@ -14,12 +14,18 @@ public class EndingTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Steps(TutorialSkipped, Codes("gold=50", "dice=20"), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "click ListBoxButton1", "click Create", "wait 1",
+			// the quest's boss, the last monster of the Steam Flats, fought by a strong party: he calls goblins (slain for the quest) till every slot is full
+			string screen = game.Play(Steps(TutorialSkipped, Codes("gold=50", "dice=20", "level=20", "health=100"), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "click ListBoxButton1", "click Create", "wait 1",
 				"click Button", "wait 2", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 4", "click Quest", "wait 2",
-				"click Accept", "wait 1", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3",
-				"click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4", "click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4",
-				"click Attack", "click MonsterSlot1", "click MonsterSlot2", "wait 4", "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "click Button", "wait 2", "click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4",
+				"click Accept", "wait 1", "click PreviousMonster", "wait 0.5", "show", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
+				Enumerable.Repeat(new[] { "click Attack", "click MonsterSlot2", "click MonsterSlot3", "click MonsterSlot4", "click MonsterSlot5", "click MonsterSlot6", "click MonsterSlot7", "click MonsterSlot1", "wait 1" }, 32).SelectMany(X => X),
+				new[] { "show", "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "show", "click Button", "wait 2", "click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4",
 				"click Quest", "wait 2", "click Button", "wait 2", "click Continue", "wait 3", "show", "click Panel-CampaignComplete", "wait 1", "show", "wait 100", "show" }, LoadSlot1, new[] { "show", "click Ok", "wait 8", "show" }));
+			string boss = screen.Substring(screen.IndexOf("Goblin King"));
+			Assert.Contains("[AddMonster] Add monster", boss);
+			Assert.Contains("Victory!", boss);
+			Assert.Contains("That should teach them. Back to the throne room!", boss.Substring(boss.IndexOf("Victory!")));
+			Assert.Contains("Skill used: Call Goblins", game.Log);
 			string[] shows = screen.Split("[Panel-CampaignComplete]");
 			Assert.Contains("Campaign complete!", shows[1]);
 			Assert.Contains("[Thanks]\n  Thanks for playing!", shows[1].Replace("\r", ""));
