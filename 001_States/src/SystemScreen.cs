@@ -776,7 +776,7 @@ public class SystemScreen : MonoBehaviour, OnLanguageChange
             {
                 if (Compare(split[1], "show"))
                 {
-                    Social.Active.ShowAchievementsUI();
+                    Social.Active.ShowLeaderboardUI();
                 }
                 else if (Compare(split[1], "clearsteam"))
                 {
