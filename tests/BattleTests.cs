@@ -19,7 +19,7 @@ public class BattleTests
 	// Whatever turn it is: a player's turn attacks (or taps) the first monster alive.
 	static IEnumerable<string> Fight(int rounds)
 	{
-		return Round(rounds, "click Attack", "click MonsterSlot1", "click MonsterSlot2", "click MonsterSlot3", "wait 4");
+		return Round(rounds, "click Attack button", "click MonsterSlot1", "click MonsterSlot2", "click MonsterSlot3", "wait 4");
 	}
 
 	// A goblin and a wolf are added, the goblin is taken off again and a second wolf added (goblins drop the iron ore
@@ -46,11 +46,11 @@ public class BattleTests
 		{
 			string screen = game.Play(Play(PartyAtTheSteamFlats, SetUpTwoWolves,
 				// potions while they last, then the skill (the human's turns; the other player's tap attacks), then attacks
-				Round(2, "click UseItem", "wait 0.5", "click UseItemListItem(Clone)", "wait 0.5", "show", "click Ok", "wait 4"),
+				Round(2, "click UseItems button", "wait 0.5", "click UseItemListItem(Clone)", "wait 0.5", "show", "click Ok", "wait 4"),
 				Round(4, "wait 0.5", "click PlayerBattleSkillButton(Clone)", "wait 0.5", "show", "click MonsterSlot1", "click MonsterSlot2", "wait 4"),
 				Fight(15), new[] { "show", "click Panel-Victory/Continue", "wait 3", "show",
 					"click DungeonMaster", "wait 1", "click Battle", "wait 1", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3",
-					"click Run", "wait 0.5", "show", "click Ok", "wait 6", "show", "click Ok", "wait 1", "show" }));
+					"click Flee button", "wait 0.5", "show", "click Ok", "wait 6", "show", "click Ok", "wait 1", "show" }));
 			string setup = screen.Substring(screen.IndexOf("[Panel-Battle]"));
 			Assert.Contains("Prepare a battle", setup);
 			Assert.Contains("[AddMonster] Add monster", setup);
@@ -61,7 +61,7 @@ public class BattleTests
 			Assert.Contains("Use Light Healing Potion?", setup);
 			Assert.Contains("Victory!", setup);
 			string ran = setup.Substring(setup.LastIndexOf("Victory!"));
-			Assert.Contains("[Run] Run", ran);
+			Assert.Contains("[Flee button] Run", ran);
 			Assert.Contains("Do you want to run from this battle?", ran);
 			Assert.Contains("The party ran from the battle.", ran);
 		}

@@ -62,9 +62,9 @@ public class DungeonTests
 		for (int idle = 0, steps = 0; idle < 6 && steps < 60; steps++)
 		{
 			string s = game.Show();
-			if (s.Contains("[Panel-PlayerBattle]") && s.Contains("[Attack]"))
+			if (s.Contains("[Panel-PlayerBattle]") && s.Contains("[Attack button]"))
 			{
-				string target = game.Do("click Attack", "wait 0.5", "show").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith("[MonsterSlot") && l != "[MonsterSlots]");
+				string target = game.Do("click Attack button", "wait 0.5", "show").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith("[MonsterSlot") && l != "[MonsterSlots]");
 				game.Do("click " + (target ?? "[MonsterSlot1]").Trim('[', ']'), "wait 3");
 			}
 			else if (s.Contains("[Option(Clone)]")) game.Do("click Option(Clone)#2", "wait 2");

@@ -44,12 +44,12 @@ public class NewGameTests
 		using (var game = new GameRun())
 		{
 			var next = new[] { "show", "click Panel-GoToNextChat/Button", "wait 1" };
-			var attack = new[] { "click Attack", "click MonsterSlot1", "wait 3" }.Concat(next).Concat(next);
+			var attack = new[] { "click Attack button", "click MonsterSlot1", "wait 3" }.Concat(next).Concat(next);
 			string screen = game.Play(GameRun.Steps(new[] { "click NewGame", "click Load#1", "wait 8" }, Enumerable.Repeat(next, 20).SelectMany(X => X),
 				Enumerable.Repeat(attack, 4).SelectMany(X => X), Enumerable.Repeat(next, 14).SelectMany(X => X),
 				GameRun.PartySeated.Skip(5), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
 			Assert.Contains("ROAAAR! Who dares wake the Tarraskyy?", screen);
-			Assert.Contains("[Attack] Attack", screen);
+			Assert.Contains("[Attack button] Attack", screen);
 			Assert.Contains("Enough! Now you face my true strength!", screen);
 			Assert.Contains("Tap an empty chair to make your first hero, then call on me to begin.", screen);
 			Assert.Contains("Paper gangsters are up to no good in the throne room!", screen);
