@@ -254,13 +254,6 @@ public class ScreenHelper : MonoBehaviour
             if (!string.IsNullOrEmpty(this.stateObject.ownPanel))
                 this.screens[this.stateObject.ownPanel].SetActive(true);
         }
-
-    }
-
-    IEnumerator ForceMainMenu()
-    {
-        yield return null;
-        Trigger(PanelStates.MainMenu);
     }
 
     public States.PanelState CreateStateObject(PanelStates trigger)
