@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
 using Xunit;
+using static GameRun;
 
 public class BattleTests
 {
@@ -29,22 +29,12 @@ public class BattleTests
 		"click AddMonster", "wait 0.5", "click NextMonster", "click AddMonster", "wait 0.5", "show",
 		"click MonsterSlot1", "wait 0.5", "show", "click AddMonster", "wait 0.5", "show", "click StartBattle", "wait 3" };
 
-	static IEnumerable<string> Round(int times, params string[] commands)
-	{
-		return Enumerable.Repeat(commands, times).SelectMany(X => X);
-	}
-
-	static string[] Play(params IEnumerable<string>[] parts)
-	{
-		return parts.SelectMany(X => X).ToArray();
-	}
-
 	[Fact]
 	public void ABattleIsSetUpAndFoughtWithAnAttackASkillAndAnItemAndTheNextOneIsRunFrom()
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(PartyAtTheSteamFlats, SetUpTwoWolves,
+			string screen = game.Play(Steps(PartyAtTheSteamFlats, SetUpTwoWolves,
 				// potions while they last, then the skill (the human's turns; the other player's tap attacks), then attacks
 				Round(2, "click UseItems button", "wait 0.5", "click UseItemListItem(Clone)", "wait 0.5", "show", "click Ok", "wait 4"),
 				Round(4, "wait 0.5", "click PlayerBattleSkillButton(Clone)", "wait 0.5", "show", "click MonsterSlot1", "click MonsterSlot2", "wait 4"),
@@ -72,7 +62,7 @@ public class BattleTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(PartyAtTheSteamFlats, new[] { "click DungeonMaster", "wait 1", "click Battle", "wait 1",
+			string screen = game.Play(Steps(PartyAtTheSteamFlats, new[] { "click DungeonMaster", "wait 1", "click Battle", "wait 1",
 					"click NextMonster", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
 				Fight(20), new[] { "show", "click Panel-Victory/Continue", "wait 3", "show",
 					"click DungeonMaster", "wait 1", "click Battle", "wait 1", "click MonsterManual", "wait 1", "click NextMonster", "wait 0.5", "show" }));
@@ -99,7 +89,7 @@ public class BattleTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(Play(PartyAtTheSteamFlats, new[] { "click DungeonMaster", "wait 1", "click Battle", "wait 1", "click NextMonster" },
+			string screen = game.Play(Steps(PartyAtTheSteamFlats, new[] { "click DungeonMaster", "wait 1", "click Battle", "wait 1", "click NextMonster" },
 				Round(5, "click AddMonster", "wait 0.5"), new[] { "click StartBattle", "wait 3" },
 				Round(30, "click Cover", "wait 4"), new[] { "show", "click Panel-Defeat/Continue", "wait 2", "show",
 					"click ClassSprite", "wait 1", "show", "click Ok", "wait 2", "click DungeonMaster", "wait 1", "show" }));
@@ -118,7 +108,7 @@ public class BattleTests
 		using (var game = new GameRun())
 		{
 			// at level 3 raising a player costs gold, and the purse is emptied
-			string screen = game.Play(Play(PartyAtTheSteamFlats, new[] { "click Settings", "type CodeField level=3", "click Redeem", "wait 0.1", "click Ok",
+			string screen = game.Play(Steps(PartyAtTheSteamFlats, new[] { "click Settings", "type CodeField level=3", "click Redeem", "wait 0.1", "click Ok",
 					"type CodeField gold=0", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
 					"click DungeonMaster", "wait 1", "click Battle", "wait 1", "click NextMonster" },
 				Round(5, "click AddMonster", "wait 0.5"), new[] { "click StartBattle", "wait 3" },

@@ -18,7 +18,7 @@ public class EndingTests
 			string screen = game.Play(Steps(TutorialSkipped, Codes("gold=50", "dice=20", "level=20", "health=100"), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "click ListBoxButton1", "click Create", "wait 1",
 				"click Button", "wait 2", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 4", "click Quest", "wait 2",
 				"click Accept", "wait 1", "click PreviousMonster", "wait 0.5", "show", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
-				Enumerable.Repeat(new[] { "click Attack button", "click MonsterSlot2", "click MonsterSlot3", "click MonsterSlot4", "click MonsterSlot5", "click MonsterSlot6", "click MonsterSlot7", "click MonsterSlot1", "wait 1" }, 32).SelectMany(X => X),
+				Round(32, "click Attack button", "click MonsterSlot2", "click MonsterSlot3", "click MonsterSlot4", "click MonsterSlot5", "click MonsterSlot6", "click MonsterSlot7", "click MonsterSlot1", "wait 1"),
 				new[] { "show", "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "show", "click Button", "wait 2", "click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4",
 				"click Quest", "wait 2", "click Button", "wait 2", "click Continue", "wait 3", "show", "click Panel-CampaignComplete", "wait 1", "show", "wait 100", "show" }, LoadSlot1, new[] { "show", "click Ok", "wait 8", "show" }));
 			string boss = screen.Substring(screen.IndexOf("Goblin King"));

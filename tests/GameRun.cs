@@ -47,6 +47,12 @@ public sealed class GameRun : IDisposable
 		return r;
 	}
 
+	/// <summary>The commands, so many times over.</summary>
+	public static IEnumerable<string> Round(int times, params string[] commands)
+	{
+		return Enumerable.Repeat(commands, times).SelectMany(X => X);
+	}
+
 	/// <summary>The commands of the parts one after another.</summary>
 	public static string[] Steps(params IEnumerable<string>[] parts)
 	{

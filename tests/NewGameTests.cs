@@ -44,9 +44,9 @@ public class NewGameTests
 		using (var game = new GameRun())
 		{
 			var next = new[] { "show", "click Panel-GoToNextChat/Button", "wait 1" };
-			var attack = new[] { "click Attack button", "click MonsterSlot1", "wait 3" }.Concat(next).Concat(next);
-			string screen = game.Play(GameRun.Steps(new[] { "click NewGame", "click Load#1", "wait 8" }, Enumerable.Repeat(next, 20).SelectMany(X => X),
-				Enumerable.Repeat(attack, 4).SelectMany(X => X), Enumerable.Repeat(next, 14).SelectMany(X => X),
+			var attack = new[] { "click Attack button", "click MonsterSlot1", "wait 3" }.Concat(next).Concat(next).ToArray();
+			string screen = game.Play(GameRun.Steps(new[] { "click NewGame", "click Load#1", "wait 8" }, GameRun.Round(20, next),
+				GameRun.Round(4, attack), GameRun.Round(14, next),
 				GameRun.PartySeated.Skip(5), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
 			Assert.Contains("ROAAAR! Who dares wake the Tarraskyy?", screen);
 			Assert.Contains("[Attack button] Attack", screen);

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using Xunit;
 using static GameRun;
 
@@ -141,7 +139,7 @@ public class WorldTests
 			string screen = game.Play(Steps(TutorialSkipped, Codes("gold=50", "dice=20"),
 				Pick(1), new[] { "click Button", "wait 2", "click Accept", "wait 1", "click Place_SteamFlats", "click Travel", "wait 4", "click Quest", "wait 2", "show",
 					"click Accept", "wait 1", "click AddMonster", "wait 0.5", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
-				Enumerable.Repeat(new[] { "click Attack button", "click MonsterSlot1", "click MonsterSlot2", "wait 4" }, 4).SelectMany(X => X),
+				Round(4, "click Attack button", "click MonsterSlot1", "click MonsterSlot2", "wait 4"),
 				new[] { "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "show", "click Button", "wait 2", "show",
 					"click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4", "click Quest", "wait 2", "show", "click Button", "wait 2", "show" }));
 			Assert.Contains("Slay [00CC00]2[-] more [00CC00]Goblins[-].", screen);
