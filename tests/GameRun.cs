@@ -27,11 +27,13 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
-	/// <summary>A new game in slot 1, the intro skipped, two players seated.</summary>
-	public static readonly string[] PartySeated = {
-		"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
+	/// <summary>A new game in slot 1, the intro skipped.</summary>
+	public static readonly string[] NewGame = { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3" };
+
+	/// <summary>Then two players seated.</summary>
+	public static readonly string[] PartySeated = NewGame.Concat(new[] {
 		"click Chair2", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
-		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3" };
+		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3" }).ToArray();
 
 	/// <summary>Then the first quest (the tutorial) talked through and skipped by its second option, its reward taken.</summary>
 	public static readonly string[] TutorialSkipped = PartySeated.Concat(new[] {

@@ -47,7 +47,7 @@ public class NewGameTests
 			var attack = new[] { "click Attack button", "click MonsterSlot1", "wait 3" }.Concat(next).Concat(next).ToArray();
 			string screen = game.Play(GameRun.Steps(new[] { "click NewGame", "click Load#1", "wait 8" }, GameRun.Round(20, next),
 				GameRun.Round(4, attack), GameRun.Round(14, next),
-				GameRun.PartySeated.Skip(5), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
+				GameRun.PartySeated.Skip(GameRun.NewGame.Length), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
 			Assert.Contains("ROAAAR! Who dares wake the Tarraskyy?", screen);
 			Assert.Contains("[Attack button] Attack", screen);
 			Assert.Contains("Enough! Now you face my true strength!", screen);

@@ -5,8 +5,6 @@ using Xunit;
 
 public class PartyTests
 {
-	static readonly string[] NewGame = { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2" };
-
 	// At the left chair: Bookworm, a human barbarian, picked from the drop-downs.
 	static readonly string[] ChosenPlayer = { "click Chair2", "click ChooseCharacter", "click NewPlayerDropdownButton(Clone)#1",
 		"click ChooseRace", "click NewPlayerDropdownButton(Clone)#2", "click ChooseClass", "click NewPlayerDropdownButton(Clone)#1",
@@ -17,7 +15,7 @@ public class PartyTests
 
 	static string[] Party(params string[] then)
 	{
-		return NewGame.Concat(ChosenPlayer).Concat(RandomPlayer).Concat(then).ToArray();
+		return GameRun.NewGame.Concat(ChosenPlayer).Concat(RandomPlayer).Concat(then).ToArray();
 	}
 
 	[Fact]

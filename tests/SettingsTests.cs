@@ -71,11 +71,7 @@ public class SettingsTests
 
 	static string[] InAGame(params string[] then)
 	{
-		var start = new[] { "click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click DungeonMaster", "wait 1" };
-		var all = new string[start.Length + then.Length];
-		start.CopyTo(all, 0);
-		then.CopyTo(all, start.Length);
-		return all;
+		return GameRun.Steps(GameRun.NewGame, new[] { "click DungeonMaster", "wait 1" }, then);
 	}
 
 	[Fact]
