@@ -602,7 +602,9 @@ public class Dungeon : Place
 		roomDist.Sort((x,y)=>{return y.distance.CompareTo(x.distance);});
 		int randomThing = UnityEngine.Random.Range(0, 4);
         //Number 0 should all ways be the entrance. Move entrance back an available room and regenerate if needed.
-		while(roomDist[randomThing].roomid == 0 && (floor.rooms[roomDist[randomThing].roomid].nearbyRooms.Count>1 && floor.rooms[roomDist[randomThing].roomid].openNearbyNeigbours.Count == 0))
+		// and the stairs down need a free side next to the room
+		while(roomDist[randomThing].roomid == 0 && (floor.rooms[roomDist[randomThing].roomid].nearbyRooms.Count>1 && floor.rooms[roomDist[randomThing].roomid].openNearbyNeigbours.Count == 0)
+			|| floor.floorIndex < floorCount-1 && floor.rooms[roomDist[randomThing].roomid].openNearbyNeigbours.Count == 0)
 		{
 			randomThing = UnityEngine.Random.Range(0, 4);
 		}
