@@ -528,6 +528,8 @@ public class SaveManager
 			gm.currentSecretEncounter = null;
 			MasterManager.Instance.inSecretEncounter = false;
 			gm.CurrentQuest = QuestFromSave(save.CurrentQuest);
+			if (gm.CurrentQuest != null)
+				gm.CurrentQuest.Restartup();
 			gm.currentSecretEncounter = SecretEncounterFromSave(save.CurrentSecretEncounter);
 			MasterManager.Instance.inSecretEncounter = gm.currentSecretEncounter != null;
 		}
@@ -648,7 +650,6 @@ public class SaveManager
 		quest.startTime = saved.StartTime;
 		quest.CurrentHowMany = saved.CurrentHowMany;
 		quest.questAlert = saved.Alert;
-		quest.Restartup();
 		return quest;
 	}
 
