@@ -47,7 +47,7 @@ public static class Program
 	{
 		string saveFolder = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "saves");
 		Transform screen = Boot(saveFolder);
-		// level 0 opens the game's scene again, a named level the roots of Resources/Scene-NAME; the scene objects go, as Unity unloads them
+		// level 0 opens the game's scene again, a named level the roots of Resources/Scene-NAME; the scene objects and the assets bound to them go, as Unity unloads them
 		Application.LevelLoader = level =>
 		{
 			GameObject[] roots = level is string name ? Resources.LoadAll<GameObject>("Scene-" + name) : null;
@@ -55,6 +55,7 @@ public static class Program
 			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToList())
 				UnityEngine.Object.Destroy(go);
 			Engine.Frame();
+			Resources.UnloadUnusedAssets();
 			if (roots == null) screen = Boot(saveFolder);
 			else foreach (GameObject root in roots) (screen = UnityEngine.Object.Instantiate(root).transform).name = root.name;
 		};

@@ -20,7 +20,7 @@ public class EndingTests
 				"click Accept", "wait 1", "click PreviousMonster", "wait 0.5", "show", "click AddMonster", "wait 0.5", "click StartBattle", "wait 3" },
 				Round(32, "click Attack button", "click MonsterSlot2", "click MonsterSlot3", "click MonsterSlot4", "click MonsterSlot5", "click MonsterSlot6", "click MonsterSlot7", "click MonsterSlot1", "wait 1"),
 				new[] { "show", "click Panel-Victory/Continue", "wait 3", "click DungeonMaster", "wait 1", "click Quest", "wait 2", "show", "click Button", "wait 2", "click Accept", "wait 1", "click Place_ThroneRoom", "click Travel", "wait 4",
-				"click Quest", "wait 2", "click Button", "wait 2", "click Continue", "wait 3", "show", "click Panel-CampaignComplete", "wait 1", "show", "wait 100", "show" }, LoadSlot1, new[] { "show", "click Ok", "wait 8", "show" }));
+				"click Quest", "wait 2", "click Button", "wait 2", "click Continue", "wait 3", "show", "click Panel-CampaignComplete", "wait 1", "show", "wait 100", "show" }, LoadSlot1, new[] { "show", "click Ok", "wait 8", "show", "click Quest", "wait 1", "show" }));
 			string boss = screen.Substring(screen.IndexOf("Goblin King"));
 			Assert.Contains("[AddMonster] Add monster", boss);
 			Assert.Contains("Victory!", boss);
@@ -35,6 +35,9 @@ public class EndingTests
 			string plus = menu.Substring(menu.LastIndexOf("[Table]"));
 			Assert.Contains("[Chair5]", plus);
 			Assert.Equal(2, plus.Split("[ClassSprite]").Length - 1);
+			// the main menu after the credits is the fresh one: its dungeon master menu works, and nothing threw
+			Assert.Contains("Paper gangsters are up to no good in the throne room!", menu);
+			Assert.DoesNotContain(game.Log.Split('\n'), L => L.StartsWith("exception") && !L.Contains("Could not connect"));
 		}
 	}
 

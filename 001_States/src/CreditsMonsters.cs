@@ -70,6 +70,7 @@ public class CreditsMonsters : MonoBehaviour {
         iTween.CameraFadeAdd(newTex, -1);
         iTween.CameraFadeTo(1, 5);
         yield return new WaitForSeconds(5);
+        SaveManager.Instance.UnloadSave();
         Application.LoadLevel(0);
     }
 }
