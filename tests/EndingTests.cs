@@ -47,7 +47,7 @@ public class EndingTests
 		using (var game = new GameRun())
 		{
 			string screen = game.Play(Steps(TutorialSkipped, ToTheEnding, new[] { "wait 5", "show", "wait 40", "show", "click Button", "wait 2", "show" }, LoadSlot1,
-				new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
+				new[] { "show", "click Ok", "wait 8", "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
 			Assert.Contains("[ListBoxButton1] The End", screen);
 			string ending = screen.Substring(screen.IndexOf("And so the heroes rested, for now."));
 			Assert.Contains("Same time next week?", ending);
@@ -56,8 +56,9 @@ public class EndingTests
 			Assert.DoesNotContain("[Panel-Master]", ending.Substring(0, ending.IndexOf("Thanks for playing!")));
 			string after = ending.Substring(ending.LastIndexOf("Thanks for playing!"));
 			Assert.Contains("[NewGame] New Game", after);
-			Assert.Contains("[Load] Throne Room", after);
-			// the new game plus: the campaign from its first quest, the party at five chairs (the quest that unlocked them is undone)
+			Assert.Contains("[Load] The End", after);
+			Assert.Contains("Start this campaign anew with your party, one level of challenge higher?", after);
+			// yes, the new game plus: the campaign from its first quest, the party at five chairs (the quest that unlocked them is undone)
 			Assert.Contains("Paper gangsters are up to no good in the throne room!", after);
 			string plus = after.Substring(after.LastIndexOf("[Table]"));
 			Assert.Contains("[Chair5]", plus);
@@ -74,7 +75,7 @@ public class EndingTests
 			string after = screen.Substring(screen.LastIndexOf("And so the heroes rested, for now."));
 			Assert.DoesNotContain("Thanks for playing!", after);
 			Assert.Contains("[NewGame] New Game", after);
-			Assert.Contains("[Load] Throne Room", after);
+			Assert.Contains("[Load] The End", after);
 		}
 	}
 }

@@ -38,8 +38,7 @@ public class CampaignComplete : MonoBehaviour {
 
     void Close() {
         if (timerToClose > 2.35f) {
-            SaveManager.Instance.CampaignSave.NewGamePlusAvailable = true;
-            SaveManager.Instance.SaveCampaignToDisk();
+            SaveManager.Instance.PrepareCurrentSaveForNGPlus();
 
             var options = new Popup.AlertOptions();
             PopupAlert.Show(options

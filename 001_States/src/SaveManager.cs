@@ -264,23 +264,15 @@ public class SaveManager
 		SaveSharedToDisk();
 	}
 
-	// At the end of the campaign: the same slot plays the campaign again with the party, its items
-	// and the unlocks kept, one New Game Plus level higher.
+	// At the end of the campaign: the game counts as completed, and the slot offers on loading to play
+	// the campaign again with the party, its items and the unlocks kept, one New Game Plus level higher.
 	public void PrepareCurrentSaveForNGPlus()
 	{
 		StatsCenter.GameCompleted();
 		if (CampaignSave == null)
 			return;
 
-		var campaign = CampaignSave;
-		campaign.NewGamePlusAvailable = false;
-		++campaign.NewGamePlus;
-		campaign.CompletedQuests.Clear();
-		campaign.CurrentQuest = null;
-		campaign.CurrentDungeon = null;
-		campaign.CurrentSecretEncounter = null;
-		campaign.InitialQuestCompleted = false;
-		campaign.Place = GameLibrary.Instance.campaigns[0].initialPlace;
+		CampaignSave.NewGamePlusAvailable = true;
 		SaveCampaignToDisk();
 	}
 
