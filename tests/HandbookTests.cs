@@ -11,9 +11,23 @@ public class HandbookTests
 				.Split("[Panel-Menu]");
 			Assert.Contains("1. The Table", screens[1]);
 			Assert.Contains("Tap the dungeon master", screens[1]);
-			Assert.Contains("2. Battles", screens[2]);
-			Assert.Contains("[PHBChapterButton(Clone)] 3. Items", screens[3]);
+			Assert.Contains("2. Creating Characters", screens[2]);
+			Assert.Contains("[PHBChapterButton(Clone)] 3. The Character Sheet", screens[3]);
 			Assert.DoesNotContain("Panel-PlayersHandbook", screens[4]);
+		}
+	}
+
+	[Fact]
+	public void OpensAtThePageOfWhatIsOnScreen()
+	{
+		using (var game = new GameRun())
+		{
+			string[] screens = game.Play(GameRun.Steps(GameRun.PartySeated, new[] { "click Handbook", "wait 0.5", "show", "click Close",
+				"click ClassSprite", "wait 0.2", "click Inventory", "wait 0.2", "click Handbook", "wait 0.5", "show" })).Split("[Panel-PlayersHandbook]");
+			Assert.Contains("6. The Dungeon Master", screens[1]);
+			Assert.Contains("3. The Character Sheet", screens[2]);
+			Assert.Contains("[Index] Index", screens[2]);
+			Assert.DoesNotContain("at PlayersHandbook", game.Log);
 		}
 	}
 }
