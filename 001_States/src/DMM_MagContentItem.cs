@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 // One article in the list of a magazine issue: its title, description and price (or "unlocked" text);
-// a click selects it (reads a text article, offers to buy the others).
+// a click selects it (reads a text or bought article, offers to buy the others).
 public class DMM_MagContentItem : MonoBehaviour
 {
 	public UILabel titleLabel;

@@ -444,6 +444,8 @@ public class MagazineScreen : MonoBehaviour, OnLanguageChange
 				ShowLoreText(article.content);
 				break;
 			default:
+				if (DMM_PurchaseHandler.IsBought(article))
+					goto case MagazineInfo.Article.ContentType.Text;
 				StartCoroutine(PurchaseArticle(article));
 				break;
 		}
