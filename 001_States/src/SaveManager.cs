@@ -113,6 +113,7 @@ public class SaveManager
 		if (FirstBoot)
 		{
 			SharedSave.FirstBoot = false;
+			SharedSave.LanguagePreference = "English";
 			SaveSharedToDisk();
 		}
 	}

@@ -385,7 +385,10 @@ public class SystemScreen : MonoBehaviour, OnLanguageChange
 
     public void OnLanguageChange()
     {
+        float sound = openSound, music = openMusic;
         OnEnable();
+        openSound = sound;
+        openMusic = music;
     }
 
     public void OnPromoCodeChange(string text)
