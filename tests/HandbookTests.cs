@@ -22,11 +22,12 @@ public class HandbookTests
 	{
 		using (var game = new GameRun())
 		{
-			string[] screens = game.Play(GameRun.Steps(GameRun.PartySeated, new[] { "click Handbook", "wait 0.5", "show", "click Close",
-				"click ClassSprite", "wait 0.2", "click Inventory", "wait 0.2", "click Handbook", "wait 0.5", "show" })).Split("[Panel-PlayersHandbook]");
-			Assert.Contains("6. The Dungeon Master", screens[1]);
-			Assert.Contains("3. The Character Sheet", screens[2]);
-			Assert.Contains("[Index] Index", screens[2]);
+			string[] screens = game.Play(PartyTests.LoadCampaign(game, "click Inventory", "wait 0.2", "click Handbook", "wait 0.5", "show",
+				"click Panel-PlayersHandbook/Close", "click Panel-PlayerStash/Close", "wait 0.5", "click Handbook", "wait 0.5", "show")).Split("[Panel-PlayersHandbook]");
+			Assert.Contains("[Panel-PlayerStash]", screens[0]);
+			Assert.Contains("3. The Character Sheet", screens[1]);
+			Assert.Contains("[Index] Index", screens[1]);
+			Assert.Contains("6. The Dungeon Master", screens[2]);
 			Assert.DoesNotContain("at PlayersHandbook", game.Log);
 		}
 	}

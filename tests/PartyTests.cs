@@ -83,7 +83,7 @@ public class PartyTests
 
 	// A campaign saved by the game after the tutorial: Bookworm and Jock at the table, Jock hurt (5 of 21 health), and in the
 	// party's bag an iron sword, leather armour, a lucky charm and one light healing potion.
-	static string[] LoadCampaign(GameRun game, params string[] then)
+	internal static string[] LoadCampaign(GameRun game, params string[] then)
 	{
 		string data = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "data", "party");
 		Directory.CreateDirectory(game.SaveFolder);
