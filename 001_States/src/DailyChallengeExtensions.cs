@@ -2,13 +2,17 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SaveData;
+using RewardType = SaveData.DailyChallenge.RewardType;
 
 // What the daily challenge screen reads from a saved challenge: progress, and the reward it pays.
 // A recipe reward that no longer exists or is already unlocked pays gold instead, as the screen does.
 public static class DailyChallengeExtensions
 {
-	// How many of each kind of action a challenge asks for, in the order of DailyChallenge.ChallengeType.
+	// How many of each kind of action a challenge asks for, and the kind of reward it pays, in the order of DailyChallenge.ChallengeType.
 	static readonly int[] Required = { 3, 2, 2, 5, 2, 1, 5 };
+	static readonly RewardType[] Rewards = { RewardType.Recipe, RewardType.Gold, RewardType.Item, RewardType.Gold, RewardType.Recipe, RewardType.Item, RewardType.Gold };
+	// The recipe and the item that those rewards pay, in the order of RewardType.
+	static readonly string[] RewardItems = { null, "Recipe_FurCloak", "Light Healing Potion" };
 	const int GoldPerAction = 50;
 
 	// Hands out one challenge for each day since the last check (a full set on the first), up to max,
@@ -28,8 +32,9 @@ public static class DailyChallengeExtensions
 		{
 			int id = day + max - 1 - i;
 			var type = (DailyChallenge.ChallengeType)(id % Required.Length);
+			var reward = Rewards[(int)type];
 			save.ActiveDailyChallenges.Add(new DailyChallenge { id = id, type = type, totalRequired = Required[(int)type],
-				rewardType = DailyChallenge.RewardType.Gold, rewardBonus = GoldPerAction * Required[(int)type] });
+				rewardType = reward, rewardItem = RewardItems[(int)reward], rewardBonus = GoldPerAction * Required[(int)type] });
 		}
 		save.LastDailyChallengeCheck = today;
 		SaveManager.Instance.SaveSharedToDisk(false);
