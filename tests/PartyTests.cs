@@ -28,12 +28,12 @@ public class PartyTests
 			Assert.Contains("[ChooseRace] Race | Human", screen);
 			Assert.Contains("[ChooseClass] Class | Barbarian", screen);
 			Assert.Contains("Add [44AA44]Bookworm[-], the [44AA44]Human[-] [44AA44]Barbarian[-], to the party?", screen);
-			// Bookworm sits already, so the random pick is the other player.
-			Assert.Contains("[ChooseCharacter] Player | Jock", screen);
+			// Bookworm sits already, so the random pick is another player.
+			Assert.Matches(@"\[ChooseCharacter\] Player \| (Jock|Rocker)", screen);
 
 			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show", "click Close", "click Chair4", "wait 0.2", "show");
 			Assert.Contains("Bookworm, Human, Barbarian", screen);
-			Assert.Contains("Jock, ", screen);
+			Assert.Matches("(Jock|Rocker), ", screen);
 		}
 	}
 
@@ -50,13 +50,13 @@ public class PartyTests
 			Assert.Contains("[Add] Reset", screen);
 			Assert.Contains("Make [44AA44]Bookworm[-] a [44AA44]Human[-] [44AA44]", screen);
 			Assert.Matches("Bookworm, Human, (Ninja|Thief)", screen);
-			Assert.Matches(@"At the table\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Bookworm - Lv. 1\s+\[Hire\] Hire", screen);
-			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
-			Assert.Contains("Jock, ", screen);
+			Assert.Matches(@"At the table\s+(Jock|Rocker) - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Bookworm - Lv. 1\s+\[Hire\] Hire", screen);
+			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+(Jock|Rocker) - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
+			Assert.Matches("(Jock|Rocker), ", screen);
 
 			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show",
 				"click Party-1/Sheet", "wait 0.2", "show");
-			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
+			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+(Jock|Rocker) - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
 			Assert.Matches("Bookworm, Human, (Ninja|Thief)", screen);
 		}
 	}
@@ -73,7 +73,7 @@ public class PartyTests
 			Assert.Contains("[Skill3] 0", screen);
 			Assert.Matches(@"Learn Frenzied ?Strike\?", screen);
 			Assert.Contains("[Skill3] 1", screen);
-			Assert.Contains("Jock, ", screen);
+			Assert.Matches("(Jock|Rocker), ", screen);
 
 			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show");
 			Assert.Contains("[Skill3] 1", screen);
@@ -138,15 +138,18 @@ public class PartyTests
 	}
 
 	[Fact]
-	public void WithBothPlayersTakenNoNewCharacterIsOfferedAndTheLastTwoCannotBeDeleted()
+	public void ACreatedCharacterIsDeletedThenWithAllTakenNoneIsOfferedAndTheLastTwoCannotBeDeleted()
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(LoadCampaign(game).Take(3).Concat(new[] { "click Tavern", "wait 0.5", "click NewCharacter", "wait 0.2",
-				"show", "click Ok", "wait 0.2", "click Party-3/Dismiss", "click Tavern-0/Reset", "wait 0.2", "click Delete", "wait 0.2", "show" }).ToArray());
+			string screen = game.Play(GameRun.Steps(LoadCampaign(game).Take(3), GameRun.Codes("gold=10"), new[] { "click Tavern", "wait 0.5",
+				"click NewCharacter", "wait 0.2", "click Add", "click Ok", "wait 1", "click NewCharacter", "wait 0.2", "show", "click Ok", "wait 0.2",
+				"click Party-2/Dismiss", "click Tavern-0/Reset", "wait 0.2", "click Delete", "show", "click Ok", "wait 1",
+				"click Tavern", "wait 0.5", "click Party-3/Dismiss", "click Tavern-0/Reset", "wait 0.2", "click Delete", "wait 0.2", "show" }));
 			Assert.Contains("Every player is already in your group.", screen);
+			Assert.Contains("Delete [339933]Rocker, ", screen);
 			Assert.Contains("You need at least two characters.", screen);
-			Assert.Matches(@"In the tavern\s+Jock - Lv. 1", screen);
+			Assert.Matches(@"Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Jock - Lv. 1\s+\[Hire\] Hire\s+\[Sheet\] Sheet\s+\[Reset\] Reset\s+\[NewCharacter\]", screen);
 		}
 	}
 }
