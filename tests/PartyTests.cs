@@ -138,6 +138,17 @@ public class PartyTests
 	}
 
 	[Fact]
+	public void APotionsHealthStandsAfterSaveAndQuitAndLoading()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = game.Play(GameRun.Steps(LoadCampaign(game, "click Inventory", "wait 0.2", "click Slot4/Foreground", "click Slot4/Foreground",
+				"click Ok", "wait 1", "click Close", "wait 0.5", "click Settings", "click SaveAndQuit", "click Ok", "wait 3"), LoadCampaign(game, "show")));
+			Assert.Contains("15 / 21", screen);
+		}
+	}
+
+	[Fact]
 	public void ACreatedCharacterIsDeletedThenWithAllTakenNoneIsOfferedAndTheLastTwoCannotBeDeleted()
 	{
 		using (var game = new GameRun())

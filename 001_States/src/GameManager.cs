@@ -1431,6 +1431,7 @@ public class GameManager : MonoBehaviour
         {
             SaveManager.Instance.CampaignSave.IsMasterEnabled = Instance.IsMasterEnabled;
             SaveManager.Instance.SaveItems();
+            SaveManager.Instance.SaveCharacters();
             SaveManager.Instance.SaveCampaignToDisk(true);
             SaveManager.Instance.SaveSharedToDisk(true);
             ParadoxAccountManager.Instance.DoCloudSync();
