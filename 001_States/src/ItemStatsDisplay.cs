@@ -17,8 +17,11 @@ public class ItemStatsDisplay : MonoBehaviour
 			return;
 		}
 		string text = item.Description;
-		// a charmed item names its charm (ItemName) and lists the charm's powers after its own
-		string stats = item.UseDescription + (item.CharmItem != null ? item.CharmItem.UseDescription : string.Empty);
+		// a charmed item names its charm (ItemName) and lists after its own powers what the charm gives it: a weapon
+		// the charm's condition on a critical hit (EnchantmentCondition), anything else the charm's attributes
+		Condition critical = item.EnchantmentCondition;
+		string stats = item.UseDescription + (critical != null ? "[icon_" + critical.condition.ToString().ToLower() + "]" + Language.Get(critical.ConditionNameKey, "Interface") + "\n"
+			: item.CharmItem != null && !item.IsWeapon ? item.CharmItem.UseDescription : string.Empty);
 		Show(item.SpriteName, item.ItemName(), text != null ? text : string.Empty, stats);
 	}
 
