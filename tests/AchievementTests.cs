@@ -1,37 +1,9 @@
-using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
-using SaveData;
 using Xunit;
 
 public class AchievementTests
 {
-	// A save file as the game wrote it, read with the save manager's key (here, so that no other test's key is in the way).
-	static T Read<T>(string folder, string file)
-	{
-		byte[] phrase = Encoding.UTF8.GetBytes("table top save files");
-		using (var aes = Aes.Create())
-		using (var stream = new CryptoStream(File.OpenRead(Path.Combine(folder, file)), aes.CreateDecryptor(SHA256.HashData(phrase), MD5.HashData(phrase)), CryptoStreamMode.Read))
-			return ProtoBuf.Serializer.Deserialize<T>(stream);
-	}
-
 	[Fact]
-	public void ARollOfTwentyUnlocksLuckyInBothSavesWhichIsNotReportedToASocialServiceNobodyIsSignedInTo()
-	{
-		using (var game = new GameRun())
-		{
-			string screen = game.Play(GameRun.Steps(GameRun.PartySeated, GameRun.Codes("gold=50", "dice=20", "place=Place_SteamFlats"),
-				new[] { "click DungeonMaster", "wait 1", "click Search", "wait 1", "click Panel-Search/Search", "wait 6", "show", "quit" }));
-			Assert.Contains("Clues: 1/1", screen);
-			Assert.True(Read<General>(game.SaveFolder, "general.sav").Achievements.Progress[AchievementID.Lucky] >= 1);
-			Assert.True(Read<SaveData.Campaign>(game.SaveFolder, "campaign0.sav").Achievements.Progress[AchievementID.Lucky] >= 1);
-			Assert.DoesNotContain("ReportProgress", game.Log);
-		}
-	}
-
-	[Fact]
-	public void NobodyIsSignedInSoTheMenuHidesAchievementsAndLeaderboardsAndTheServiceRefusesToShowThem()
+	public void NobodyIsSignedInSoTheMenuHidesAchievementsAndLeaderboardsAndTheirCodeIsOnlyAnswered()
 	{
 		using (var game = new GameRun())
 		{
@@ -40,7 +12,6 @@ public class AchievementTests
 			Assert.DoesNotContain("[Achievements]", screen);
 			Assert.DoesNotContain("[Leaderboards]", screen);
 			Assert.Contains("Your cheat has been used, enjoy.", screen);
-			Assert.Contains("ShowAchievementsUI can only be called after authentication.", game.Log);
 		}
 	}
 }

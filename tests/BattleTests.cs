@@ -6,15 +6,12 @@ public class BattleTests
 {
 	// A new game with two players; the game's own codes give three potions and take the party to the Steam Flats,
 	// where battles can be set up; the first player, a human, learns his first active skill with his skill point.
-	static readonly string[] PartyAtTheSteamFlats = {
-		"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 3",
+	static readonly string[] PartyAtTheSteamFlats = Steps(NewGame, new[] {
 		"click Chair2", "wait 1", "click ChooseRace", "wait 0.5", "click NewPlayerDropdownButton(Clone)#2", "wait 0.5", "click Add", "wait 1", "click Ok", "wait 3",
-		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3",
-		"click Settings", "type CodeField item=Light Healing Potion=3", "click Redeem", "wait 0.1", "click Ok",
-		"type CodeField place=Place_SteamFlats", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
+		"click Chair4", "wait 1", "click Add", "wait 1", "click Ok", "wait 3" }, Codes("item=Light Healing Potion=3", "place=Place_SteamFlats"), new[] {
 		"click ClassSprite", "wait 1", "click Skill3", "wait 0.5", "click Upgrade", "wait 0.5", "click Ok", "wait 0.5",
 		"click Next", "wait 0.5", "click Skill3", "wait 0.5", "click Upgrade", "wait 0.5", "click Ok", "wait 0.5",
-		"click Panel-PlayerSheet/Close", "wait 1" };
+		"click Panel-PlayerSheet/Close", "wait 1" });
 
 	// Whatever turn it is: a player's turn attacks (or taps) the first monster alive.
 	static IEnumerable<string> Fight(int rounds)
@@ -79,7 +76,7 @@ public class BattleTests
 			Assert.Contains("Slain: 3", after);
 
 			// the campaign, loaded again, keeps the level gained (by every player who stood to the end)
-			screen = game.Play("click LoadGame", "wait 1", "click Load#1", "wait 3", "show");
+			screen = game.Play(Steps(LoadSlot1, new[] { "show" }));
 			Assert.Contains("Lv. 2", screen.Substring(screen.LastIndexOf("[Panel-HUD]")));
 		}
 	}
@@ -108,9 +105,7 @@ public class BattleTests
 		using (var game = new GameRun())
 		{
 			// at level 3 raising a player costs gold, and the purse is emptied
-			string screen = game.Play(Steps(PartyAtTheSteamFlats, new[] { "click Settings", "type CodeField level=3", "click Redeem", "wait 0.1", "click Ok",
-					"type CodeField gold=0", "click Redeem", "wait 0.1", "click Ok", "click Close", "wait 3",
-					"click DungeonMaster", "wait 1", "click Battle", "wait 1", "click NextMonster" },
+			string screen = game.Play(Steps(PartyAtTheSteamFlats, Codes("level=3", "gold=0"), new[] { "click DungeonMaster", "wait 1", "click Battle", "wait 1", "click NextMonster" },
 				Round(5, "click AddMonster", "wait 0.5"), new[] { "click StartBattle", "wait 3" },
 				Round(40, "click Cover", "wait 4"), new[] { "show", "wait 1", "show", "click Panel-GameOver/Continue", "wait 1", "show", "click Ok", "wait 0.5", "show",
 					"wait 5", "click Chair2", "wait 1", "show", "click Panel-PlayerSheet/Close", "wait 1",

@@ -1,56 +1,11 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Xunit;
+using static GameRun;
 
 public class DungeonTests
 {
-	/// <summary>A game played one command at a time, reading the screen between commands, as a player looks before clicking.</summary>
-	sealed class LiveGame : IDisposable
-	{
-		const string Mark = "click __end_of_command__";
-		readonly Process p;
-		public readonly StringBuilder Seen = new StringBuilder();
-
-		public LiveGame(string saveFolder)
-		{
-			var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + saveFolder + "\"")
-			{
-				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
-			};
-			p = Process.Start(info);
-			p.ErrorDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("exception")) lock (Seen) Seen.AppendLine("log: " + e.Data); };
-			p.BeginErrorReadLine();
-		}
-
-		public string Do(params string[] commands)
-		{
-			var output = new StringBuilder();
-			foreach (string c in commands)
-			{
-				p.StandardInput.WriteLine(c);
-				p.StandardInput.WriteLine(Mark);
-				p.StandardInput.Flush();
-				string line;
-				while ((line = p.StandardOutput.ReadLine()) != null && !line.Contains("__end_of_command__"))
-					output.AppendLine(line);
-			}
-			lock (Seen) Seen.Append(output);
-			return output.ToString();
-		}
-
-		public string Show() { return Do("show"); }
-
-		public void Dispose()
-		{
-			try { p.StandardInput.WriteLine("quit"); p.StandardInput.Close(); if (!p.WaitForExit(30000)) p.Kill(); } catch (Exception) { }
-			p.Dispose();
-		}
-	}
-
 	static List<string> Rooms(string screen)
 	{
 		return screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[Room(Clone)]")).ToList();
@@ -123,16 +78,15 @@ public class DungeonTests
 	static int Unexplored(string map) { return Rooms(map).Count(r => r.Contains("unexplored")); }
 
 	// A new game with two players, the codes that make them level 5 and roll 20s (so that traps and goblin patrols on two levels do not end the test) and take them to the old mine.
-	static readonly string[] ToTheOldMine = GameRun.Steps(GameRun.PartySeated, GameRun.Codes("level=5", "dice=20", "place=Place_OldMine"));
+	static readonly string[] ToTheOldMine = Steps(PartySeated, Codes("level=5", "dice=20", "place=Place_OldMine"));
 
 	[Fact]
 	public void TheDungeonIsExploredRoomByRoomSavedAndLoadedInsideAndLeft()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		try
+		using (var run = new GameRun())
 		{
 			string map;
-			using (var game = new LiveGame(folder))
+			using (var game = new LiveGame(run.SaveFolder))
 			{
 				game.Do(ToTheOldMine);
 				map = OpenMap(game);
@@ -156,11 +110,11 @@ public class DungeonTests
 				Assert.Contains("Old Mine  Level 2", map);
 				game.Do("click Close", "wait 1");
 			}
-			Assert.True(File.Exists(Path.Combine(folder, "campaign0.sav")));
+			Assert.True(File.Exists(Path.Combine(run.SaveFolder, "campaign0.sav")));
 
-			using (var game = new LiveGame(folder))
+			using (var game = new LiveGame(run.SaveFolder))
 			{
-				game.Do("click LoadGame", "wait 1", "click Load#1", "wait 4");
+				game.Do(LoadSlot1);
 				string loaded = OpenMap(game);
 				Assert.Contains("Old Mine  Level 2", loaded);
 				Assert.Equal(Rooms(map), Rooms(loaded));
@@ -177,10 +131,6 @@ public class DungeonTests
 				Assert.DoesNotContain("[Dungeon] Dungeon", left);
 				Assert.Contains("[Search] Search", left);
 			}
-		}
-		finally
-		{
-			if (Directory.Exists(folder)) Directory.Delete(folder, true);
 		}
 	}
 }

@@ -7,8 +7,6 @@ public class EndingTests
 	// The last campaign quest marked done by the game's code; the finale, picked from the quest menu, takes the party to the ending.
 	static readonly string[] ToTheEnding = Codes("done=goblins").Concat(new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show", "click ListBoxButton1", "click Create", "wait 6", "show" }).ToArray();
 
-	static readonly string[] LoadSlot1 = { "click LoadGame", "wait 1", "show", "click Load#1", "wait 8" };
-
 	[Fact]
 	public void TheLastQuestDeliveredCompletesTheCampaignRollsTheCreditsAndTheSaveOffersANewGamePlus()
 	{

@@ -3,53 +3,25 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Xunit;
+using static GameRun;
 
 public class ExtrasTests
 {
-	/// <summary>Plays as GameRun does, at a player's pace: "until TEXT" ("until not TEXT") lets the game run (a frame, then a look
-	/// at the screen) until TEXT shows (is gone), for up to 30 seconds of real time, so that what it sent over the network is answered first.</summary>
+	/// <summary>Plays at a player's pace: "until TEXT" ("until not TEXT") lets the game run (a frame, then a look at the screen)
+	/// until TEXT shows (is gone), for up to 30 seconds of real time, so that what it sent over the network is answered first.</summary>
 	static string PlayPaced(GameRun game, params string[] commands)
 	{
-		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + game.SaveFolder + "\"")
+		using (var live = new LiveGame(game.SaveFolder))
 		{
-			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
-		};
-		var output = new StringBuilder();
-		using (Process p = Process.Start(info))
-		{
-			p.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (output) output.Append(e.Data).Append('\n'); };
-			p.BeginOutputReadLine();
-			var error = p.StandardError.ReadToEndAsync();
 			foreach (string c in commands)
 			{
-				if (!c.StartsWith("until "))
-				{
-					p.StandardInput.WriteLine(c);
-					continue;
-				}
 				bool absent = c.StartsWith("until not ");
-				string text = c.Substring(absent ? 10 : 6), mark = "nothing called ~look~ on the screen\n";
-				int from;
-				lock (output) from = output.Length;
-				for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 30; Thread.Sleep(100))
-				{
-					p.StandardInput.WriteLine("wait 0.05");
-					p.StandardInput.WriteLine("show");
-					p.StandardInput.WriteLine("click ~look~");
-					p.StandardInput.Flush();
-					string seen;
-					lock (output) seen = output.ToString(from, output.Length - from);
-					int end = seen.LastIndexOf(mark), start = end > 0 ? seen.LastIndexOf(mark, end - 1) : -1;
-					if (end >= 0 && seen.Substring(start + 1, end - start - 1).Contains(text) != absent) break;
-				}
+				if (!c.StartsWith("until ")) live.Do(c);
+				else for (var clock = Stopwatch.StartNew(); live.Do("wait 0.05", "show").Contains(c.Substring(absent ? 10 : 6)) == absent && clock.Elapsed.TotalSeconds < 30; ) Thread.Sleep(100);
 			}
-			p.StandardInput.Close();
-			if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(output.ToString()); }
-			p.WaitForExit();
-			lock (output) return output + error.Result;
+			return live.Seen.ToString();
 		}
 	}
 
@@ -106,9 +78,8 @@ public class ExtrasTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
-				"click GoodieShop", "wait 0.1", "click Buy", "show", "click Ok", "wait 0.1", "show",
-				"click NextGoodie", "click Buy", "click Ok", "wait 0.1", "show", "quit");
+			string screen = game.Play(Steps(Codes("gold=150"), new[] { "click GoodieShop", "wait 0.1", "click Buy", "show", "click Ok", "wait 0.1", "show",
+				"click NextGoodie", "click Buy", "click Ok", "wait 0.1", "show", "quit" }));
 			Assert.Contains("Buy [22AA22]Bear Rug[-] for [F0D209][icon_gold][000000]50[-]?", screen);
 			Assert.Contains("A warm bear skin rug. The party gains 5% more experience.\n  [Buy] Remove", screen.Replace("\r", ""));
 			Assert.Contains("The party finds 5% more gold.\n  [Buy] Remove", screen.Replace("\r", ""));
@@ -145,8 +116,7 @@ public class ExtrasTests
 			PointAt(other, "account_server.txt", server.Url);
 			other.Play("quit"); // another machine, last played before the upload
 			// a game in slot 1 with Bookworm seated; after the upload the slot is deleted here, and comes back with the download
-			string screen = PlayPaced(game, "click Settings", "type CodeField gold=150", "click Redeem", "wait 0.1", "click Ok", "click Close",
-				"click NewGame", "click Load#1", "wait 8", "click SkipIntro", "wait 2", "click Chair2", "click ChooseCharacter",
+			string screen = PlayPaced(game, Steps(Codes("gold=150"), NewGame, new[] { "click Chair2", "click ChooseCharacter",
 				"click NewPlayerDropdownButton(Clone)#1", "click ChooseRace", "click NewPlayerDropdownButton(Clone)#2", "click ChooseClass",
 				"click NewPlayerDropdownButton(Clone)#1", "click Add", "click Ok", "wait 1", "click Settings", "click SaveAndQuit", "click Ok", "wait 0.5",
 				"click Paradox", "click Register", "type Email ann@example.org", "type Password secret", "type PasswordRepeat secret",
@@ -155,7 +125,7 @@ public class ExtrasTests
 				"click LoadGame", "click Delete", "click Ok", "wait 0.5", "click Back",
 				"click Paradox", "type Password wrong", "click Login", "until Wrong e-mail or password.",
 				"type Password secret", "click Login", "until Cloud: [FF0000]older", "click Download", "wait 0.1", "show",
-				"click LoadGame", "show", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show", "quit");
+				"click LoadGame", "show", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show", "quit" }));
 			string[] shows = screen.Replace("\r", "").Split("[Panel-Menu]");
 			Assert.Contains("No save in the cloud yet.", screen);
 			Assert.Contains("Wrong e-mail or password.", screen);
@@ -205,7 +175,7 @@ public class ExtrasTests
 		using (var game = new GameRun())
 		{
 			string[] sell = { "click Slot1/Foreground", "click Button-Buy", "wait 0.2", "click Ok", "wait 0.5" };
-			string[] shows = game.Play(GameRun.Steps(GameRun.PartySeated, GameRun.Codes("item=Leather Armor=2"), new[] { "click DungeonMaster", "wait 1", "click Enchanter", "wait 1" },
+			string[] shows = game.Play(Steps(PartySeated, Codes("item=Leather Armor=2"), new[] { "click DungeonMaster", "wait 1", "click Enchanter", "wait 1" },
 				sell, sell, new[] { "click Daily", "wait 0.1", "click ListBoxButton2", "show", "click Claim", "wait 0.2", "click Ok", "wait 0.5", "show", "click Claim", "wait 0.2", "show", "quit" })).Split("[Panel-DailyChallenge]");
 			Assert.Contains("[ListBoxButton2] Sell items | 2/2", shows[1]);
 			Assert.Contains("[Claim] Claim", shows[1]);
@@ -227,8 +197,8 @@ public class ExtrasTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Settings", "type CodeField gold=40", "click Redeem", "wait 0.1", "click Ok", "click Close",
-				"click Magazine", "wait 0.2", "click MagazineCover(Clone)", "show", "click Mag1_Article2", "wait 0.1", "show", "click Ok", "wait 0.2", "quit");
+			string screen = game.Play(Steps(Codes("gold=40"), new[] { "click Magazine", "wait 0.2", "click MagazineCover(Clone)", "show", "click Mag1_Article2",
+				"wait 0.1", "show", "click Ok", "wait 0.2", "quit" }));
 			Assert.Contains("| Unlock for 40 gold", screen);
 			Assert.Contains("Unlock [22AA22]The Healer's Satchel[-] for [000000]40[-] gold?", screen);
 

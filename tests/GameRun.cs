@@ -3,19 +3,25 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 /// <summary>Starts the game as the README does, types the commands on its input and returns what it showed.</summary>
 public sealed class GameRun : IDisposable
 {
 	public readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
-	public string Play(params string[] commands)
+	/// <summary>The start on that save folder, its input and output redirected.</summary>
+	public static Process Start(string saveFolder)
 	{
-		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + SaveFolder + "\"")
+		return Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + saveFolder + "\"")
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
-		};
-		using (Process p = Process.Start(info))
+		});
+	}
+
+	public string Play(params string[] commands)
+	{
+		using (Process p = Start(SaveFolder))
 		{
 			var error = p.StandardError.ReadToEndAsync();
 			foreach (string c in commands) p.StandardInput.WriteLine(c);
@@ -40,6 +46,9 @@ public sealed class GameRun : IDisposable
 		"click DungeonMaster", "wait 1", "click Quest", "wait 1", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "click Button", "wait 3", "show",
 		"click Option(Clone)#2", "wait 2", "click Button", "wait 2", "click Button", "wait 2", "show", "click Continue", "wait 2" }).ToArray();
 
+	/// <summary>Slot 1 loaded from the list of saved games.</summary>
+	public static readonly string[] LoadSlot1 = { "click LoadGame", "wait 1", "show", "click Load#1", "wait 8" };
+
 	/// <summary>The game's own codes, typed in the settings' promo code field, then the settings closed.</summary>
 	public static IEnumerable<string> Codes(params string[] codes)
 	{
@@ -61,11 +70,56 @@ public sealed class GameRun : IDisposable
 		return parts.SelectMany(X => X).ToArray();
 	}
 
+	/// <summary>How many times the part stands in the text.</summary>
+	public static int Count(string text, string part)
+	{
+		return text.Split(part).Length - 1;
+	}
+
 	/// <summary>What the game logged on its last run.</summary>
 	public string Log { get; private set; }
 
 	public void Dispose()
 	{
 		if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
+	}
+
+	/// <summary>A game played one command at a time, reading the screen between commands, as a player looks before clicking.</summary>
+	public sealed class LiveGame : IDisposable
+	{
+		const string Mark = "click __end_of_command__";
+		readonly Process p;
+		public readonly StringBuilder Seen = new StringBuilder();
+
+		public LiveGame(string saveFolder)
+		{
+			p = Start(saveFolder);
+			p.ErrorDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("exception")) lock (Seen) Seen.AppendLine("log: " + e.Data); };
+			p.BeginErrorReadLine();
+		}
+
+		public string Do(params string[] commands)
+		{
+			var output = new StringBuilder();
+			foreach (string c in commands)
+			{
+				p.StandardInput.WriteLine(c);
+				p.StandardInput.WriteLine(Mark);
+				p.StandardInput.Flush();
+				string line;
+				while ((line = p.StandardOutput.ReadLine()) != null && !line.Contains("__end_of_command__"))
+					output.AppendLine(line);
+			}
+			lock (Seen) Seen.Append(output);
+			return output.ToString();
+		}
+
+		public string Show() { return Do("show"); }
+
+		public void Dispose()
+		{
+			try { p.StandardInput.WriteLine("quit"); p.StandardInput.Close(); if (!p.WaitForExit(30000)) p.Kill(); } catch (Exception) { }
+			p.Dispose();
+		}
 	}
 }

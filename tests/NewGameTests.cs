@@ -6,6 +6,7 @@ using System.Text;
 using Newtonsoft.Json;
 using SaveData;
 using Xunit;
+using static GameRun;
 
 public class NewGameTests
 {
@@ -29,25 +30,17 @@ public class NewGameTests
 	}
 
 	[Fact]
-	public void TheIntroGoesOnLineByLineWhenNextIsClicked()
-	{
-		using (var game = new GameRun())
-		{
-			string screen = game.Play("click NewGame", "click Load#1", "wait 8", "click Panel-GoToNextChat/Button", "wait 0.5", "show");
-			Assert.Contains("One shot? I brought my level 99 paladin for this!", screen);
-		}
-	}
-
-	[Fact]
 	public void PlayedWithoutSkippingTheIntroFightsTarraskyyThenSeatsThePartyForTheTutorial()
 	{
 		using (var game = new GameRun())
 		{
 			var next = new[] { "show", "click Panel-GoToNextChat/Button", "wait 1" };
 			var attack = new[] { "click Attack button", "click MonsterSlot1", "wait 3" }.Concat(next).Concat(next).ToArray();
-			string screen = game.Play(GameRun.Steps(new[] { "click NewGame", "click Load#1", "wait 8" }, GameRun.Round(20, next),
-				GameRun.Round(4, attack), GameRun.Round(14, next),
-				GameRun.PartySeated.Skip(GameRun.NewGame.Length), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
+			string screen = game.Play(Steps(new[] { "click NewGame", "click Load#1", "wait 8" }, Round(20, next),
+				Round(4, attack), Round(14, next),
+				PartySeated.Skip(NewGame.Length), new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "show" }));
+			// the intro goes on line by line as Next is clicked
+			Assert.Contains("One shot? I brought my level 99 paladin for this!", screen);
 			Assert.Contains("ROAAAR! Who dares wake the Tarraskyy?", screen);
 			Assert.Contains("[Attack button] Attack", screen);
 			Assert.Contains("Enough! Now you face my true strength!", screen);
@@ -63,7 +56,7 @@ public class NewGameTests
 		using (var game = new GameRun())
 		{
 			game.Play(NewGameInSlot1);
-			string screen = game.Play("click LoadGame", "show", "click Load#1", "wait 2", "show");
+			string screen = game.Play(Steps(LoadSlot1, new[] { "show" }));
 			Assert.Contains("[Load] Throne Room | 1 days | Last played", screen);
 			Assert.Contains("[Load] Empty slot", screen);
 			Assert.Contains("[Panel-Master]", screen);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static GameRun;
 
 public class PartyTests
 {
@@ -15,7 +16,7 @@ public class PartyTests
 
 	static string[] Party(params string[] then)
 	{
-		return GameRun.NewGame.Concat(ChosenPlayer).Concat(RandomPlayer).Concat(then).ToArray();
+		return NewGame.Concat(ChosenPlayer).Concat(RandomPlayer).Concat(then).ToArray();
 	}
 
 	[Fact]
@@ -31,7 +32,7 @@ public class PartyTests
 			// Bookworm sits already, so the random pick is the other player.
 			Assert.Contains("[ChooseCharacter] Player | Jock", screen);
 
-			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show", "click Close", "click Chair4", "wait 0.2", "show");
+			screen = game.Play(Steps(LoadSlot1, new[] { "click Chair2", "wait 0.2", "show", "click Close", "click Chair4", "wait 0.2", "show" }));
 			Assert.Contains("Bookworm, Human, Barbarian", screen);
 			Assert.Contains("Jock, ", screen);
 		}
@@ -54,8 +55,8 @@ public class PartyTests
 			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
 			Assert.Contains("Jock, ", screen);
 
-			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show",
-				"click Party-1/Sheet", "wait 0.2", "show");
+			screen = game.Play(Steps(LoadSlot1, new[] { "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show",
+				"click Party-1/Sheet", "wait 0.2", "show" }));
 			Assert.Matches(@"At the table\s+Bookworm - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+Jock - Lv. 1\s+\[Dismiss\] Dismiss\s+\[Sheet\] Sheet\s+In the tavern\s+Nobody", screen);
 			Assert.Matches("Bookworm, Human, (Ninja|Thief)", screen);
 		}
@@ -75,7 +76,7 @@ public class PartyTests
 			Assert.Contains("[Skill3] 1", screen);
 			Assert.Contains("Jock, ", screen);
 
-			screen = game.Play("click LoadGame", "click Load#1", "wait 2", "click Chair2", "wait 0.2", "show");
+			screen = game.Play(Steps(LoadSlot1, new[] { "click Chair2", "wait 0.2", "show" }));
 			Assert.Contains("[Skill3] 1", screen);
 			Assert.DoesNotContain("skill point", screen);
 		}
@@ -90,7 +91,7 @@ public class PartyTests
 		if (!File.Exists(Path.Combine(game.SaveFolder, "campaign0.sav")))
 			foreach (string file in Directory.GetFiles(data))
 				File.Copy(file, Path.Combine(game.SaveFolder, Path.GetFileName(file)));
-		return new[] { "click LoadGame", "click Load#1", "wait 2", "click Chair4", "wait 0.2" }.Concat(then).ToArray();
+		return Steps(LoadSlot1, new[] { "click Chair4", "wait 0.2" }, then);
 	}
 
 	[Fact]
@@ -142,7 +143,7 @@ public class PartyTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(LoadCampaign(game).Take(3).Concat(new[] { "click Tavern", "wait 0.5", "click NewCharacter", "wait 0.2",
+			string screen = game.Play(LoadCampaign(game).Take(LoadSlot1.Length).Concat(new[] { "click Tavern", "wait 0.5", "click NewCharacter", "wait 0.2",
 				"show", "click Ok", "wait 0.2", "click Party-3/Dismiss", "click Tavern-0/Reset", "wait 0.2", "click Delete", "wait 0.2", "show" }).ToArray());
 			Assert.Contains("Every player is already in your group.", screen);
 			Assert.Contains("You need at least two characters.", screen);

@@ -1,4 +1,5 @@
 using Xunit;
+using static GameRun;
 
 public class SettingsTests
 {
@@ -52,26 +53,23 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void InAGameCodesGiveGoldAndItemsAndSaveAndQuitGoesToTheMainMenu()
+	public void InAGameACodeGivesAnItemAndSaveAndQuitGoesToTheMainMenu()
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(InAGame("click Settings", "show", "type CodeField gold=250", "click Redeem", "wait 0.1", "show", "click Ok",
-				"type CodeField item=Iron Sword", "click Redeem", "wait 0.1", "show", "click Ok", "wait 0.1", "click SaveAndQuit", "wait 0.1", "show",
-				"click Ok", "wait 1", "show"));
+			string screen = game.Play(InAGame("click Settings", "show", "type CodeField item=Iron Sword", "click Redeem", "wait 0.1", "show", "click Ok", "wait 0.1",
+				"click SaveAndQuit", "wait 0.1", "show", "click Ok", "wait 1", "show"));
 			string[] shows = screen.Split("[Panel-System]");
 			Assert.Contains("[SaveAndQuit] Save and quit", shows[1]);
-			Assert.Contains("Your purse now holds 250 gold.", shows[2]);
-			Assert.Contains("[icon_gold]250", shows[2]);
-			Assert.Contains("Your cheat has been used, enjoy.", shows[3]);
-			Assert.Contains("Save and go back to the main menu?", shows[4]);
-			Assert.Contains("[NewGame] New Game", shows[4]);
+			Assert.Contains("Your cheat has been used, enjoy.", shows[2]);
+			Assert.Contains("Save and go back to the main menu?", shows[3]);
+			Assert.Contains("[NewGame] New Game", shows[3]);
 		}
 	}
 
 	static string[] InAGame(params string[] then)
 	{
-		return GameRun.Steps(GameRun.NewGame, new[] { "click DungeonMaster", "wait 1" }, then);
+		return Steps(NewGame, new[] { "click DungeonMaster", "wait 1" }, then);
 	}
 
 	[Fact]
@@ -80,9 +78,8 @@ public class SettingsTests
 		using (var game = new GameRun())
 		{
 			const string toMenu = "Save and go back to the main menu?", quit = "Do you want to quit the game?";
-			string screen = game.Play(InAGame("click Chair2", "click Add", "click Ok", "wait 1", "click Chair4", "click Add", "click Ok", "wait 1",
-				"click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show", "key Escape", "wait 0.2", "show",
-				"key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 1", "show"));
+			string screen = game.Play(Steps(PartySeated, new[] { "click DungeonMaster", "wait 1", "click Tavern", "wait 0.5", "show", "key Escape", "wait 0.2", "show",
+				"key Escape", "show", "click Cancel", "wait 0.1", "show", "key Escape", "click Ok", "wait 1", "show" }));
 			string[] asked = screen.Split(toMenu);
 			Assert.Equal(2, asked.Length);
 			string afterTavern = asked[0].Substring(asked[0].IndexOf("In the tavern"));

@@ -11,8 +11,6 @@ public class TradeTests
 		return GameRun.Codes(codes).Concat(new[] { "click DungeonMaster", "wait 1" });
 	}
 
-	static readonly string[] LoadSlot1 = { "click LoadGame", "click Load#1", "wait 3", "click DungeonMaster", "wait 1" };
-
 	[Fact]
 	public void TheShopSellsForGoldRefusesWhatThePartyCannotAffordAndBuysBack()
 	{
@@ -48,7 +46,7 @@ public class TradeTests
 			Assert.DoesNotContain("[Leather Armor]", shows[1]);
 			Assert.Contains("[Leather Armor]", shows[2]);
 
-			shows = game.Play(Steps(LoadSlot1, new[] { "click Stash", "wait 1", "show", "click Leather Armor", "click Button-Buy", "wait 0.5",
+			shows = game.Play(Steps(LoadSlot1, new[] { "click DungeonMaster", "wait 1", "click Stash", "wait 1", "show", "click Leather Armor", "click Button-Buy", "wait 0.5",
 				"click Slot1/Foreground", "show", "quit" })).Split("[Panel-NewShop]");
 			Assert.Contains("[Leather Armor]", shows[1]);
 			Assert.DoesNotContain("[Leather Armor]", shows[2]);
@@ -68,7 +66,7 @@ public class TradeTests
 			Assert.Contains("Venomous Leather Armor +1", shop);
 			Assert.Contains("Sell [icon_gold]", shop);
 
-			screen = game.Play(Steps(LoadSlot1, new[] { "click Enchanter", "wait 1", "click Slot1/Foreground", "show", "quit" }));
+			screen = game.Play(Steps(LoadSlot1, new[] { "click DungeonMaster", "wait 1", "click Enchanter", "wait 1", "click Slot1/Foreground", "show", "quit" }));
 			Assert.Contains("Venomous Leather Armor +1", screen.Split("[Panel-NewShop]")[1]);
 		}
 	}
@@ -120,6 +118,4 @@ public class TradeTests
 			Assert.Contains("[MonsterSlot1]", shows[2].Split("[Panel-Alert(Clone)]")[1].Split("[Ok]")[1]);
 		}
 	}
-
-	static int Count(string text, string part) { return text.Split(part).Length - 1; }
 }

@@ -1,3 +1,7 @@
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using SaveData;
 using Xunit;
 using static GameRun;
 
@@ -72,15 +76,17 @@ public class WorldTests
 		}
 	}
 
-	static int Count(string text, string part)
+	// A save file as the game wrote it, read with the save manager's key (here, so that no other test's key is in the way).
+	static T Read<T>(string folder, string file)
 	{
-		int n = 0;
-		for (int i = text.IndexOf(part); i >= 0; i = text.IndexOf(part, i + part.Length)) n++;
-		return n;
+		byte[] phrase = Encoding.UTF8.GetBytes("table top save files");
+		using (var aes = Aes.Create())
+		using (var stream = new CryptoStream(File.OpenRead(Path.Combine(folder, file)), aes.CreateDecryptor(SHA256.HashData(phrase), MD5.HashData(phrase)), CryptoStreamMode.Read))
+			return ProtoBuf.Serializer.Deserialize<T>(stream);
 	}
 
 	[Fact]
-	public void ASearchPaysItsCostAndFindsTheCluesAndThePlacesSecrets()
+	public void ASearchPaysItsCostAndFindsTheCluesAndThePlacesSecretsAndARollOfTwentyUnlocksLuckyInBothSaves()
 	{
 		using (var game = new GameRun())
 		{
@@ -94,6 +100,9 @@ public class WorldTests
 			Assert.Contains("Lost Purse", after);
 			// 50, less the search, and the purse's 30
 			Assert.Contains("[icon_gold]75", after);
+			// the search's roll of 20 is counted in the shared save and the campaign's
+			Assert.True(Read<General>(game.SaveFolder, "general.sav").Achievements.Progress[AchievementID.Lucky] >= 1);
+			Assert.True(Read<SaveData.Campaign>(game.SaveFolder, "campaign0.sav").Achievements.Progress[AchievementID.Lucky] >= 1);
 		}
 	}
 
@@ -112,8 +121,8 @@ public class WorldTests
 			Assert.Contains("\"One more thing:", first.Substring(first.LastIndexOf("[Panel-ChatBalloon")));
 
 			// loaded, the encounter resumes at its second stage, which is won, and ends
-			string second = game.Play("click LoadGame", "wait 1", "click Load#1", "wait 5", "show", "click SecretEncounter", "wait 2", "show",
-				"click Button", "wait 2", "show", "click Button", "wait 2", "show", "click Ok", "wait 2", "click Button", "wait 3", "show", "click Continue", "wait 3");
+			string second = game.Play(Steps(LoadSlot1, new[] { "show", "click SecretEncounter", "wait 2", "show",
+				"click Button", "wait 2", "show", "click Button", "wait 2", "show", "click Ok", "wait 2", "click Button", "wait 3", "show", "click Continue", "wait 3" }));
 			Assert.Contains("[SecretEncounter] Encounter", second);
 			Assert.DoesNotContain("A hermit spots", second);
 			Assert.DoesNotContain("Find my spectacles", second);
@@ -123,7 +132,7 @@ public class WorldTests
 			Assert.Contains("Loot: Lucky Charm", second);
 
 			// the campaign save has it completed: loaded again, with the ore still in the pack, it is not offered again
-			string third = game.Play("click LoadGame", "wait 1", "click Load#1", "wait 5", "show", "wait 2", "show");
+			string third = game.Play(Steps(LoadSlot1, new[] { "show", "wait 2", "show" }));
 			Assert.Contains("[Search] Search", third);
 			Assert.DoesNotContain("[SecretEncounter]", third);
 			Assert.DoesNotContain("hermit", third);
