@@ -166,7 +166,7 @@ public class MapScreen : MonoBehaviour
 
 		if (encounter && place.GetMonsters().Count > 0)
 		{
-			yield return StartCoroutine(BattleManager.Instance.RandomEncounter(connection.placeName, encounterDifficulty));
+			BattleManager.Instance.StartRandomEncounter(connection.placeName, encounterDifficulty);
 			yield break;
 		}
 
