@@ -56,10 +56,10 @@ public class DungeonTests
 		return screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[Room(Clone)]")).ToList();
 	}
 
-	/// <summary>Plays out what the room brings: chats, options (the second), rolls and questions (yes), battles (attack), rewards.</summary>
-	static void PlayOut(LiveGame game)
+	/// <summary>Plays out what the room brings: chats, options (the second), rolls and questions (yes), battles (attack), rewards; or only its next step.</summary>
+	static void PlayOut(LiveGame game, bool once = false)
 	{
-		for (int idle = 0, steps = 0; idle < 6 && steps < 60; steps++)
+		for (int idle = 0, steps = 0; idle < 6 && steps < (once ? 1 : 60); steps++)
 		{
 			string s = game.Show();
 			if (s.Contains("[Panel-PlayerBattle]") && s.Contains("[Attack button]"))
@@ -79,11 +79,13 @@ public class DungeonTests
 	static string OpenMap(LiveGame game)
 	{
 		string map = "";
-		for (int i = 0; i < 3 && !map.Contains("[Panel-Dungeon]"); i++)
+		for (int i = 0; i < 100 && !map.Contains("[Panel-Dungeon]"); i++)
 		{
-			PlayOut(game);
+			if (i > 0) PlayOut(game, true);
 			map = game.Do("click DungeonMaster", "wait 1", "click Dungeon", "wait 1", "show");
 		}
+		// the map opens only once the room's events are over, not while the narrator waits on
+		Assert.False(map.Contains("[Panel-GoToNextChat]"), game.Seen.ToString());
 		return map;
 	}
 
@@ -143,11 +145,12 @@ public class DungeonTests
 				Assert.True(rooms >= 9, map);
 				Assert.Equal(rooms - 1, Unexplored(map));
 
-				// three rooms entered, the stairs among them, which take the party down a level
-				Assert.True(Explore(game, map, "Old Mine  Level 2", 3) >= 3, game.Seen.ToString());
+				// rooms walked until the stairs take the party down a level, then every room there, and nothing thrown
+				Assert.True(Explore(game, map, "Old Mine  Level 2", 100) >= 3, game.Seen.ToString());
 				string seen = game.Seen.ToString();
 				Assert.Contains("Go down to the next level?", seen);
 				Assert.Contains("You climb down into the darkness.", seen);
+				Assert.DoesNotContain("log: exception: System.", seen.Replace("log: exception: System.Exception: Could not connect", ""));
 				// the rooms hold the sheet's events, told by the narrator
 				string[] eventTexts = File.ReadAllLines(Path.Combine("Resources", "Localization", "Dungeons.txt")).Skip(1)
 					.Select(l => l.Split('\t')).Where(c => !c[0].EndsWith("_Reward") && !c[0].EndsWith("_Attributes") && !c[1].StartsWith("[")).Select(c => c[1]).ToArray();

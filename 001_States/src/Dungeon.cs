@@ -1602,7 +1602,6 @@ public class Dungeon : Place
 					}
 					LocationNameAnimation.ShowPlaceName(FloorText);
 					_justChangedFloor = true;
-					AllowMasterMenu = true;
 					ds.CreateDungeonVisuals();
 				}
 				else
