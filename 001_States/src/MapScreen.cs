@@ -94,12 +94,7 @@ public class MapScreen : MonoBehaviour
 
 	public int TravelCost(Place.Connection connection)
 	{
-		int cost = GameManager.Instance.PlaceTravelCost;
-		if (connection.travelMethod == TravelMethod.ByAir)
-			cost *= 2;
-		else if (connection.travelMethod == TravelMethod.ByTeleport)
-			cost *= 3;
-		return cost;
+		return GameManager.Instance.PlaceTravelCost;
 	}
 
 	public void Select(Place.Connection connection)
