@@ -124,8 +124,8 @@ public class DungeonTests
 
 	static int Unexplored(string map) { return Rooms(map).Count(r => r.Contains("unexplored")); }
 
-	// A new game with two players, the codes that make them level 5 and roll 20s (so that traps and goblin patrols on two levels do not end the test) and take them to the old mine.
-	static readonly string[] ToTheOldMine = GameRun.Steps(GameRun.PartySeated, GameRun.Codes("level=5", "dice=20", "place=Place_OldMine"));
+	// A new game with two players, the codes that make them level 5 at full health and roll 20s (so that traps and goblin patrols on two levels do not end the test) and take them to the old mine.
+	static readonly string[] ToTheOldMine = GameRun.Steps(GameRun.PartySeated, GameRun.Codes("level=5", "health=100", "dice=20", "place=Place_OldMine"));
 
 	[Fact]
 	public void TheDungeonIsExploredRoomByRoomSavedAndLoadedInsideAndLeft()

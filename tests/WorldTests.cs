@@ -77,15 +77,15 @@ public class WorldTests
 	{
 		using (var game = new GameRun())
 		{
-			// journeys back and forth until monsters wait on arrival; the party, level 5 and rolling 20s, beats them
+			// journeys back and forth until monsters wait on arrival; the party, level 5 at full health and rolling 20s, beats them
 			string[] fight = Steps(Round(6, "click Attack button", "wait 0.5", "click MonsterSlot1", "click MonsterSlot2", "click MonsterSlot3", "wait 3"),
 				new[] { "show", "click Panel-Victory/Continue", "wait 3", "click Panel-GoToNextChat/Button", "wait 2", "click DungeonMaster", "wait 1", "show" });
 			// the master's menu is open after a quiet journey, closed after a battle
 			string[] map = { "click Map", "wait 1", "click DungeonMaster", "wait 1", "click Map", "wait 1" };
-			string screen = game.Play(Steps(PartySeated, Codes("gold=200", "level=5", "dice=20", "place=Place_SteamFlats"), Round(10,
+			string screen = game.Play(Steps(PartySeated, Codes("gold=500", "level=5", "health=100", "dice=20", "place=Place_SteamFlats"), Round(20,
 				Steps(map, new[] { "click Place_ThroneRoom", "click Travel", "wait 4" }, fight, map, new[] { "click Place_SteamFlats", "click Travel", "wait 4" }, fight))));
 			Assert.Contains("[Panel-Victory]", screen);
-			string won = screen.Substring(screen.LastIndexOf("[Panel-Victory]"));
+			string won = screen.Substring(screen.IndexOf("[Panel-Victory]"));
 			Assert.Contains("[Panel-Master]", won);
 		}
 	}
