@@ -94,12 +94,7 @@ public class MapScreen : MonoBehaviour
 
 	public int TravelCost(Place.Connection connection)
 	{
-		int cost = GameManager.Instance.PlaceTravelCost;
-		if (connection.travelMethod == TravelMethod.ByAir)
-			cost *= 2;
-		else if (connection.travelMethod == TravelMethod.ByTeleport)
-			cost *= 3;
-		return cost;
+		return GameManager.Instance.PlaceTravelCost;
 	}
 
 	public void Select(Place.Connection connection)
@@ -166,7 +161,7 @@ public class MapScreen : MonoBehaviour
 
 		if (encounter && place.GetMonsters().Count > 0)
 		{
-			yield return StartCoroutine(BattleManager.Instance.RandomEncounter(connection.placeName, encounterDifficulty));
+			BattleManager.Instance.StartRandomEncounter(connection.placeName, encounterDifficulty);
 			yield break;
 		}
 
