@@ -287,6 +287,17 @@ public partial class BattleManager : MonoBehaviour
         yield return StartCoroutine(ApplyTerrainEffect(effect, false));
     }
 
+    // Plays a terrain effect in this battle; forced, it plays even when the battle goes without
+    // terrain effects (the scripted battles).
+    public IEnumerator ApplyTerrainEffect(TerrainEffect effect, bool forced)
+    {
+        if (effect == null || (!forced && !_useTerrainEffects))
+        {
+            yield break;
+        }
+        yield return StartCoroutine(effect.Play(this));
+    }
+
     public IEnumerator ShowBattleChat(List<Chat> chat)
     {
         MasterManager.Instance.inBattleChat = true;
