@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -20,6 +21,8 @@ namespace BestHTTP
 		public byte[] Data { get; internal set; }
 		public string DataAsText { get { return Data == null ? null : Encoding.UTF8.GetString(Data); } }
 		public bool IsSuccess { get { return StatusCode >= 200 && StatusCode < 300; } }
+		internal readonly Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		public string GetFirstHeaderValue(string name) { string value; return headers.TryGetValue(name, out value) ? value : null; }
 	}
 
 	public class HTTPRequest : IEnumerator
@@ -78,7 +81,9 @@ namespace BestHTTP
 				{
 					using (HttpResponseMessage r = await client.SendAsync(message))
 					{
-						Response = new HTTPResponse { StatusCode = (int)r.StatusCode, Message = r.ReasonPhrase, Data = await r.Content.ReadAsByteArrayAsync() };
+						HTTPResponse response = new HTTPResponse { StatusCode = (int)r.StatusCode, Message = r.ReasonPhrase, Data = await r.Content.ReadAsByteArrayAsync() };
+						foreach (var h in r.Headers.Concat(r.Content.Headers)) response.headers[h.Key] = h.Value.First();
+						Response = response;
 					}
 				}
 				catch (Exception e)

@@ -1,10 +1,9 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
+using BestHTTP;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -58,8 +57,6 @@ public class ParadoxAccountManager
 		}
 	}
 
-	private readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-
 	public static string ServerUrl
 	{
 		get { return Setting(ServerSetting, "account_server.txt"); }
@@ -110,11 +107,11 @@ public class ParadoxAccountManager
 	{
 		var hash = HashPassword(password);
 		var body = JsonConvert.SerializeObject(new { email = email, passwordHash = hash });
-		var task = Send(HttpMethod.Post, path, new StringContent(body, Encoding.UTF8, "application/json"));
-		while (!task.IsCompleted)
-			yield return null;
+		var request = Send(HTTPMethods.Post, path, Encoding.UTF8.GetBytes(body), "application/json", null);
+		if (request != null)
+			yield return request;
 
-		var response = ReadJson(task);
+		var response = ReadJson(request);
 		if (response.Ok)
 		{
 			var account = Account;
@@ -151,20 +148,17 @@ public class ParadoxAccountManager
 			yield break;
 		}
 
-		var task = Send(HttpMethod.Get, "/cloudsave", null);
-		while (!task.IsCompleted)
-			yield return null;
+		var request = Send(HTTPMethods.Get, "/cloudsave", null, null, null);
+		if (request != null)
+			yield return request;
 
-		if (task.IsFaulted || task.Result == null)
-		{
-			answer.status = JsonResponse.Error(task.IsFaulted ? "connection-failed" : "no-server").status;
-		}
-		else if (task.Result.Content.Headers.ContentType != null && task.Result.Content.Headers.ContentType.MediaType == "application/octet-stream" && task.Result.IsSuccessStatusCode)
+		var response = request == null ? null : request.Response;
+		var contentType = response == null ? null : response.GetFirstHeaderValue("Content-Type");
+		if (response != null && response.IsSuccess && contentType != null && contentType.StartsWith("application/octet-stream"))
 		{
 			try
 			{
-				var bytes = task.Result.Content.ReadAsByteArrayAsync().Result;
-				answer.files = FileFunctions.UnpackFileCollection(new MemoryStream(bytes));
+				answer.files = FileFunctions.UnpackFileCollection(new MemoryStream(response.Data));
 				answer.status = new Status { result = "OK" };
 			}
 			catch (FileFunctions.FileCollectionException e)
@@ -178,17 +172,18 @@ public class ParadoxAccountManager
 		}
 		else
 		{
-			answer.status = ReadJson(task).status;
+			answer.status = ReadJson(request).status;
 		}
 		Done(result, answer);
 	}
 
 	public IEnumerator UploadSavesToCloud(AsyncValue<JsonResponse> result)
 	{
-		var task = UploadTask();
-		while (!task.IsCompleted)
-			yield return null;
-		Done(result, task.IsFaulted ? JsonResponse.Error("connection-failed") : task.Result);
+		JsonResponse error;
+		var request = Upload(null, out error);
+		if (request != null)
+			yield return request;
+		Done(result, error ?? ReadJson(request));
 	}
 
 	// Uploads the saves in the background when the player has an account and keeps cloud saves on.
@@ -196,24 +191,32 @@ public class ParadoxAccountManager
 	{
 		if (!LoggedIn || Account.OptOut)
 			return;
-		UploadTask().ContinueWith(T =>
+		JsonResponse error;
+		var request = Upload((R, Response) =>
 		{
-			if (T.IsFaulted || !T.Result.Ok)
+			if (!ReadJson(R).Ok)
 				Debug.LogWarning("Cloud sync failed");
-		});
+		}, out error);
+		if (request == null)
+			Debug.LogWarning("Cloud sync failed");
 	}
 
 	public void DeleteCloudSave()
 	{
 		if (!LoggedIn)
 			return;
-		Send(HttpMethod.Delete, "/cloudsave", null).ContinueWith(T => { });
+		Send(HTTPMethods.Delete, "/cloudsave", null, null, null);
 	}
 
-	private async Task<JsonResponse> UploadTask()
+	// Sends the packed saves to the cloud; null when nothing was sent, with the error when it was not for want of a server.
+	private HTTPRequest Upload(OnRequestFinishedDelegate callback, out JsonResponse error)
 	{
+		error = null;
 		if (!LoggedIn)
-			return JsonResponse.Error("not-authorized");
+		{
+			error = JsonResponse.Error("not-authorized");
+			return null;
+		}
 		var stream = new MemoryStream();
 		try
 		{
@@ -222,37 +225,38 @@ public class ParadoxAccountManager
 		}
 		catch (Exception)
 		{
-			return JsonResponse.Error("cant-pack-saves");
+			error = JsonResponse.Error("cant-pack-saves");
+			return null;
 		}
-		var content = new ByteArrayContent(stream.ToArray());
-		content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
-		var response = await Send(HttpMethod.Put, "/cloudsave", content);
-		if (response == null)
-			return JsonResponse.Error("no-server");
-		return Parse(await response.Content.ReadAsStringAsync());
+		return Send(HTTPMethods.Put, "/cloudsave", stream.ToArray(), "application/octet-stream", callback);
 	}
 
 	#endregion
 
-	private Task<HttpResponseMessage> Send(HttpMethod method, string path, HttpContent content)
+	// Sends a request to the server, with the account's token; null when no server is set.
+	private HTTPRequest Send(HTTPMethods method, string path, byte[] body, string contentType, OnRequestFinishedDelegate callback)
 	{
 		var url = ServerUrl;
 		if (url == null)
-			return Task.FromResult<HttpResponseMessage>(null);
-		var request = new HttpRequestMessage(method, url + path);
-		request.Content = content;
+			return null;
+		var request = new HTTPRequest(new Uri(url + path), method, callback);
+		if (body != null)
+		{
+			request.RawData = body;
+			request.AddHeader("Content-Type", contentType);
+		}
 		if (!string.IsNullOrEmpty(Account.Token))
-			request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Account.Token);
-		return client.SendAsync(request);
+			request.AddHeader("Authorization", "Bearer " + Account.Token);
+		return request.Send();
 	}
 
-	private static JsonResponse ReadJson(Task<HttpResponseMessage> task)
+	private static JsonResponse ReadJson(HTTPRequest request)
 	{
-		if (task.IsFaulted || task.IsCanceled)
-			return JsonResponse.Error("connection-failed");
-		if (task.Result == null)
+		if (request == null)
 			return JsonResponse.Error("no-server");
-		return Parse(task.Result.Content.ReadAsStringAsync().Result);
+		if (request.Response == null)
+			return JsonResponse.Error("connection-failed");
+		return Parse(request.Response.DataAsText);
 	}
 
 	private static JsonResponse Parse(string json)
