@@ -260,14 +260,33 @@ namespace UnityEngine
 		public void Clear() { }
 	}
 
+	/// <summary>A GET of its URL, really sent: done once the answer or the failure has come.</summary>
 	public class WWW : IDisposable
 	{
-		public readonly string url;
-		public WWW(string url) { this.url = url; }
-		public bool isDone { get { return true; } }
-		public string error { get { return "no network in this stand-in"; } }
-		public string text { get { return ""; } }
-		public void Dispose() { }
+		static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+		readonly System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource();
+		volatile bool done;
+		string failure;
+
+		public WWW(string url)
+		{
+			System.Threading.Tasks.Task.Run(async () =>
+			{
+				try
+				{
+					using (var response = await client.GetAsync(url, cancel.Token))
+					{
+						if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
+					}
+				}
+				catch (Exception e) { failure = e.Message; }
+				done = true;
+			});
+		}
+
+		public bool isDone { get { return done; } }
+		public string error { get { return done ? failure : null; } }
+		public void Dispose() { cancel.Cancel(); }
 	}
 
 	public static class Social
