@@ -99,7 +99,16 @@ public partial class BattleManager : MonoBehaviour
 
     public void StartRandomEncounter(string arrivingAt = "", float targetDifficulty = 1f, float fadeDelay = 0f)
     {
-        this.StartCoroutine(this.RandomEncounter(arrivingAt, targetDifficulty));
+        this.StartCoroutine(this.RandomEncounter(arrivingAt, targetDifficulty, fadeDelay));
+    }
+
+    private IEnumerator RandomEncounter(string arrivingAt, float targetDifficulty, float fadeDelay)
+    {
+        if (fadeDelay > 0f)
+        {
+            yield return new WaitForSeconds(fadeDelay);
+        }
+        yield return StartCoroutine(this.RandomEncounter(arrivingAt, targetDifficulty));
     }
 
     public IEnumerator RandomEncounter(string arrivingAt, float targetDifficulty)
