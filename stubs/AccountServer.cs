@@ -16,48 +16,26 @@ namespace Stubs
 	/// A failure answers {"status":{"result":"ERROR","errorCode":...}}. Accounts are kept in accounts.json, saves in saves/ID.bin.
 	/// The game finds it through the setting ACCOUNT_SERVER_URL or account_server.txt in the save folder.
 	/// </summary>
-	public sealed class AccountServer : IDisposable
+	public sealed class AccountServer : LocalServer
 	{
 		class Account { public string id; public string passwordHash; }
 
-		readonly HttpListener listener = new HttpListener();
 		readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
-		readonly object gate = new object();
 
 		public string Folder { get; private set; }
-		public string Url { get; private set; }
 
 		AccountServer(int port, string folder)
 		{
 			Folder = folder ?? Path.Combine(Path.GetTempPath(), "account-server-" + port);
 			Directory.CreateDirectory(Path.Combine(Folder, "saves"));
-			Url = "http://127.0.0.1:" + port;
-			listener.Prefixes.Add(Url + "/");
-			listener.Start();
-			Task.Run(Serve);
+			Listen(port);
 		}
 
 		public static AccountServer Start(int port, string folder = null) { return new AccountServer(port, folder); }
 
-		async Task Serve()
-		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = await listener.GetContextAsync(); }
-				catch (Exception) { return; }
-				try
-				{
-					lock (gate) Answer(context);
-				}
-				catch (Exception)
-				{
-					Reply(context, 500, Status("server-error"));
-				}
-			}
-		}
+		protected override void Failed(HttpListenerContext context) { Reply(context, 500, Status("server-error")); }
 
-		void Answer(HttpListenerContext context)
+		protected override void Answer(HttpListenerContext context)
 		{
 			HttpListenerRequest request = context.Request;
 			string path = request.Url.AbsolutePath.TrimEnd('/');
@@ -97,11 +75,7 @@ namespace Stubs
 			{
 				case "GET":
 					if (!File.Exists(file)) { Reply(context, 404, Status("not-found")); return; }
-					byte[] bytes = File.ReadAllBytes(file);
-					context.Response.StatusCode = 200;
-					context.Response.ContentType = "application/octet-stream";
-					context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-					context.Response.Close();
+					Reply(context, 200, "application/octet-stream", File.ReadAllBytes(file));
 					return;
 				case "PUT":
 					using (var stream = File.Create(file)) request.InputStream.CopyTo(stream);
@@ -129,10 +103,46 @@ namespace Stubs
 
 		static void Reply(HttpListenerContext context, int code, JObject body)
 		{
-			byte[] bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+			Reply(context, code, "application/json", Encoding.UTF8.GetBytes(body.ToString(Formatting.None)));
+		}
+	}
+
+	/// <summary>An HTTP server on this machine at Url, answering one request after another (the account and feed servers).</summary>
+	public abstract class LocalServer : IDisposable
+	{
+		readonly HttpListener listener = new HttpListener();
+
+		public string Url { get; private set; }
+
+		protected void Listen(int port)
+		{
+			Url = "http://127.0.0.1:" + port;
+			listener.Prefixes.Add(Url + "/");
+			listener.Start();
+			Task.Run(Serve);
+		}
+
+		async Task Serve()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try { context = await listener.GetContextAsync(); }
+				catch (Exception) { return; }
+				try { Answer(context); }
+				catch (Exception) { Failed(context); }
+			}
+		}
+
+		protected abstract void Answer(HttpListenerContext context);
+
+		protected virtual void Failed(HttpListenerContext context) { Reply(context, 500, "text/plain", Encoding.UTF8.GetBytes("server error")); }
+
+		protected static void Reply(HttpListenerContext context, int code, string contentType, byte[] body)
+		{
 			context.Response.StatusCode = code;
-			context.Response.ContentType = "application/json";
-			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			context.Response.ContentType = contentType;
+			context.Response.OutputStream.Write(body, 0, body.Length);
 			context.Response.Close();
 		}
 

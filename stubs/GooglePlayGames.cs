@@ -1,4 +1,4 @@
-// Stands in for Google Play Games (sign-in, achievements, leaderboards): activated it becomes Unity's Social platform; off Android the service is out of reach, so the player is never signed in and every call answers as for a player who is not.
+// Stands in for Google Play Games (sign-in, achievements, leaderboards): Unity's Social platform, the one here (Social starts on it, and activating sets it again); off Android the service is out of reach, so the player is never signed in and every call answers as for a player who is not.
 using System;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;

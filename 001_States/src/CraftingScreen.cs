@@ -800,12 +800,7 @@ public partial class CraftingScreen : MonoBehaviour
     /// </summary>
     private IEnumerator UpdateRecipeCoroutine()
     {
-        while (recipeScrollViewNest.childCount > 0)
-        {
-            Transform old = recipeScrollViewNest.GetChild(0);
-            old.parent = null;
-            Destroy(old.gameObject);
-        }
+        recipeScrollViewNest.DestroyAllChildren();
         recipeScrollHighlight.enabled = false;
         _selectedRecipe = null;
         _disablePrevRecipeHightlight = null;

@@ -1386,6 +1386,19 @@ public class GameManager : MonoBehaviour
             pc.gameObject.SetActive(false);
         }
 
+        CreateClassSkills(pc);
+
+        pc.UpdateSprites();
+        pc.FullHeal();
+        pc.CreateEffect("resurrect");
+        HUD.UpdatePlayerHudVisibility();
+        SaveManager.Instance.SaveCharacters();
+        StatsCenter.ModifiedCharacter(pc);
+    }
+
+    // The character's own copies of its class's skills; a passive skill's condition goes on the character.
+    public static void CreateClassSkills(PlayerCharacter pc)
+    {
         pc.skills = new List<Skill>();
         foreach (var s in pc.characterClass.skills)
         {
@@ -1410,13 +1423,6 @@ public class GameManager : MonoBehaviour
                 skill.ActivatedViaCallback = false;
             }
         }
-
-        pc.UpdateSprites();
-        pc.FullHeal();
-        pc.CreateEffect("resurrect");
-        HUD.UpdatePlayerHudVisibility();
-        SaveManager.Instance.SaveCharacters();
-        StatsCenter.ModifiedCharacter(pc);
     }
 
     #endregion

@@ -43,12 +43,7 @@ public class MapScreen : MonoBehaviour
 		if (travelLabel != null)
 			travelLabel.text = string.Empty;
 
-		for (int i = placeNest.childCount - 1; i >= 0; i--)
-		{
-			var child = placeNest.GetChild(i).gameObject;
-			child.SetActive(false);
-			Destroy(child);
-		}
+		placeNest.DestroyAllChildren();
 
 		int row = 0;
 		foreach (var connection in Destinations())

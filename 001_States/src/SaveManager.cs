@@ -599,29 +599,9 @@ public class SaveManager
 				pc.Equipment.EquipItem(item, -1);
 		}
 
-		pc.skills = new List<Skill>();
-		for (int i = 0; i < pc.characterClass.skills.Count; i++)
-		{
-			var s = pc.characterClass.skills[i];
-			var skillObject = (GameObject)UnityEngine.Object.Instantiate(s.gameObject);
-			skillObject.transform.parent = pc.transform;
-			skillObject.name = s.name;
-			var skill = skillObject.GetComponent<Skill>();
-			skill.caster = pc;
-			if (i < saved.SkillLevels.Count)
-				skill.level = saved.SkillLevels[i];
-			pc.skills.Add(skill);
-
-			if (skill.IsPassive && skill.condition != null)
-			{
-				skill.condition = UnityEngine.Object.Instantiate(skill.condition) as Condition;
-				skill.condition.gameObject.transform.parent = pc.transform;
-				skill.condition.skill = skill;
-				pc.criticalConditions.Add(skill.condition);
-			}
-			if (skill.ActivatedViaCallback)
-				skill.ActivatedViaCallback = false;
-		}
+		GameManager.CreateClassSkills(pc);
+		for (int i = 0; i < pc.skills.Count && i < saved.SkillLevels.Count; i++)
+			pc.skills[i].level = saved.SkillLevels[i];
 
 		pc.experience = saved.XP;
 		pc.hp = saved.Health;

@@ -40,8 +40,8 @@ public class TavernScreen : MonoBehaviour
 		var gm = GameManager.Instance;
 		if (gm == null || gm.players == null)
 			return;
-		Clear(partyNest);
-		Clear(tavernNest);
+		partyNest.DestroyAllChildren();
+		tavernNest.DestroyAllChildren();
 
 		var chairs = new List<int>(gm.players.Keys);
 		chairs.Sort();
@@ -166,17 +166,5 @@ public class TavernScreen : MonoBehaviour
 		var t = row.transform.Find(button);
 		if (t != null)
 			t.gameObject.SetActive(false);
-	}
-
-	private static void Clear(Transform nest)
-	{
-		if (nest == null)
-			return;
-		for (int i = nest.childCount - 1; i >= 0; i--)
-		{
-			var child = nest.GetChild(i).gameObject;
-			child.SetActive(false);
-			Destroy(child);
-		}
 	}
 }

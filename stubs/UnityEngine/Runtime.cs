@@ -291,26 +291,14 @@ namespace UnityEngine
 
 	public static class Social
 	{
-		static ISocialPlatform active = new Local();
+		// the one platform here, nobody signed in: Google Play Games', which the game activates
+		static ISocialPlatform active = new GooglePlayGames.PlayGamesPlatform();
 		public static ISocialPlatform Active { get { return active; } set { active = value; } }
 		public static ILocalUser localUser { get { return Active.localUser; } }
 		public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
 		public static void ShowLeaderboardUI() { Active.ShowLeaderboardUI(); }
 		public static void ReportProgress(string id, double progress, Action<bool> callback) { Active.ReportProgress(id, progress, callback); }
 		public static void ReportScore(long score, string board, Action<bool> callback) { Active.ReportScore(score, board, callback); }
-
-		/// <summary>The platform's own social service, which nobody is signed in to here.</summary>
-		class Local : ISocialPlatform, ILocalUser
-		{
-			public ILocalUser localUser { get { return this; } }
-			public bool authenticated { get { return false; } }
-			public string userName { get { return ""; } }
-			public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
-			public void ReportProgress(string id, double progress, Action<bool> callback) { callback?.Invoke(false); }
-			public void ReportScore(long score, string board, Action<bool> callback) { callback?.Invoke(false); }
-			public void ShowAchievementsUI() { }
-			public void ShowLeaderboardUI() { }
-		}
 	}
 }
 
