@@ -39,11 +39,9 @@ namespace BestHTTP
 		public bool IsDone { get { return State >= HTTPRequestStates.Finished; } }
 
 		readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
-		List<KeyValuePair<string, string>> fields;
 		volatile bool done;
 
 		public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, null) { }
-		public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, callback) { }
 		public HTTPRequest(Uri uri, HTTPMethods methodType, OnRequestFinishedDelegate callback)
 		{
 			Uri = uri;
@@ -53,20 +51,12 @@ namespace BestHTTP
 
 		public void AddHeader(string name, string value) { headers.Add(new KeyValuePair<string, string>(name, value)); }
 
-		/// <summary>Adds a form field; the fields are sent url-encoded as the body.</summary>
-		public void AddField(string name, string value)
-		{
-			if (fields == null) fields = new List<KeyValuePair<string, string>>();
-			fields.Add(new KeyValuePair<string, string>(name, value));
-		}
-
 		public HTTPRequest Send()
 		{
 			State = HTTPRequestStates.Processing;
 			HTTPUpdateDelegator.Track(this);
 			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
 			if (RawData != null) message.Content = new ByteArrayContent(RawData);
-			else if (fields != null) message.Content = new FormUrlEncodedContent(fields);
 			foreach (var h in headers)
 			{
 				if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)

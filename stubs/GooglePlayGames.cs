@@ -18,7 +18,6 @@ namespace GooglePlayGames
 
 		public ILocalUser localUser { get { return this; } }
 		public bool authenticated { get { return false; } }
-		public string userName { get { return ""; } }
 
 		public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
 		public void SignOut() { }

@@ -4,15 +4,13 @@ namespace InControl
 	public class InputControl
 	{
 		public float Value { get { return 0; } }
-		public bool IsPressed { get { return Value != 0; } }
-		public bool WasPressed { get { return false; } }
 		public bool WasReleased { get { return false; } }
 	}
 
 	public class InputDevice
 	{
 		public static readonly InputDevice Null = new InputDevice();
-		public readonly InputControl Action1 = new InputControl(), Action2 = new InputControl(), Action3 = new InputControl(), Action4 = new InputControl();
+		public readonly InputControl Action2 = new InputControl(), Action3 = new InputControl(), Action4 = new InputControl();
 		public readonly InputControl LeftBumper = new InputControl(), RightBumper = new InputControl();
 		public readonly InputControl RightStickX = new InputControl(), RightStickY = new InputControl();
 		public bool MenuWasPressed { get { return false; } }

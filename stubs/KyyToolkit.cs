@@ -1,16 +1,13 @@
 // Stands in for the maker's older toolkit (KyyGames): id-filtered debug logging, instantiation and NGUI helpers, and its click-delegate button.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace KyyGames
 {
-	/// <summary>Debug logging filtered by id: only messages whose id was added are logged.</summary>
+	/// <summary>Debug logging filtered by id: the game only chooses the ids to log, and logs nothing through it.</summary>
 	public static class KyyDebug
 	{
-		static readonly HashSet<string> ids = new HashSet<string>();
-
-		public static void LogNothing() { ids.Clear(); }
-		public static void AddIdToLog(string id) { ids.Add(id); }
+		public static void LogNothing() { }
+		public static void AddIdToLog(string id) { }
 	}
 }
 

@@ -10,14 +10,13 @@ namespace Steamworks
 	}
 
 	public struct GameOverlayActivated_t { public byte m_bActive; }
-	public struct GamepadTextInputDismissed_t { public bool m_bSubmitted; public uint m_unSubmittedText; }
+	public struct GamepadTextInputDismissed_t { public bool m_bSubmitted; }
 	public delegate void SteamAPIWarningMessageHook_t(int nSeverity, StringBuilder pchDebugText);
 	public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal, k_EGamepadTextInputModePassword }
 	public enum EGamepadTextInputLineMode { k_EGamepadTextInputLineModeSingleLine, k_EGamepadTextInputLineModeMultipleLines }
 
 	public static class SteamAPI
 	{
-		public static bool Init() { return false; }
 		public static void RunCallbacks() { }
 		public static void Shutdown() { }
 	}

@@ -30,7 +30,6 @@ public class PurchasableItem
 public class PurchaseEvent
 {
 	public PurchasableItem PurchasedItem;
-	public string Receipt;
 }
 
 public static class Unibiller

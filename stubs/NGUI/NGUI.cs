@@ -13,7 +13,6 @@ public class BetterList<T> : IEnumerable<T>
 	public int size;
 	public T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
 	public void Add(T item) { if (size == buffer.Length) Array.Resize(ref buffer, Math.Max(8, size * 2)); buffer[size++] = item; }
-	public void Clear() { size = 0; }
 	public bool Remove(T item)
 	{
 		int i = Array.IndexOf(buffer, item, 0, size);
@@ -25,9 +24,7 @@ public class BetterList<T> : IEnumerable<T>
 
 public class UIGeometry
 {
-	public BetterList<Vector3> verts = new BetterList<Vector3>();
 	public BetterList<Vector2> uvs = new BetterList<Vector2>();
-	public BetterList<Color> cols = new BetterList<Color>();
 }
 
 [Serializable]
@@ -41,7 +38,6 @@ public class EventDelegate
 		public UnityEngine.Object obj;
 		public string field;
 		public Parameter() {}
-		public Parameter(UnityEngine.Object obj, string field) { this.obj = obj; this.field = field; }
 		public object value {
 			get {
 				if (obj == null || string.IsNullOrEmpty(@field)) return obj;
@@ -73,9 +69,6 @@ public class EventDelegate
 		mCallback = call;
 		if (call != null && call.Target is MonoBehaviour && !call.Method.Name.Contains("<")) { target = (MonoBehaviour)call.Target; methodName = call.Method.Name; }
 	}
-	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
-
-	public bool isValid { get { return mCallback != null || (target != null && !string.IsNullOrEmpty(methodName)); } }
 
 	public bool Execute()
 	{
@@ -114,7 +107,6 @@ public class EventDelegate
 		}
 	}
 
-	public static bool IsValid(List<EventDelegate> list) { return list != null && list.Exists(d => d != null && d.isValid); }
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
 	{
 		EventDelegate del = list == null ? null : list.Find(d => d != null && d.mCallback == callback);
@@ -199,9 +191,6 @@ public static class NGUIText
 
 public static class NGUITools
 {
-	public static float soundVolume = 1f;
-
-	public static bool GetActive(GameObject go) { return go != null && go.activeInHierarchy; }
 	public static void SetActive(GameObject go, bool state) { SetActive(go, state, true); }
 	public static void SetActive(GameObject go, bool state, bool compatibilityMode) { if (go != null) go.SetActive(state); }
 	public static void SetActiveChildren(GameObject go, bool state)
@@ -405,7 +394,6 @@ public class UIWidget : UIRect
 	public Vector3 localCenter { get { Vector3[] c = localCorners; return Vector3.Lerp(c[0], c[2], 0.5f); } }
 	public Vector3 worldCenter { get { return transform.TransformPoint(localCenter); } }
 
-	public Bounds CalculateBounds() { return CalculateBounds(null); }
 	public Bounds CalculateBounds(Transform relativeParent)
 	{
 		Vector3[] c = relativeParent == null ? localCorners : worldCorners;
@@ -481,7 +469,6 @@ public class UISprite : UIBasicSprite
 	public UIAtlas atlas;
 	public string spriteName;
 
-	public bool isValid { get { return GetAtlasSprite() != null; } }
 	public UISpriteData GetAtlasSprite() { return atlas != null ? atlas.GetSprite(spriteName) : null; }
 
 	public override void MakePixelPerfect()
@@ -601,7 +588,6 @@ public class UISpriteData
 {
 	public string name = "Sprite";
 	public int x, y, width, height;
-	public int borderLeft, borderRight, borderTop, borderBottom;
 	public int paddingLeft, paddingRight, paddingTop, paddingBottom;
 }
 
@@ -609,10 +595,8 @@ public class UIAtlas : MonoBehaviour
 {
 	public Material spriteMaterial;
 	public List<UISpriteData> spriteList = new List<UISpriteData>();
-	public float pixelSize = 1f;
 
 	public UISpriteData GetSprite(string name) { return string.IsNullOrEmpty(name) ? null : spriteList.Find(s => s.name == name); }
-	public List<string> GetListOfSprites() { return spriteList.ConvertAll(s => s.name); }
 	// Nothing is drawn in this build, so there are no cached draw calls to rebuild.
 	public void MarkAsChanged() {}
 }
@@ -697,7 +681,6 @@ public class UISpriteAnimation : MonoBehaviour
 	}
 
 	public void Play() { mActive = true; }
-	public void Pause() { mActive = false; }
 
 	public void ResetToBeginning()
 	{
@@ -792,7 +775,6 @@ public class UIInput : MonoBehaviour
 	public UILabel label;
 	public string defaultText;
 	public int characterLimit;
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	public string mValue = "";
 	public bool isSelected;
@@ -815,14 +797,6 @@ public class UIInput : MonoBehaviour
 	void UpdateLabel()
 	{
 		if (label != null) label.text = string.IsNullOrEmpty(mValue) ? defaultText : mValue;
-	}
-
-	public void Submit()
-	{
-		UIInput before = current;
-		current = this;
-		EventDelegate.Execute(onSubmit);
-		current = before;
 	}
 
 	protected virtual void Start()
@@ -850,8 +824,6 @@ public class UIButtonColor : UIWidgetContainer
 	protected State mState = State.Normal;
 	protected UIWidget mWidget;
 
-	public State state { get { return mState; } set { SetState(value, false); } }
-	public Color defaultColor { get { Init(); return mDefaultColor; } set { Init(); mDefaultColor = value; } }
 	public virtual bool isEnabled { get { return enabled; } set { enabled = value; } }
 
 	protected void Init()
@@ -883,7 +855,6 @@ public class UIButton : UIButtonColor
 	public static UIButton current;
 
 	public List<EventDelegate> onClick = new List<EventDelegate>();
-	public string normalSprite, hoverSprite, pressedSprite, disabledSprite;
 
 	public override bool isEnabled {
 		get {
@@ -962,9 +933,6 @@ public class UIPlaySound : MonoBehaviour
 
 public class UIDragDropItem : MonoBehaviour
 {
-	public enum Restriction { None, Horizontal, Vertical, PressAndHold }
-
-	public Restriction restriction = Restriction.None;
 	public bool cloneOnDrag;
 	public bool interactable = true;
 
@@ -1088,11 +1056,6 @@ public class UIScrollView : MonoBehaviour
 		UpdateScrollbars(false);
 	}
 
-	public void MoveAbsolute(Vector3 absolute)
-	{
-		MoveRelative(transform.InverseTransformPoint(absolute) - transform.InverseTransformPoint(Vector3.zero));
-	}
-
 	public bool RestrictWithinBounds(bool instant) { return RestrictWithinBounds(instant, true, true); }
 	public bool RestrictWithinBounds(bool instant, bool horizontal, bool vertical)
 	{
@@ -1213,7 +1176,6 @@ public class UICenterOnChild : MonoBehaviour
 {
 	public delegate void OnCenterCallback(GameObject centeredObject);
 
-	public float springStrength = 8f;
 	public OnCenterCallback onCenter;
 	GameObject mCenteredObject;
 	UIScrollView mScrollView;
@@ -1273,8 +1235,6 @@ public class UIGrid : UIWidgetContainer
 	public Comparison<Transform> onCustomSort;
 	protected bool mReposition;
 
-	public bool repositionNow { set { if (value) { mReposition = true; enabled = true; } } }
-
 	public List<Transform> GetChildList() { return ChildList(transform, hideInactive, sorting, onCustomSort); }
 
 	// The children a grid or a table lays out, in their sorted order.
@@ -1331,8 +1291,6 @@ public class UITable : UIWidgetContainer
 	public Comparison<Transform> onCustomSort;
 	protected bool mReposition;
 
-	public bool repositionNow { set { if (value) { mReposition = true; enabled = true; } } }
-
 	public List<Transform> GetChildList() { return UIGrid.ChildList(transform, hideInactive, sorting, onCustomSort); }
 
 	protected virtual void Start() { Reposition(); }
@@ -1386,8 +1344,6 @@ public class TypewriterEffect : MonoBehaviour
 	float mNextChar;
 	bool mReset = true;
 	bool mActive;
-
-	public bool isActive { get { return mActive; } }
 
 	public void ResetToBeginning()
 	{
@@ -1458,7 +1414,6 @@ public abstract class UITweener : MonoBehaviour
 	public Method method = Method.Linear;
 	public Style style = Style.Once;
 	public bool steeperCurves;
-	public bool ignoreTimeScale = true;
 	public float delay;
 	public float duration = 1f;
 	public int tweenGroup;
@@ -1482,8 +1437,6 @@ public abstract class UITweener : MonoBehaviour
 			return mAmountPerDelta;
 		}
 	}
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-	public int direction { get { return amountPerDelta < 0f ? -1 : 1; } }
 
 	protected virtual void Start() { Update(); }
 
@@ -1515,11 +1468,7 @@ public abstract class UITweener : MonoBehaviour
 		} else Sample(mFactor, false);
 	}
 
-	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
-	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
-	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
 	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
-	public void RemoveOnFinished(EventDelegate del) { EventDelegate.Remove(onFinished, del); }
 
 	public void Sample(float factor, bool isFinished)
 	{
@@ -1548,9 +1497,6 @@ public abstract class UITweener : MonoBehaviour
 		enabled = true;
 		Update();
 	}
-	public void PlayForward() { Play(true); }
-	public void PlayReverse() { Play(false); }
-	public void Toggle() { if (mFactor > 0f) mAmountPerDelta = -amountPerDelta; else mAmountPerDelta = Mathf.Abs(amountPerDelta); enabled = true; }
 
 	public void ResetToBeginning()
 	{

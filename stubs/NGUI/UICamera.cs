@@ -24,7 +24,6 @@ public class UICamera : MonoBehaviour
 	static float lastClickTime;
 
 	public bool useKeyboard = true;
-	public bool useMouse = true;
 	public bool allowMultiTouch = true;
 
 	void Awake()

@@ -9,9 +9,7 @@ namespace UnityEngine
 {
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-	public class WaitForSecondsRealtime : YieldInstruction { internal float seconds; public WaitForSecondsRealtime(float time) { seconds = time; } }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -42,7 +40,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
-		class Invocation { public MonoBehaviour target; public string method; public float time, repeat; }
+		class Invocation { public MonoBehaviour target; public string method; public float time; }
 
 		/// <summary>Forgets the whole scene (a new start in the same process).</summary>
 		public static void Reset()
@@ -195,7 +193,6 @@ namespace UnityEngine
 			if (w is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame) return false;
 			if (w is WaitForSeconds) return Time.time >= co.resumeTime;
-			if (w is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= co.resumeTime;
 			if (w is Coroutine c) return c.done;
 			if (w is CustomYieldInstruction cy) return !cy.keepWaiting;
 			if (w is AsyncOperation op) return op.isDone;
@@ -218,7 +215,6 @@ namespace UnityEngine
 				if (y is Coroutine c && c.done) continue;
 				co.waitingOn = y;
 				if (y is WaitForSeconds ws) co.resumeTime = Time.time + ws.seconds;
-				if (y is WaitForSecondsRealtime wr) co.resumeTime = Time.realtimeSinceStartup + wr.seconds;
 				return;
 			}
 		}
@@ -240,12 +236,11 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour mb, string method, float time)
 		{
-			invokes.Add(new Invocation { target = mb, method = method, time = Time.time + time, repeat = repeat });
+			invokes.Add(new Invocation { target = mb, method = method, time = Time.time + time });
 		}
-		internal static void CancelInvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.target == mb && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour mb, string method) { return invokes.Any(i => i.target == mb && (method == null || i.method == method)); }
+		internal static void CancelInvoke(MonoBehaviour mb) { invokes.RemoveAll(i => i.target == mb); }
 
 		internal static void ScheduleDestroy(Object obj, float delay) { pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay)); }
 
@@ -276,7 +271,7 @@ namespace UnityEngine
 			{
 				if (active && mb.enabled) Call(mb, "OnDisable", null, false);
 				StopCoroutines(mb, co => true);
-				CancelInvoke(mb, null);
+				CancelInvoke(mb);
 				if (mb.awoken) Call(mb, "OnDestroy", null, false);
 				behaviours.Remove(mb);
 			}
@@ -298,7 +293,7 @@ namespace UnityEngine
 				if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) Call(mb, "Update", null, false);
 			foreach (Invocation inv in invokes.Where(i => i.time <= Time.time).ToList())
 			{
-				if (inv.repeat >= 0) inv.time += Math.Max(inv.repeat, FrameTime); else invokes.Remove(inv);
+				invokes.Remove(inv);
 				if (!inv.target.destroyed && inv.target.gameObject.activeInHierarchy) Call(inv.target, inv.method, null, false);
 			}
 			RunCoroutines(false);

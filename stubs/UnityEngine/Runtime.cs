@@ -15,7 +15,6 @@ namespace UnityEngine
 		public static float timeScale = 1f;
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static float timeSinceLevelLoad { get { return time; } }
-		public static float fixedDeltaTime = 0.02f;
 		public static int frameCount { get; private set; }
 		internal static void Advance(float step)
 		{
@@ -35,34 +34,20 @@ namespace UnityEngine
 		public static bool isDebugBuild { get { return false; } }
 		static void Write(string kind, object message) { Output?.WriteLine(kind + message); }
 		public static void Log(object message) { Write("", message); }
-		public static void Log(object message, Object context) { Write("", message); }
 		public static void LogWarning(object message) { Write("warning: ", message); }
-		public static void LogWarning(object message, Object context) { Write("warning: ", message); }
 		public static void LogError(object message) { Write("error: ", message); }
 		public static void LogError(object message, Object context) { Write("error: ", message); }
 		public static void LogException(Exception e) { Write("exception: ", e); }
-		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { Write("error: ", string.Format(format, args)); }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void Break() { }
 	}
 
 	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WebGLPlayer }
-	public enum SystemLanguage { English, German, French, Spanish, Italian, Russian, Portuguese, Dutch, Swedish, Unknown }
 
 	public static class Application
 	{
 		/// <summary>The save folder; the host sets it.</summary>
 		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "saves");
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static string version = "1.0";
-		public static int targetFrameRate = 60;
-		public static bool runInBackground;
-		public static SystemLanguage systemLanguage = SystemLanguage.English;
 		public static bool isQuitting { get; private set; }
 		/// <summary>What the host does when the game asks for a level (scene) to be loaded.</summary>
 		public static Action<object> LevelLoader;
@@ -71,42 +56,27 @@ namespace UnityEngine
 		public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("open url: " + url); }
 		public static void LoadLevel(int index) { LevelLoader?.Invoke(index); }
 		public static void LoadLevel(string name) { LevelLoader?.Invoke(name); }
-		internal static void ResetQuit() { isQuitting = false; }
 	}
 
 	public static class PlayerPrefs
 	{
 		static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 		public static float GetFloat(string key, float defaultValue = 0f) { return values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-		public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-		public static void SetFloat(string key, float value) { values[key] = value; }
-		public static void SetInt(string key, int value) { values[key] = value; }
-		public static void SetString(string key, string value) { values[key] = value; }
-		public static bool HasKey(string key) { return values.ContainsKey(key); }
-		public static void DeleteKey(string key) { values.Remove(key); }
 		public static void Save() { }
 	}
 
 	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, F1 = 282, Mouse0 = 323 }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public struct Touch { public int fingerId; public Vector2 position, deltaPosition; public TouchPhase phase; }
+	public struct Touch { public Vector2 position, deltaPosition; }
 
 	public static class Input
 	{
 		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		public static Vector3 mousePosition;
 		public static Touch[] touches { get { return new Touch[0]; } }
-		public static int touchCount { get { return 0; } }
-		public static bool multiTouchEnabled;
-		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static bool GetKey(KeyCode key) { return down.Contains(key); }
 		public static bool GetMouseButtonDown(int button) { return false; }
 		public static bool GetMouseButtonUp(int button) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
 		public static float GetAxis(string axis) { return 0f; }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 		/// <summary>The host presses a key: down in the next frame, released in the one after.</summary>
 		public static void PressKey(KeyCode key) { down.Add(key); }
 		/// <summary>The host calls this before each frame to move pressed keys on.</summary>
@@ -116,11 +86,9 @@ namespace UnityEngine
 			up.UnionWith(down);
 			down.Clear();
 		}
-		internal static void Clear() { down.Clear(); up.Clear(); }
 	}
 
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }
-	public struct Resolution { public int width, height, refreshRate; }
 
 	public static class Screen
 	{
@@ -129,11 +97,6 @@ namespace UnityEngine
 		public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
 		public static bool autorotateToPortrait, autorotateToPortraitUpsideDown, autorotateToLandscapeLeft = true, autorotateToLandscapeRight = true;
 		public static bool showCursor = true;
-		public static int sleepTimeout;
-		public static float dpi { get { return 96f; } }
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
 
 	public enum CursorMode { Auto, ForceSoftware }
@@ -146,8 +109,6 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float orthographicSize = 1f;
-		public bool orthographic = true;
-		public Color backgroundColor;
 		public static Camera main
 		{
 			get
@@ -156,34 +117,22 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static Camera current { get { return main; } }
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3((p.x / Screen.width - 0.5f) * 2f * orthographicSize * Screen.width / Screen.height, (p.y / Screen.height - 0.5f) * 2f * orthographicSize, p.z); }
-		public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3((p.x / (2f * orthographicSize * Screen.width / Screen.height) + 0.5f) * Screen.width, (p.y / (2f * orthographicSize) + 0.5f) * Screen.height, p.z); }
 		public Vector3 ViewportToWorldPoint(Vector3 p) { return ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
-		public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
 	}
 
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	public class PropertyAttribute : Attribute { }
 	public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-	public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-	public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
-	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-	public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } public RequireComponent(Type a, Type b) { } }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
 
 	// art that the renderer and the speakers use: blank placeholders named after their resource path
 	public class Texture : Object { public int width = 1, height = 1; }
@@ -193,7 +142,6 @@ namespace UnityEngine
 		public Texture2D() { }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
-		public Color GetPixel(int x, int y) { return pixels.TryGetValue(y * width + x, out Color c) ? c : Color.clear; }
 		public void Apply() { }
 	}
 	public class Sprite : Object { }
@@ -211,53 +159,42 @@ namespace UnityEngine
 		public int renderQueue;
 		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		public void SetFloat(string property, float value) { floats[property] = value; }
-		public float GetFloat(string property) { return floats.TryGetValue(property, out float f) ? f : 0f; }
 		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; name = source.name; }
 	}
 	public class AudioClip : Object
 	{
 		public float length = 1f;
-		public int samples;
 	}
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f, time;
-		public bool loop, mute, playOnAwake = true;
+		public bool loop, playOnAwake = true;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; time = 0; }
 		public void Pause() { isPlaying = false; }
-		public void UnPause() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; time = 0; }
-		public void PlayOneShot(AudioClip c) { }
-		public void PlayOneShot(AudioClip c, float volumeScale) { }
 	}
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		public Material material, sharedMaterial;
-		public int sortingOrder;
-		public string sortingLayerName = "Default";
+		public Material material;
 	}
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
-		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
 	public class BoxCollider : Collider
 	{
 		public Vector3 center, size;
-		public override Bounds bounds { get { return new Bounds(transform.position + center, Vector3.Scale(size, transform.lossyScale)); } }
+		public Bounds bounds { get { return new Bounds(transform.position + center, Vector3.Scale(size, transform.lossyScale)); } }
 	}
 	public class ParticleSystem : Component
 	{
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
-		public void Clear() { }
 	}
 
 	/// <summary>A GET of its URL, really sent: done once the answer or the failure has come.</summary>
@@ -307,7 +244,6 @@ namespace UnityEngine.SocialPlatforms
 	public interface ILocalUser
 	{
 		bool authenticated { get; }
-		string userName { get; }
 		void Authenticate(Action<bool> callback);
 	}
 	public interface ISocialPlatform
