@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -20,6 +21,8 @@ namespace BestHTTP
 		public byte[] Data { get; internal set; }
 		public string DataAsText { get { return Data == null ? null : Encoding.UTF8.GetString(Data); } }
 		public bool IsSuccess { get { return StatusCode >= 200 && StatusCode < 300; } }
+		internal readonly Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		public string GetFirstHeaderValue(string name) { string value; return headers.TryGetValue(name, out value) ? value : null; }
 	}
 
 	public class HTTPRequest : IEnumerator
@@ -36,11 +39,9 @@ namespace BestHTTP
 		public bool IsDone { get { return State >= HTTPRequestStates.Finished; } }
 
 		readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
-		List<KeyValuePair<string, string>> fields;
 		volatile bool done;
 
 		public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, null) { }
-		public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, callback) { }
 		public HTTPRequest(Uri uri, HTTPMethods methodType, OnRequestFinishedDelegate callback)
 		{
 			Uri = uri;
@@ -50,20 +51,12 @@ namespace BestHTTP
 
 		public void AddHeader(string name, string value) { headers.Add(new KeyValuePair<string, string>(name, value)); }
 
-		/// <summary>Adds a form field; the fields are sent url-encoded as the body.</summary>
-		public void AddField(string name, string value)
-		{
-			if (fields == null) fields = new List<KeyValuePair<string, string>>();
-			fields.Add(new KeyValuePair<string, string>(name, value));
-		}
-
 		public HTTPRequest Send()
 		{
 			State = HTTPRequestStates.Processing;
 			HTTPUpdateDelegator.Track(this);
 			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
 			if (RawData != null) message.Content = new ByteArrayContent(RawData);
-			else if (fields != null) message.Content = new FormUrlEncodedContent(fields);
 			foreach (var h in headers)
 			{
 				if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
@@ -78,7 +71,9 @@ namespace BestHTTP
 				{
 					using (HttpResponseMessage r = await client.SendAsync(message))
 					{
-						Response = new HTTPResponse { StatusCode = (int)r.StatusCode, Message = r.ReasonPhrase, Data = await r.Content.ReadAsByteArrayAsync() };
+						HTTPResponse response = new HTTPResponse { StatusCode = (int)r.StatusCode, Message = r.ReasonPhrase, Data = await r.Content.ReadAsByteArrayAsync() };
+						foreach (var h in r.Headers.Concat(r.Content.Headers)) response.headers[h.Key] = h.Value.First();
+						Response = response;
 					}
 				}
 				catch (Exception e)

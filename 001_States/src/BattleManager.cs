@@ -99,7 +99,16 @@ public partial class BattleManager : MonoBehaviour
 
     public void StartRandomEncounter(string arrivingAt = "", float targetDifficulty = 1f, float fadeDelay = 0f)
     {
-        this.StartCoroutine(this.RandomEncounter(arrivingAt, targetDifficulty));
+        this.StartCoroutine(this.RandomEncounter(arrivingAt, targetDifficulty, fadeDelay));
+    }
+
+    private IEnumerator RandomEncounter(string arrivingAt, float targetDifficulty, float fadeDelay)
+    {
+        if (fadeDelay > 0f)
+        {
+            yield return new WaitForSeconds(fadeDelay);
+        }
+        yield return StartCoroutine(this.RandomEncounter(arrivingAt, targetDifficulty));
     }
 
     public IEnumerator RandomEncounter(string arrivingAt, float targetDifficulty)
@@ -285,6 +294,17 @@ public partial class BattleManager : MonoBehaviour
     public IEnumerator ApplyTerrainEffect(TerrainEffect effect)
     {
         yield return StartCoroutine(ApplyTerrainEffect(effect, false));
+    }
+
+    // Plays a terrain effect in this battle; forced, it plays even when the battle goes without
+    // terrain effects (the scripted battles).
+    public IEnumerator ApplyTerrainEffect(TerrainEffect effect, bool forced)
+    {
+        if (effect == null || (!forced && !_useTerrainEffects))
+        {
+            yield break;
+        }
+        yield return StartCoroutine(effect.Play(this));
     }
 
     public IEnumerator ShowBattleChat(List<Chat> chat)
