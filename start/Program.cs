@@ -45,6 +45,19 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
+		if (args.Length == 3 && args[0] == "--servers")
+		{
+			// the account and feed stand-ins of stubs/ on this machine, on PORT and PORT + 1, keeping their files in FOLDER, until the input ends
+			int port = int.Parse(args[1]);
+			using (var account = Stubs.AccountServer.Start(port, args[2]))
+			using (var feed = Stubs.FeedServer.Start(port + 1, args[2]))
+			{
+				Console.WriteLine(ParadoxAccountManager.ServerSetting + "=" + account.Url);
+				Console.WriteLine("MAGAZINE_FEED_URL=" + feed.Url);
+				while (Console.ReadLine() != null) { }
+			}
+			return 0;
+		}
 		string saveFolder = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "saves");
 		Transform screen = Boot(saveFolder);
 		// level 0 opens the game's scene again, a named level the roots of Resources/Scene-NAME; the scene objects and the assets bound to them go, as Unity unloads them

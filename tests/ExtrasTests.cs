@@ -34,6 +34,27 @@ public class ExtrasTests
 		return port;
 	}
 
+	/// <summary>The account and feed servers as the README starts them (--servers PORT FOLDER), until disposed; the addresses they printed.</summary>
+	sealed class Servers : IDisposable
+	{
+		readonly Process p;
+		public readonly string AccountUrl, FeedUrl;
+
+		public Servers(string folder)
+		{
+			p = Start("--servers", FreePort().ToString(), folder);
+			AccountUrl = p.StandardOutput.ReadLine().Split('=')[1];
+			FeedUrl = p.StandardOutput.ReadLine().Split('=')[1];
+		}
+
+		public void Dispose()
+		{
+			p.StandardInput.Close();
+			p.WaitForExit();
+			p.Dispose();
+		}
+	}
+
 	static void PointAt(GameRun game, string settingFile, string url)
 	{
 		Directory.CreateDirectory(game.SaveFolder);
@@ -47,10 +68,10 @@ public class ExtrasTests
 		Directory.CreateDirectory(feed);
 		File.WriteAllText(Path.Combine(feed, "posts.json"),
 			"[{\"tweetId\":\"1\",\"tweetText\":\"Dice night at the tavern!\",\"tweeterName\":\"Game Master\",\"tweeterScreenName\":\"gm\",\"created\":\"Wed Dec 16 10:00:00 +00:00 2026\"}]");
-		using (var server = Stubs.FeedServer.Start(FreePort(), feed))
+		using (var server = new Servers(feed))
 		using (var game = new GameRun())
 		{
-			PointAt(game, "magazine_feed.txt", server.Url);
+			PointAt(game, "magazine_feed.txt", server.FeedUrl);
 			string screen = PlayPaced(game, "click Magazine", "until Paperos Daily: community news\n", "click MagazineCover(Clone)", "click Mag1_Article1", "show",
 				"click Magazine", "click Magazine", "click CommunityNews", "show", "quit");
 			Assert.Contains("[MagazineCover(Clone)] [5C4436]The Adventurer's Almanac | Issue 1: Tales of the Table", screen);
@@ -108,12 +129,12 @@ public class ExtrasTests
 	public void SavesGoUpToTheCloudAndComeBackDown()
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "accounts-" + Guid.NewGuid().ToString("N"));
-		using (var server = Stubs.AccountServer.Start(FreePort(), folder))
+		using (var server = new Servers(folder))
 		using (var game = new GameRun())
 		using (var other = new GameRun())
 		{
-			PointAt(game, "account_server.txt", server.Url);
-			PointAt(other, "account_server.txt", server.Url);
+			PointAt(game, "account_server.txt", server.AccountUrl);
+			PointAt(other, "account_server.txt", server.AccountUrl);
 			other.Play("quit"); // another machine, last played before the upload
 			// a game in slot 1 with Bookworm seated; after the upload the slot is deleted here, and comes back with the download
 			string screen = PlayPaced(game, Steps(Codes("gold=150"), NewGame, new[] { "click Chair2", "click ChooseCharacter",

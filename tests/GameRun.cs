@@ -10,13 +10,13 @@ public sealed class GameRun : IDisposable
 {
 	public readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
-	/// <summary>The start on that save folder, its input and output redirected.</summary>
-	public static Process Start(string saveFolder)
+	/// <summary>The start with these arguments (a save folder), its input and output redirected.</summary>
+	public static Process Start(params string[] args)
 	{
-		return Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "start.dll") + "\" \"" + saveFolder + "\"")
-		{
-			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
-		});
+		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "start.dll"));
+		foreach (string a in args) start.ArgumentList.Add(a);
+		return Process.Start(start);
 	}
 
 	public string Play(params string[] commands)
