@@ -197,33 +197,23 @@ namespace UnityEngine
 		public void Stop() { isPlaying = false; }
 	}
 
-	/// <summary>A GET of its URL, really sent: done once the answer or the failure has come.</summary>
+	/// <summary>A GET of its URL, really sent (a BestHTTP request): done once the answer or the failure has come.</summary>
 	public class WWW : IDisposable
 	{
-		static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
-		readonly System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource();
-		volatile bool done;
-		string failure;
+		readonly BestHTTP.HTTPRequest request;
 
-		public WWW(string url)
+		public WWW(string url) { request = new BestHTTP.HTTPRequest(new Uri(url)).Send(); }
+
+		public bool isDone { get { return request.IsDone; } }
+		public string error
 		{
-			System.Threading.Tasks.Task.Run(async () =>
+			get
 			{
-				try
-				{
-					using (var response = await client.GetAsync(url, cancel.Token))
-					{
-						if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
-					}
-				}
-				catch (Exception e) { failure = e.Message; }
-				done = true;
-			});
+				if (!isDone || (request.Response != null && request.Response.IsSuccess)) return null;
+				return request.Response != null ? request.Response.StatusCode + " " + request.Response.Message : request.Exception.Message;
+			}
 		}
-
-		public bool isDone { get { return done; } }
-		public string error { get { return done ? failure : null; } }
-		public void Dispose() { cancel.Cancel(); }
+		public void Dispose() { }
 	}
 
 	public static class Social
