@@ -219,7 +219,7 @@ public class ExtrasTests
 		using (var game = new GameRun())
 		{
 			string[] drink = { "click Slot4/Foreground", "click Slot4/Foreground", "click Ok", "wait 1" };
-			string screen = game.Play(PartyTests.LoadCampaign(game, GameRun.Steps(GameRun.Codes("item=Light Healing Potion=2"), new[] { "click Inventory", "wait 0.2" },
+			string screen = game.Play(PartyTests.LoadCampaign(game, Steps(Codes("item=Light Healing Potion=2"), new[] { "click Inventory", "wait 0.2" },
 				drink, drink, new[] { "click Daily", "wait 0.1", "click ListBoxButton3", "click Claim", "wait 0.2", "show", "click Ok", "wait 0.5", "click Daily", "wait 0.5", "click Slot4/Foreground", "show" }))).Replace("\r", "");
 			Assert.Contains("You found: [22AA22]Light Healing Potion", screen);
 			Assert.Matches(@"\+10 health \n(  \[Foreground\]\n)*  2\n", screen);

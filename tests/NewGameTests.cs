@@ -69,8 +69,8 @@ public class NewGameTests
 	{
 		using (var game = new GameRun())
 		{
-			game.Play(GameRun.Steps(GameRun.TutorialSkipped, new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "click ListBoxButton1", "click Create", "wait 1" }));
-			string screen = game.Play(GameRun.Steps(GameRun.LoadSlot1, new[] { "click Quest", "wait 1", "show" }));
+			game.Play(Steps(TutorialSkipped, new[] { "click DungeonMaster", "wait 1", "click Quest", "wait 1", "click ListBoxButton1", "click Create", "wait 1" }));
+			string screen = game.Play(Steps(LoadSlot1, new[] { "click Quest", "wait 1", "show" }));
 			Assert.Contains("The goblins of the Steam Flats grow bold. Slay two of them.", screen);
 		}
 	}

@@ -143,7 +143,7 @@ public class PartyTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(GameRun.Steps(LoadCampaign(game, "click Inventory", "wait 0.2", "click Slot4/Foreground", "click Slot4/Foreground",
+			string screen = game.Play(Steps(LoadCampaign(game, "click Inventory", "wait 0.2", "click Slot4/Foreground", "click Slot4/Foreground",
 				"click Ok", "wait 1", "click Close", "wait 0.5", "click Settings", "click SaveAndQuit", "click Ok", "wait 3"), LoadCampaign(game, "show")));
 			Assert.Contains("15 / 21", screen);
 		}
@@ -154,7 +154,7 @@ public class PartyTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play(GameRun.Steps(LoadCampaign(game).Take(LoadSlot1.Length), GameRun.Codes("gold=10"), new[] { "click Tavern", "wait 0.5",
+			string screen = game.Play(Steps(LoadCampaign(game).Take(LoadSlot1.Length), Codes("gold=10"), new[] { "click Tavern", "wait 0.5",
 				"click NewCharacter", "wait 0.2", "click Add", "click Ok", "wait 1", "click NewCharacter", "wait 0.2", "show", "click Ok", "wait 0.2",
 				"click Party-2/Dismiss", "click Tavern-0/Reset", "wait 0.2", "click Delete", "show", "click Ok", "wait 1",
 				"click Tavern", "wait 0.5", "click Party-3/Dismiss", "click Tavern-0/Reset", "wait 0.2", "click Delete", "wait 0.2", "show" }));
