@@ -355,13 +355,8 @@ public partial class BattleManager : MonoBehaviour
 
     private bool IsInBossBattle(Quest quest, List<Character> monsters)
     {
-        if (quest == null)
-        {
-            return false;
-        }
-
         bool hasBossMonster = monsters.Exists(X => X.characterClass.isBoss || (X as MonsterCharacter).isKopp2Boss);
-        bool isQuestBoss = quest.HasBossBattle && monsters[0].CharacterName(1) == quest.BossMonster.CharacterName(1);
+        bool isQuestBoss = quest != null && quest.HasBossBattle && monsters[0].CharacterName(1) == quest.BossMonster.CharacterName(1);
         bool isDungeonBossRoom = GameManager.Instance.placeGO.IsDungeonBossRoom;
 
         return hasBossMonster || isQuestBoss || isDungeonBossRoom;
@@ -802,7 +797,6 @@ public partial class BattleManager : MonoBehaviour
                 //should be one or the other
                 if (this.itemsDropped.Count == 0)
                 {
-                    UnityEngine.Random.seed = (int) Time.realtimeSinceStartup;
                     var levelBonus = this._monsterLevelAvg + GameManager.Instance.GetBetterItemDropBonus();
                     var itemDrop = Random.Range(0f, 1f);
 
@@ -843,7 +837,7 @@ public partial class BattleManager : MonoBehaviour
                     StatsCenter.PartyGainedNewItem(drop, 1);
                 }
 
-                GameManager.Instance.DistributeExp(totalExp + groupxp + variationXP);
+                GameManager.Instance.DistributeExp(totalExp + groupxp + variationXP + passiveBonusXP);
                 GameManager.Instance.GainGold(goldPrize, false);
 
                 ChatManager.Instance.RandomChat(ChatCategory.BattleEnded, 0.2f);
