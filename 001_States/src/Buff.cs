@@ -109,7 +109,7 @@ public class Buff : MonoBehaviour
         this.audioEffect = skill.buffAudioEffect;
 
         this.timer = skill.Duration + skill.caster.PassiveExtraSkillDuration();
-        this.damage = Random.Range(skill.minDamage, skill.maxDamage);
+        this.damage = Random.Range(skill.minDamage, skill.maxDamage + 1);
         this.attack = skill.AttackStats;
         this.hp = skill.Hp;
         this.mp = skill.Mp;
