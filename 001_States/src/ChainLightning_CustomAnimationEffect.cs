@@ -14,6 +14,8 @@ public class ChainLightning_CustomAnimationEffect : MonoBehaviour, ICustomAnimat
 	[SerializeField]
 	private GameObject _screenOverlay;
 
+	private readonly List<Action> _pendingRestores = new List<Action>();
+
 	IEnumerator ICustomAnimationEffect.DoCustomStuff(Character target, Effect effect) {
 		// We subscribe to these here because its turning on/off sprites, etc. that may conflict otherwise.
 		Character.DamageReceived += HandleDamageReceived;
@@ -44,6 +46,12 @@ public class ChainLightning_CustomAnimationEffect : MonoBehaviour, ICustomAnimat
 		UIAtlas defaultAtlas = target.Sprite.atlas;
 		UIAtlas atlas = GetLuminousAtlas(target.Sprite);
 		float flashTime = 0.05f;
+		Action restore = () => {
+			Destroy(atlas.gameObject);
+			target.Sprite.atlas = defaultAtlas;
+			target.BlinkWithDamage = true;
+		};
+		_pendingRestores.Add(restore);
 		target.Sprite.atlas = atlas;
 
 		UpdateSpriteLuminosity(target.Sprite, 1.0f);
@@ -58,9 +66,15 @@ public class ChainLightning_CustomAnimationEffect : MonoBehaviour, ICustomAnimat
 		UpdateSpriteLuminosity(target.Sprite, 0.0f);
 		yield return new WaitForSeconds(flashTime);
 
-		Destroy(atlas.gameObject);
-		target.Sprite.atlas = defaultAtlas;
-		target.BlinkWithDamage = true;
+		_pendingRestores.Remove(restore);
+		restore();
+	}
+
+	private void OnDestroy() {
+		foreach (Action restore in _pendingRestores) {
+			restore();
+		}
+		_pendingRestores.Clear();
 	}
 
 	private UIAtlas GetLuminousAtlas(UISprite sprite) {
