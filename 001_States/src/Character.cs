@@ -528,10 +528,10 @@ public class Character : MonoBehaviour
 
         if (extraHpCost >= mp)
         {
-            overflowDamage = extraHpCost + mp;
+            overflowDamage = extraHpCost - mp;
             extraHpCost = mp;
 
-            hpTarget += overflowDamage;
+            hpTarget -= overflowDamage;
             hpTarget = Mathf.Clamp(hpTarget, 0, maxHP);
         }
 
@@ -1360,7 +1360,7 @@ public class Character : MonoBehaviour
         
         if(callback.TargetsSelf)
         {
-            target = this;
+            this.target = this;
         }
 
         yield return StartCoroutine(callback.UseSkill());
