@@ -142,7 +142,7 @@ public class CharacterHUD : MonoBehaviour
 
 		foreach( KeyValuePair <Condition.ConditionType, UISprite> kvp in _condDict )
 		{
-			if (conditions.Find(X => X.condition == kvp.Key) == null)
+			if (conditions.Find(X => X != null && X.condition == kvp.Key) == null)
 			{
 				removeKeys.Add(kvp.Key);
 			}
