@@ -22,6 +22,9 @@ public class CharacterInventory
 	[SerializeField]
 	private int _trinketSlots = 3;
 
+	[NonSerialized]
+	private bool _equipBlocked;
+
 	public event Action EquipmentChanged = delegate
 	{
 	};
@@ -171,6 +174,10 @@ public class CharacterInventory
 			index = TryFindFirstEmptySlot(item, listForItemType);
 		}
 		SetItemToSlot(item, index, listForItemType);
+		if (_equipBlocked)
+		{
+			return;
+		}
 		if (listForItemType.Find((Item X) => X != null && X.SlotRequirement > 1) != null)
 		{
 			listForItemType.Sort(SortItems);
@@ -183,7 +190,7 @@ public class CharacterInventory
 	{
 		if (b == null)
 		{
-			return -1;
+			return (a == null) ? 0 : -1;
 		}
 		if (a == null)
 		{
@@ -199,6 +206,7 @@ public class CharacterInventory
 
 	private void SetItemToSlot(Item item, int index, List<Item> itemList)
 	{
+		_equipBlocked = false;
 		List<Item> list = new List<Item>();
 		List<Item> list2 = new List<Item>(itemList);
 		list2.Capacity = itemList.Capacity;
@@ -233,6 +241,7 @@ public class CharacterInventory
 					{
 						GameManager.Instance.AddItemToInventory(item, 1);
 						ShowInventoryFullPopup(item, item3);
+						_equipBlocked = true;
 						return;
 					}
 				}
@@ -302,6 +311,10 @@ public class CharacterInventory
 		{
 			list.RemoveAll((Item X) => X == null);
 			list.Sort(SortItems);
+			while (list.Count < listForItemType.Count)
+			{
+				list.Add(null);
+			}
 		}
 		listForItemType.Clear();
 		listForItemType.AddRange(list);
