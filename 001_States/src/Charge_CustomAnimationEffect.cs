@@ -42,14 +42,16 @@ public class Charge_CustomAnimationEffect : MonoBehaviour, ICustomAnimationEffec
 			characterCopy = Instantiate(user.gameObject) as GameObject;
 		}
 
-		characterCopy.name = "EffectAddon_User";
-		characterCopy.transform.SetParentKeepingLocalScale(effect.transform);
-		characterCopy.transform.localPosition = user.isPlayer ? _playerOffset : _monsterOffset;
+		if (characterCopy != null) {
+			characterCopy.name = "EffectAddon_User";
+			characterCopy.transform.SetParentKeepingLocalScale(effect.transform);
+			characterCopy.transform.localPosition = user.isPlayer ? _playerOffset : _monsterOffset;
+		}
 		effect.sprite.color = _startColor;
 		_sprites.Add(effect.sprite);
 
 		// Get each sprite kinda component part of the character.
-		foreach (UISprite sprite in characterCopy.GetComponentsInChildren<UISprite>()) {
+		foreach (UISprite sprite in characterCopy != null ? characterCopy.GetComponentsInChildren<UISprite>() : new UISprite[0]) {
 			sprite.color = _startColor;
 			sprite.depth = effect.sprite.depth + 1;
 			_sprites.Add(sprite);
