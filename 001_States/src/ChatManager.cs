@@ -257,7 +257,7 @@ public class ChatManager : MonoBehaviour {
 
         Chat newChat = null;
 
-        var possibilities = chatMap[category];
+        var possibilities = new List<Chat>(chatMap[category]);
 
         usedChatsInCurrentScene.ForEach(X => possibilities.RemoveAll(Y => Y.Text == X));
         if (possibilities.Count < 1)
