@@ -14,15 +14,19 @@ public class ExtrasTests
 	static string PlayPaced(GameRun game, params string[] commands)
 	{
 		using (var live = new LiveGame(game.SaveFolder))
+			return Pace(live, commands);
+	}
+
+	/// <summary>The same on a game already running; what it showed so far.</summary>
+	static string Pace(LiveGame live, params string[] commands)
+	{
+		foreach (string c in commands)
 		{
-			foreach (string c in commands)
-			{
-				bool absent = c.StartsWith("until not ");
-				if (!c.StartsWith("until ")) live.Do(c);
-				else for (var clock = Stopwatch.StartNew(); live.Do("wait 0.05", "show").Contains(c.Substring(absent ? 10 : 6)) == absent && clock.Elapsed.TotalSeconds < 30; ) Thread.Sleep(100);
-			}
-			return live.Seen.ToString();
+			bool absent = c.StartsWith("until not ");
+			if (!c.StartsWith("until ")) live.Do(c);
+			else for (var clock = Stopwatch.StartNew(); live.Do("wait 0.05", "show").Contains(c.Substring(absent ? 10 : 6)) == absent && clock.Elapsed.TotalSeconds < 30; ) Thread.Sleep(100);
 		}
+		return live.Seen.ToString();
 	}
 
 	static int FreePort()
@@ -166,6 +170,27 @@ public class ExtrasTests
 			screen = game.Play("click GoodieShop", "wait 0.1", "show", "quit");
 			Assert.Contains("[icon_gold]150", screen);
 			Assert.Contains("[Buy] Buy [icon_gold]50", screen);
+		}
+		Directory.Delete(folder, true);
+	}
+
+	[Fact]
+	public void AnUploadThatTheServerNeverGetsSaysSoAndLeavesTheCloudScreenOpen()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "accounts-" + Guid.NewGuid().ToString("N"));
+		using (var game = new GameRun())
+		{
+			var server = new Servers(folder);
+			PointAt(game, "account_server.txt", server.AccountUrl);
+			using (var live = new LiveGame(game.SaveFolder))
+			{
+				Pace(live, "click Paradox", "click Register", "type Email ann@example.org", "type Password secret", "type PasswordRepeat secret",
+					"click Register", "until No save in the cloud yet.");
+				server.Dispose();
+				string screen = Pace(live, "click Upload", "until Could not reach the account server.", "click Ok", "wait 0.1", "show");
+				Assert.Contains("Error\n  Could not reach the account server.", screen.Replace("\r", ""));
+				Assert.Contains("[Panel-CloudConflict]", screen.Substring(screen.LastIndexOf("Could not reach the account server.")));
+			}
 		}
 		Directory.Delete(folder, true);
 	}

@@ -149,6 +149,14 @@ public class CloudSaveScreen : MonoBehaviour
 	{
 		AsyncValue<ParadoxAccountManager.JsonResponse> result = new AsyncValue<ParadoxAccountManager.JsonResponse>();
 		yield return StartCoroutine(ParadoxAccountManager.Instance.UploadSavesToCloud(result));
+		if (result.data.status.result != "OK")
+		{
+			var options = new Popup.AlertOptions();
+			var popup = PopupAlert.Show(options.Title(Language.Get("Error_Popup_Title", "Interface"))
+				                            .Message(Language.Get("Account_Login_Screen_Error_Connection", "Interface")));
+			yield return StartCoroutine(popup.Result.Wait);
+			yield break;
+		}
 		UpdateInfo();
 		Close();
 	}
