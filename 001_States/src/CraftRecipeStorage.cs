@@ -48,13 +48,15 @@ public class CraftRecipeStorage : ScriptableObject
         {
             List<GenericIngType> generics = new List<GenericIngType>(recipe.GenericIngredients);
             int matchCounter = 0;
+            List<Item> remaining = new List<Item>(ingredients);
             foreach (GenericIngType generic in generics)
             {
-                foreach (Item item in ingredients)
+                foreach (Item item in remaining)
                 {
                     if (generic == GetItemGenericType(item))
                     {
                         matchCounter += 1;
+                        remaining.Remove(item);
                         break;
                     }
                 }
