@@ -233,6 +233,7 @@ public partial class CraftingScreen : MonoBehaviour
             if (craftingAnimation != null)
             {
                 StopCoroutine(craftingAnimation);
+                craftingAnimation = null;
             }
             RestoreSlotPositions();
             UpdateCraftTab();
@@ -385,24 +386,24 @@ public partial class CraftingScreen : MonoBehaviour
     {
         var cost = CraftCost;
 
+        var recipe = CraftRecipeStorage.Instance.GetRecipeWithIngredients(ingredients);
+        if (recipe is GenericRecipe)
+        {
+            (recipe as GenericRecipe).SetIngredients(ingredients);
+            if (recipe.ResultingItem == null)
+            {
+                yield break;
+            }
+        }
+
         if (!GameManager.Instance.SpendGold(cost))
         {
             yield break;
         }
-        var recipe = CraftRecipeStorage.Instance.GetRecipeWithIngredients(ingredients);
         StatsCenter.CraftedItem(recipe != null ? recipe.ResultingItem : null, KnownRecipeSelected, CraftCost);
 
         if (recipe != null)
         {
-            if (recipe is GenericRecipe)
-            {
-                (recipe as GenericRecipe).SetIngredients(ingredients);
-                if (recipe.ResultingItem == null)
-                {
-                    yield break;
-                }
-            }
-
             foreach (var ingredient in ingredients)
             {
                 GameManager.Instance.RemoveItemFromInventory(ingredient);
@@ -439,7 +440,7 @@ public partial class CraftingScreen : MonoBehaviour
         yield return new WaitForSeconds(time);
         resultExplosion.ResetToBeginning();
 
-        float explosionLength_s = resultExplosion.frames / (resultExplosion.framesPerSecond);
+        float explosionLength_s = (float)resultExplosion.frames / (resultExplosion.framesPerSecond);
         yield return new WaitForSeconds(explosionLength_s / 3);
 
         ResetSlots();
