@@ -37,6 +37,7 @@ public class CreditRollContainer : MonoBehaviour {
 
 		// Destroy all children that we've creatd.
 		_stuff.ForEach(X => Destroy(X));
+		_stuff.Clear();
 		_yPos = 0.0f;
 	}
 
