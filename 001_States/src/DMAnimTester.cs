@@ -12,7 +12,7 @@ public class DMAnimTester : MonoBehaviour
     IEnumerator Test()
     {
         int i = 0;
-        int max = Enum.GetValues(typeof(DungeonMasterAnimationController.DmMood)).Length - 1;
+        int max = Enum.GetValues(typeof(DungeonMasterAnimationController.DmMood)).Length;
         while (true)
         {
             yield return new WaitForSeconds(3);
