@@ -51,6 +51,17 @@ public class DailyChallengeScreen : MonoBehaviour
 		UpdateChallenges();
 	}
 
+	private void OnDestroy()
+	{
+		StatsCenter.CraftItemSucceededEvent -= CraftedItem;
+		StatsCenter.ExploredDungeonRoomEvent -= ExploredDungeonRoom;
+		StatsCenter.KilledMonsterEvent -= KilledMonster;
+		StatsCenter.SoldItemEvent -= SoldItem;
+		StatsCenter.TravelledRouteEvent -= TravelledRoute;
+		StatsCenter.UsedConsumableEvent -= UsedConsumable;
+		StatsCenter.UsedSkillEvent -= UsedSkill;
+	}
+
 	#endregion
 
 	#region Methods
@@ -107,7 +118,7 @@ public class DailyChallengeScreen : MonoBehaviour
 	{
 		List<DailyChallenge> challenges = SaveManager.Instance.SharedSave.ActiveDailyChallenges;
 		DailyChallenge challenge = challenges[listBox.SelectedIndex];
-		if (challenge.Completed())
+		if (challenge.Completed() && GameManager.Instance.currentCampaign != null)
 		{
 			StartCoroutine(GiveReward(challenge));
 			
