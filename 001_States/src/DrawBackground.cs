@@ -187,7 +187,7 @@ public class DrawBackground : MonoBehaviour {
         int columns = Mathf.CeilToInt((screenBottomRight.x - screenTopLeft.x) / sprite.width);
 
         // if either are even, round them up to nearest odd to evenly fill the screen
-        columns += columns % 2; // + 1 if even
+        columns += (1 - columns % 2); // + 1 if even
         rows += (1 - rows % 2); // + 1 if even
 
         // we start with adding a square to the top left
@@ -271,9 +271,10 @@ public class DrawBackground : MonoBehaviour {
             if (newPlace.questRequiredBackgroundEffect.questName != string.Empty &&
                 newPlace.questRequiredBackgroundEffect.bgEffectName != string.Empty)
             {
-                bool questCompleted = saveManager.CampaignSave.CompletedQuests.Contains(newPlace.questRequiredBackgroundEffect.questName);
+                bool questCompleted = saveManager.CampaignSave != null &&
+                    saveManager.CampaignSave.CompletedQuests.Contains(newPlace.questRequiredBackgroundEffect.questName);
                 GameObject backgroundEffect =
-                  currBackground.transform.FindChild(gameManager.placeGO.questRequiredBackgroundEffect.bgEffectName).gameObject;
+                  currBackground.transform.FindChild(newPlace.questRequiredBackgroundEffect.bgEffectName).gameObject;
                 backgroundEffect.SetActive(questCompleted);
             }
         }
