@@ -68,7 +68,7 @@ public class DropDownMenu : MonoBehaviour
 
         if(listener != null)
         {
-            Destroy(listener);
+            DestroyImmediate(listener);
         }
 
         for(int i = 0; i < helpers.Count; i++)
@@ -119,7 +119,7 @@ public class DropDownMenu : MonoBehaviour
 
         _currentHelpers = newHelpers;
 
-        for(int i = 0; i < _buttons.Count; i++)
+        for(int i = 0; i < _buttons.Count && i < _currentHelpers.Count; i++)
         {
             UpdateButton(i, _currentHelpers[i], _buttonDelegate, _buttonTarget);
         }
@@ -128,10 +128,11 @@ public class DropDownMenu : MonoBehaviour
         {
             Transform childTrans = transform.GetChild(transform.childCount - 1);
             childTrans.transform.parent = null;
+            _buttons.Remove(childTrans.GetComponent<JalririaSimpleButton>());
             Destroy(childTrans.gameObject);
         }
 
-        for(int i = transform.childCount; i < _currentHelpers.Count; i++)
+        for(int i = transform.childCount - 1; i < _currentHelpers.Count; i++)
         {
             AddNewButton(i, _currentHelpers[i], _buttonDelegate, _buttonTarget);
         }
