@@ -78,6 +78,7 @@ public class DungeonMasterAnimationController : MonoBehaviour
         if (_instance != null && _instance != this)
         {
             Destroy(this);
+            return;
         }
         Init(this);
     }
