@@ -110,7 +110,7 @@ public class DungeonScreen : MonoBehaviour
     if (currPlace.GetLadder(currPlace.currentFloor) > -1)
     {
       exit.transform.position = iconPositions[currPlace.GetLadder(currPlace.currentFloor)].transform.position;
-      exit.spriteName = currPlace.graphicsSetName + "_stairsdown";
+      exit.spriteName = currPlace.graphicsSetName + "_stairsup";
     }
   }
 
