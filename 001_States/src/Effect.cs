@@ -78,6 +78,28 @@ public class Effect : MonoBehaviour {
 
 	public UISprite sprite;
 
+	GameObject _shakeGo;
+	List<Transform> _shakeScreens;
+
+	void OnDestroy()
+	{
+		if (_shakeScreens == null)
+			return;
+
+		foreach (Transform screen in _shakeScreens)
+		{
+			if (screen != null)
+				screen.localPosition = Vector3.zero;
+		}
+
+		if (_shakeGo != null)
+			Destroy(_shakeGo);
+
+		_shakeGo = null;
+		_shakeScreens = null;
+		ScreenShakeActive = false;
+	}
+
 	IEnumerator ScreenShakeCoroutine(Effect effect)
 	{
 		ScreenShakeActive = true;
@@ -87,9 +109,11 @@ public class Effect : MonoBehaviour {
 		float delay = effect.ShakeDelay;
 
 		List<Transform> screens = new List<Transform>();
+		_shakeScreens = screens;
 		
 		GameObject shakeGo = NGUITools.AddChild(ScreenHelper.Instance.GetScreen("Panel-CombatEffects"));
 		shakeGo.transform.position = Vector3.zero;
+		_shakeGo = shakeGo;
 
 		foreach (string layer in layers)
 		{
@@ -121,6 +145,8 @@ public class Effect : MonoBehaviour {
 		}
 
 		Destroy(shakeGo);
+		_shakeGo = null;
+		_shakeScreens = null;
 		ScreenShakeActive = false;
 	}
 
