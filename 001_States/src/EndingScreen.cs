@@ -230,7 +230,7 @@ public class EndingScreen : MonoBehaviour
 
             // Example: a group of 5 chats out of 20 in total with 103 s gives 25.75 s, so each
             // chat advances after about 5.15 s.
-            float usableCreditsTime = (float)_creditsData.ChatList_List[foundChat].Count / (float)_creditsData.TotalChatCount * creditsTime;
+            float usableCreditsTime = foundChat == -1 ? 0f : (float)_creditsData.ChatList_List[foundChat].Count / (float)_creditsData.TotalChatCount * creditsTime;
 
             do
             {
@@ -245,7 +245,10 @@ public class EndingScreen : MonoBehaviour
 
             // The next pass starts at the index where the do-while stopped, which is the next
             // index with dialogue or LastIndex.
-            yield return StartCoroutine(ShowAndWaitChat(_creditsData.ChatList_List[foundChat], usableCreditsTime));
+            if (foundChat != -1)
+            {
+                yield return StartCoroutine(ShowAndWaitChat(_creditsData.ChatList_List[foundChat], usableCreditsTime));
+            }
         }
 
 		_creditTextContainer.AddThanksForPlayingLabel();
