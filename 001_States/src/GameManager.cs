@@ -1786,7 +1786,7 @@ public class GameManager : MonoBehaviour
                     {
                         yield return 0;
                     }
-                    StartCoroutine(HighlightAttack());
+                    StartCoroutine("HighlightAttack");
                 }
 
                 if (monsterManager.GetAllMonsters().Count > 0)
@@ -1802,7 +1802,7 @@ public class GameManager : MonoBehaviour
             }
             else
             {
-                StopCoroutine(HighlightAttack());
+                StopCoroutine("HighlightAttack");
                 break;
             }
             yield return 0;
@@ -2344,7 +2344,7 @@ public class GameManager : MonoBehaviour
 
     public IEnumerator ClashOfEditions()
     {
-        var tempTerrainFX = Instantiate(Resources.Load("Effects/terrain-fx/clashofeditions")) as Effect;
+        var tempTerrainFX = Resources.Load<Effect>("Effects/terrain-fx/clashofeditions");
         Effect fx = null;
         var lifetime = 0f;
         var effectParent = ScreenHelper.Instance.GetScreen("Panel-CombatEffects").transform;
