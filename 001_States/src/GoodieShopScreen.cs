@@ -201,6 +201,7 @@ public class GoodieShopScreen : MonoBehaviour
 				cancelGoodieChange = null;
 
 				UpdateWindow();
+				CancelGoodieChange(selected);
 			}
 		}
 		else
