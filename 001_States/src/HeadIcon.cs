@@ -21,7 +21,7 @@ public class HeadIcon : MonoBehaviour
                 return "dwarf";
             case "Race-Elf":
                 mod = "elf_";
-                switch (character.CharacterName)
+                switch (character.CharacterName.ToLower().Replace("player-", ""))
                 {
                     case "labrat":
                         mod += "black";
