@@ -62,6 +62,8 @@ public class Judgement_CustomAnimationEffect : MonoBehaviour, ICustomAnimationEf
 			yield return null;
 		}
 		_sprite.atlas = defaultAtlas;
+		Destroy(_atlasCopy.spriteMaterial);
+		Destroy(_atlasCopy.gameObject);
 		target.BlinkWithDamage = true;
 	}
 
