@@ -29,7 +29,23 @@ namespace KoPP
 			cursor.spriteName = "cursor_icon_normal";
 			cursor.MakePixelPerfect();
 			Screen.showCursor = false;
-			Destroy(gameObject);
+		}
+
+		void Update()
+		{
+			if(UICamera.currentScheme != _controlType)
+			{
+				_controlType = UICamera.currentScheme;
+
+				if(_controlType == UICamera.ControlScheme.Controller)
+				{
+					StartCoroutine(UpdateSoftwareMouse());
+				}
+				else if(_controlType == UICamera.ControlScheme.Mouse)
+				{
+					StartCoroutine(UpdateHardwareMouse());
+				}
+			}
 		}
 
 		private void EnableFakeCursor(bool enabled)
