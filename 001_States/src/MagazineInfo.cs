@@ -177,7 +177,7 @@ public class MagazineInfo
 					unlocked++;
 				}
 			}
-			return (float)unlocked / (float)all;
+			return all == 0 ? 1f : (float)unlocked / (float)all;
 		}
 	}
 	
