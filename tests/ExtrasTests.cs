@@ -92,8 +92,8 @@ public class ExtrasTests
 		using (var game = new GameRun())
 		{
 			PointAt(game, "magazine_feed.txt", "http://127.0.0.1:" + FreePort());
-			string screen = game.Play("click Magazine", "wait 1", "click CommunityNews", "show", "quit");
-			Assert.Contains("[CommunityNews] Paperos Daily: community news | Loading the news...", screen);
+			string screen = PlayPaced(game, "click Magazine", "until Paperos Daily: community news\n", "click CommunityNews", "show", "quit");
+			Assert.Contains("[CommunityNews] Paperos Daily: community news\n", screen);
 			Assert.Contains("[MagazineCover(Clone)]", screen);
 		}
 	}

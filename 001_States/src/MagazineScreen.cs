@@ -109,25 +109,31 @@ public class MagazineScreen : MonoBehaviour, OnLanguageChange
 
 		HTTPResponse response = request.Response;
 
-		if (response != null && response.StatusCode < 400)
+		try
 		{
-			string responseString = response.DataAsText;
-			JsonSerializerSettings jsonSettings = new JsonSerializerSettings
+			if (response != null && response.StatusCode < 400)
 			{
-				NullValueHandling = NullValueHandling.Ignore,
-				MissingMemberHandling = MissingMemberHandling.Ignore,
-				DefaultValueHandling = DefaultValueHandling.Include,
-				ConstructorHandling = ConstructorHandling.Default,
-			};
+				string responseString = response.DataAsText;
+				JsonSerializerSettings jsonSettings = new JsonSerializerSettings
+				{
+					NullValueHandling = NullValueHandling.Ignore,
+					MissingMemberHandling = MissingMemberHandling.Ignore,
+					DefaultValueHandling = DefaultValueHandling.Include,
+					ConstructorHandling = ConstructorHandling.Default,
+				};
 
-			tweets = JsonConvert.DeserializeObject<List<TweetInfo>>(responseString, jsonSettings);
-			foreach (TweetInfo tweet in tweets)
-			{
-				DateTime dateCreated = DateTime.ParseExact(tweet.created, "ddd MMM dd HH:mm:ss zzz yyyy", System.Globalization.CultureInfo.InvariantCulture);
-				string howLongAgo = JalririaExtensions.GetHowLongAgo(dateCreated);
-				tweet.created = howLongAgo;
+				List<TweetInfo> parsedTweets = JsonConvert.DeserializeObject<List<TweetInfo>>(responseString, jsonSettings);
+				foreach (TweetInfo tweet in parsedTweets)
+				{
+					DateTime dateCreated = DateTime.ParseExact(tweet.created, "ddd MMM dd HH:mm:ss zzz yyyy", System.Globalization.CultureInfo.InvariantCulture);
+					string howLongAgo = JalririaExtensions.GetHowLongAgo(dateCreated);
+					tweet.created = howLongAgo;
+				}
+				tweets = parsedTweets;
 			}
-
+		}
+		finally
+		{
 			tweetLoadingIndicator.SetActive(false);
 		}
 	}
@@ -142,6 +148,7 @@ public class MagazineScreen : MonoBehaviour, OnLanguageChange
 	static Dictionary<int, MagazineStuff> magazines = new Dictionary<int, MagazineStuff>();
 	void CreateMagazines()
 	{
+		magazines.Clear();
 		int idx = 1;
 		MagazineInfo magInfo;
 		while ((magInfo = MagazineInfo.ReadFromLocalisation(idx)) != null)
@@ -318,7 +325,7 @@ public class MagazineScreen : MonoBehaviour, OnLanguageChange
 
 	void ShowTweetsView()
 	{
-		if (tweetLoadingIndicator.activeInHierarchy)
+		if (tweetLoadingIndicator.activeInHierarchy || tweets == null)
 		{
 			return;
 		}
