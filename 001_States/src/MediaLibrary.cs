@@ -232,7 +232,7 @@ public class MediaLibrary : MonoBehaviour
         
         if(duration > 0)
         {
-            yield return JalririaExtensions.WaitForRealSeconds(duration);
+            yield return StartCoroutine(JalririaExtensions.WaitForRealSeconds(duration));
         }
         else
         {
@@ -307,7 +307,7 @@ public class MediaLibrary : MonoBehaviour
         if(aud == null)
             yield break;
         
-        yield return StartCoroutine(JalririaExtensions.WaitForRealSeconds(aud.length * Time.timeScale));
+        yield return StartCoroutine(JalririaExtensions.WaitForRealSeconds(aud.length));
         
         if(music != null && music.audio.clip.name != introName)
             yield break;
