@@ -183,9 +183,8 @@ public class MonsterCharacter : Character
 		}
 		if (list.Count == 0)
 		{
-			return 0;
+			return considerUnderCover ? RandomAggro(false) : 0;
 		}
-		UnityEngine.Random.seed = (int)UnityEngine.Time.timeSinceLevelLoad;
 		int randomItem = list.GetRandomItem();
 		if (list.Count == 0)
 		{
@@ -216,7 +215,6 @@ public class MonsterCharacter : Character
 		int atacksCounter = numberOfAttacks;
 		while (atacksCounter > 0)
 		{
-			UnityEngine.Random.seed = (int)UnityEngine.Time.timeSinceLevelLoad;
 			float rand = UnityEngine.Random.Range(0f, 1f);
 			if (skills.Count > 0 && (rand > 1f - (float)turnCounter * 0.25f || useskill) && !HasCondition(Condition.ConditionType.Rage) && !cantusekill)
 			{
