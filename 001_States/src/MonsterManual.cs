@@ -93,7 +93,12 @@ public sealed class MonsterManual : IDisposable
         _monsterList = new List<MonsterManualEntry>();
 
         foreach (Character curCharacter in GameLibrary.Instance.monstersTypes)
+        {
+            if (curCharacter is PlayerSummon)
+                continue;
+
             _monsterList.Add(new MonsterManualEntry(curCharacter));
+        }
 
         Save();
     }
