@@ -218,6 +218,8 @@ public class MonsterManualScreen : MonoBehaviour
 
     public string ShowingMonster()
     {
-        return Monsters[_monsterIndex].name;
+        var sorted = new List<Character>(Monsters);
+        sorted.Sort((x, y) => x.Level - y.Level);
+        return sorted[_monsterIndex].name;
     }
 }
