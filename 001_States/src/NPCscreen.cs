@@ -117,7 +117,7 @@ public class NPCscreen : MonoBehaviour
 				spritename = "bandit";
 			}
 		} else {
-			if(npcsAtlas.spriteList.FindIndex((X) => { return (X.name == spritename); }) < 0) {
+			if(npcsAtlas.spriteList.FindIndex((X) => { return (X.name == spritename.ToLower()); }) < 0) {
 				Debug.Log("Npc atlas doesn't contain sprite: " + spritename);
 				Debug.Log("Using place holder sprite");
 				spritename = "npc_ms_bling";
