@@ -286,7 +286,7 @@ public class PlayerCharacter : Character
 		if (msg.index >= 0)
 		{
 			target = GameManager.Instance.players[msg.index];
-			if (target.isDead && !SelectedSkill.CanTargetDead)
+			if (target.isDead && (SelectedSkill == null || !SelectedSkill.CanTargetDead))
 			{
 				target = null;
 			}
@@ -327,10 +327,10 @@ public class PlayerCharacter : Character
 					{
 						effect = GetPunchEffect(con.condition);
 					}
-					else
-					{
-						effect = GetPunchEffect(Condition.ConditionType.None);
-					}
+				}
+				else
+				{
+					effect = GetPunchEffect(Condition.ConditionType.None);
 				}
 			}
 			else
@@ -386,6 +386,10 @@ public class PlayerCharacter : Character
 		else if (skill == null)
 		{
 			GameManager.Instance.monsterManager.SetMonsterGraphicsDarkening(false);
+			if (SelectedSkill != null && SelectedSkill.IsTargetable && SelectedSkill.TargetsParty)
+			{
+				Messenger.StopListen("choosePlayer", gameObject);
+			}
 			StopCoroutine(_useSkillCoroutine);
 			StopCoroutine(_targetAndUseSkill);
 			MasterManager.Instance.showPlayerSheet = true;
@@ -616,7 +620,6 @@ public class PlayerCharacter : Character
 	
 	public IEnumerator Run()
 	{
-		UnityEngine.Random.seed = (int)Time.timeSinceLevelLoad;
 		GameObject chicken = CreateEffect("chicken", true);
 		chicken.transform.parent = ScreenHelper.Instance.GetScreen("Panel-RollPartyDices").transform.parent;
 		chicken.transform.position = transform.position;
