@@ -23,6 +23,8 @@ public class PlayerHUD : CharacterHUD
 
     public bool UpdatingXP { get; private set; }
 
+    private Coroutine _xpCoroutine;
+
     protected override void Awake()
 	{
 		base.Awake();
@@ -91,9 +93,9 @@ public class PlayerHUD : CharacterHUD
 			yield return null;
 		}
 
-		energy.value = (float)player.mp / (float)player.maxMP;
+		energy.value = maxMp > 0 ? (float)player.mp / (float)maxMp : 0f;
 		energy.ForceUpdate();
-		energyHighlight.value = (float)player.mp / (float)maxMp;
+		energyHighlight.value = maxMp > 0 ? (float)player.mp / (float)maxMp : 0f;
 		energyHighlight.ForceUpdate();
 	}
 
@@ -157,12 +159,17 @@ public class PlayerHUD : CharacterHUD
     {
         if(UpdatingXP == false)
         {
-            StartCoroutine(UpdateXPBarCoroutine(player));
+            _xpCoroutine = StartCoroutine(UpdateXPBarCoroutine(player));
         }
     }
 
     public void ClearXPBar()
     {
+        if(_xpCoroutine != null)
+        {
+            StopCoroutine(_xpCoroutine);
+            _xpCoroutine = null;
+        }
         UpdatingXP = false;
         NGUITools.SetActive(xpSlider.gameObject, false);
         NGUITools.SetActive(xpSliderHighlight.gameObject, false);
