@@ -71,7 +71,7 @@ public class PlayerSheet : MonoBehaviour {
         }
         stats.SetCharacter (character, false);
 		titlebar.UpdateTitlebar (character );
-		inventoryButton.SetActive(!MasterManager.Instance.IsInBattleMode);
+		inventoryButton.SetActive(!GameManager.Instance.FormingInitialParty && !MasterManager.Instance.IsInBattleMode);
         
         if (!MasterManager.Instance.IsInBattleMode){
             _useItemButton.GetComponent<UIWidget>().color = GameManager.Instance.NumberOfUsableItemsOutsideBattle() <= 0 ? Color.gray : Color.white;
