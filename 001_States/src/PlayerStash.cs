@@ -464,7 +464,7 @@ public class PlayerStash : MonoBehaviour
         titlebar.UpdateTitlebar(player);
 
         // Slots past the member's TrinketSlotCount are hidden; only visible ones get a sprite.
-        int numTrinkets = Mathf.Max(player.Equipment.TrinketSlotCount, playerTrinkets.Count);
+        int numTrinkets = playerTrinkets.Count;
         for (int i = 0; i < numTrinkets; ++i)
 		{
             playerTrinkets[i].gameObject.SetActive(i < player.Equipment.TrinketSlotCount);
@@ -508,16 +508,16 @@ public class PlayerStash : MonoBehaviour
             bool isMainHandDominant = player.mainHand != null && player.mainHand.IsTwoHanded;
             var wideIcon = isMainHandDominant ? shield : weapon;
             var nopeIcon = isMainHandDominant ? weapon : shield;
-            // The enlarged slot gets one more than its current depth so it draws over the slot it
+            // The enlarged slot gets one more than the original slot depth so it draws over the slot it
             // covers, and the covered slot is blanked.
-            SetSlotSizeAndPos(wideIcon, slotOrigWidth * 2, slotOrigWidth, centerSlotLocation, wideIcon.foreground.depth + 1);
+            SetSlotSizeAndPos(wideIcon, slotOrigWidth * 2, slotOrigWidth, centerSlotLocation, weaponOrigDepth + 1);
             nopeIcon.foreground.spriteName = Helper.EmptySprite;
             nopeIcon.background.spriteName = Helper.EmptySprite;
         }
         else if (isThreeHanded)
         {
             // Set the three-handed weapon item in a centered, large slot
-            SetSlotSizeAndPos(weapon, slotOrigWidth * 2, slotOrigWidth * 2, centerSlotLocationUp, weapon.foreground.depth + 1);
+            SetSlotSizeAndPos(weapon, slotOrigWidth * 2, slotOrigWidth * 2, centerSlotLocationUp, weaponOrigDepth + 1);
             shield.foreground.spriteName = Helper.EmptySprite;
             shield.background.spriteName = Helper.EmptySprite;
             ThirdHandSlot.foreground.spriteName = Helper.EmptySprite;
