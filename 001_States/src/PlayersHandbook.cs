@@ -220,6 +220,8 @@ public class PlayersHandbook : MonoBehaviour
     void OnDisable()
     {
         _currentIndex = -1;
+        _chapterIndexSet = -1;
+        _sectionIndexSet = -1;
         _indexPosition = 0f;
         _chapterPosition = 0f;
 
@@ -664,6 +666,6 @@ public class PlayersHandbook : MonoBehaviour
     
     public string CurrentPage()
     {
-        return string.Format("{0}-{1}", _chapterIndexSet, _sectionIndexSet);
+        return string.Format("{0}-{1}", _currentIndex, _currentIndex == _chapterIndexSet ? _sectionIndexSet : 0);
     }
 }
