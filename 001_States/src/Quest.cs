@@ -805,7 +805,6 @@ public class Quest : MonoBehaviour
                 else
                 {
                     questState = QuestState.MidQuest;
-                    questAlert = true;
                 }
                 return true;
             }
@@ -974,7 +973,7 @@ public class Quest : MonoBehaviour
 
         if (battleWon)
         {
-            if (arrivingAt == wherePlaceName)
+            if (arrivingAt == wherePlaceName && questState != QuestState.Completed)
             {
                 if (arrivingAt == deliveryPlaceName && followUp != null)
                 {
@@ -1045,6 +1044,10 @@ public class Quest : MonoBehaviour
                 GameManager.Instance.monsterManager.AddMonster(monster);
             }
             yield return StartCoroutine(BattleManager.Instance.BattleMode(true));
+            if (MasterManager.Instance.runFromBattle || GameManager.Instance.PlayersAlive() < 1)
+            {
+                yield break;
+            }
         }
 
         QuestCompleteAndDelivered();
@@ -1448,6 +1451,6 @@ public class Quest : MonoBehaviour
 
     public string QuestNameId()
     {
-        return !gameObject.name.EndsWith("(clone)") ? gameObject.name : gameObject.name.Substring(0, gameObject.name.Length - 7);
+        return !gameObject.name.EndsWith("(clone)", StringComparison.OrdinalIgnoreCase) ? gameObject.name : gameObject.name.Substring(0, gameObject.name.Length - 7);
     }
 }
