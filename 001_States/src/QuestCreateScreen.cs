@@ -202,13 +202,15 @@ public class QuestCreateScreen : MonoBehaviour
         else if(questIndex == -1)
         {
             descriptionLabel.text = string.Empty;
+            _createButton.IsEnabled = false;
         }
 
         questTypeIcon.gameObject.SetActive(questIndex >= 0);
     }
 	
 	private void HelperDoubleClick(int value) {
-		Create();
+		if (GameManager.Instance.CurrentQuest == null)
+			Create();
 	}
 	
 	public void Close() {
