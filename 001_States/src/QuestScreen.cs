@@ -175,7 +175,6 @@ public class QuestScreen : MonoBehaviour
 		}
         else
         {
-            UnityEngine.Random.seed = (int)(Time.timeSinceLevelLoad);
             var rand = UnityEngine.Random.Range(0.0f, 1.0f);
 
             if (rand < currQuest.increaseChanceEquip)
