@@ -74,6 +74,9 @@ public class RestScreen : MonoBehaviour {
 		moonSpriteTimer += Time.deltaTime * moonDirection;
 		if(moonSpriteTimer > 4.75f) {
 			moonDirection = -1.0f;
+		} else if(moonSpriteTimer < 1.0f) {
+			moonSpriteTimer = 1.0f;
+			moonDirection = 1.0f;
 		}
 		moon.spriteName = moon.spriteName.Remove(moon.spriteName.Length - 1, 1) + Mathf.FloorToInt(moonSpriteTimer).ToString();
 	}
