@@ -29,7 +29,6 @@ public class RollPartyDicesScreen : MonoBehaviour
 
 	void Roll(AttributeRollType rollType, int targetNumber = -1)
 	{
-		UnityEngine.Random.seed = (int)Time.realtimeSinceStartup;
 
 		transform.localScale = Vector3.one;
 
@@ -186,6 +185,7 @@ public class RollPartyDicesScreen : MonoBehaviour
 		
 		successCallback = (X) => {
 			_successList.Add(true);
+			count++;
 		};
 		failsCallback = (X) => {
 			_successList.Add(false);
