@@ -191,6 +191,8 @@ public class ScreenHelper : MonoBehaviour
 
 		if (trigger == PanelStates.Back)
 			trigger = PreviousPanelState;
+		if (trigger == PanelStates.NullState)
+			return;
 		
         UICamera.selectedObject = null;
 
