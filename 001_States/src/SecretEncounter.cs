@@ -138,7 +138,7 @@ public class SecretEncounter : MonoBehaviour
 		{
 			// A null required quest means no quest is needed; otherwise its asset name must be in
 			// the campaign's CompletedQuests.
-			return GameManager.Instance.topLevel > _minLevel && (_requiredQuest == null || SaveManager.Instance.CampaignSave.CompletedQuests.Contains(_requiredQuest.name));
+			return GameManager.Instance.topLevel >= _minLevel && (_requiredQuest == null || SaveManager.Instance.CampaignSave.CompletedQuests.Contains(_requiredQuest.name));
 		}
 	}
 
