@@ -66,10 +66,20 @@ public class SetParticleRenderQueueFromPanel : MonoBehaviour
         else if (_copyDepthFromWidget != null)
         {
             target = TryGetWidgetRenderQueue();
+            if (target == 0)
+            {
+                // No draw call to copy from yet, so the materials are left alone
+                return;
+            }
         }
         else if (panel != null)
         {
             target = TryGetPanelRenderQueue();
+            if (target == 0)
+            {
+                // The panel has no draw calls yet, so the materials are left alone
+                return;
+            }
         }
         else
         {
