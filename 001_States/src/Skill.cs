@@ -465,6 +465,8 @@ public class Skill : MonoBehaviour {
             if (!TargetRandomEnemy) {
                 target = GetNextTarget(targetIndex, rowTargeting);
             } else {
+                if (!CanAttackSameRandomTarget && (targetIsMonster ? attackedTargets.Count(c => c != null && !c.isDead) >= mm.MonstersAlive : GameManager.Instance.GetAlivePlayers().All(p => attackedTargets.Contains(p))))
+                    break;
                 do  {
                     if (targetIsMonster) {
                         target = mm.GetRandomAliveMonster();
@@ -718,8 +720,6 @@ public class Skill : MonoBehaviour {
         }
         target.Heal(this.Heal);        
         target.RecoverMana(this.RecoverMana);
-		if (DamageMP > 0)
-			target.DamageMP(DamageMP);
     }
 
     private void ApplyTargetlessEffects() {
@@ -763,6 +763,7 @@ public class Skill : MonoBehaviour {
 			Skill callback = go.GetComponent<Skill>();
             callback.caster = caster;
 			callback.level = this.Level;
+			Character previousTarget = caster.target;
 			if (callback.TargetsSelf) {
 				caster.target = caster;
 			} else if (this.TargetsParty) {
@@ -773,6 +774,7 @@ public class Skill : MonoBehaviour {
 				}
 			}
 			yield return StartCoroutine(callback.UseSkill());
+			caster.target = previousTarget;
 		}
     }
 
