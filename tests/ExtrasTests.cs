@@ -200,7 +200,8 @@ public class ExtrasTests
 	{
 		using (var game = new GameRun())
 		{
-			string screen = game.Play("click Daily", "wait 0.1", "click ListBoxButton2", "show", "click Claim", "quit");
+			string screen = game.Play(Steps(new[] { "click Daily" }, NewGame, new[] { "click Daily", "wait 0.1", "click ListBoxButton2", "show", "click Claim", "quit" }));
+			Assert.StartsWith("Daily can't be clicked", screen);
 			Assert.Contains("[ListBoxButton1] Cast spells | 0/3", screen);
 			Assert.Contains("[ListBoxButton2] Sell items | 0/2", screen);
 			Assert.Contains("[ListBoxButton4] Slay monsters | 0/5", screen);
@@ -208,7 +209,7 @@ public class ExtrasTests
 			Assert.Contains("The party receives 100 gold.", screen);
 			Assert.DoesNotContain("[Claim]", screen);
 
-			screen = game.Play("click Daily", "wait 0.1", "show", "quit");
+			screen = game.Play(Steps(LoadSlot1, new[] { "click Daily", "wait 0.1", "show", "quit" }));
 			Assert.Contains("[ListBoxButton4] Slay monsters | 0/5", screen);
 			Assert.DoesNotContain("ListBoxButton5", screen);
 			Assert.Contains("[icon_gold]0", screen);
@@ -231,7 +232,7 @@ public class ExtrasTests
 			Assert.DoesNotContain("[Claim]", shows[2]);
 			Assert.Contains("[icon_gold]130", shows[3]);
 
-			string screen = game.Play("click Daily", "wait 0.1", "show", "quit");
+			string screen = game.Play(Steps(LoadSlot1, new[] { "click Daily", "wait 0.1", "show", "quit" }));
 			Assert.Contains("[ListBoxButton3] Slay monsters | 0/5", screen);
 			Assert.DoesNotContain("Sell items", screen);
 			Assert.Contains("[icon_gold]130", screen);

@@ -33,6 +33,7 @@ public class StatusBar : MonoBehaviour
 		allButtons.Add(settingsBtn);
 		allButtons.Add(shopButton);
 		allButtons.Add(handBookButton);
+		allButtons.Add(dailyBtn);
 		
 		bool isMobile = !GameManager.Instance.IsPC;
 		shopButton.gameObject.SetActive(isMobile);
