@@ -46,7 +46,7 @@ public class Undying_Rise : MonoBehaviour {
 		var duration = _duration;
 		// Starting one sprite height down, the lerp to zero takes fill from 0 to 1; halfway
 		// through, y is -height/2 and fill is 0.5.
-		var startPos = new Vector3(4f, -_sprite.height);
+		var startPos = new Vector3(0f, -_sprite.height);
 		_go.transform.localPosition = startPos;
 		var shakeGo = NGUITools.AddChild(_go);
 		iTween.ShakePosition(shakeGo, iTween.Hash("x", _shakeStrength, "time", duration));
