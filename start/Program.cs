@@ -59,6 +59,8 @@ public static class Program
 			return 0;
 		}
 		string saveFolder = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "saves");
+		// a number after the folder seeds the game's random numbers, so that the same input plays out the same
+		if (args.Length > 1) UnityEngine.Random.seed = int.Parse(args[1]);
 		Transform screen = Boot(saveFolder);
 		// level 0 opens the game's scene again, a named level the roots of Resources/Scene-NAME; the scene objects and the assets bound to them go, as Unity unloads them
 		Application.LevelLoader = level =>

@@ -19,9 +19,12 @@ public sealed class GameRun : IDisposable
 		return Process.Start(start);
 	}
 
+	/// <summary>The random numbers' seed each start is given: the same input plays out the same.</summary>
+	public const string Seed = "4";
+
 	public string Play(params string[] commands)
 	{
-		using (Process p = Start(SaveFolder))
+		using (Process p = Start(SaveFolder, Seed))
 		{
 			var error = p.StandardError.ReadToEndAsync();
 			foreach (string c in commands) p.StandardInput.WriteLine(c);
@@ -93,7 +96,7 @@ public sealed class GameRun : IDisposable
 
 		public LiveGame(string saveFolder)
 		{
-			p = Start(saveFolder);
+			p = Start(saveFolder, GameRun.Seed);
 			p.ErrorDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("exception")) lock (Seen) Seen.AppendLine("log: " + e.Data); };
 			p.BeginErrorReadLine();
 		}
