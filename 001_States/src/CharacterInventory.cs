@@ -108,12 +108,12 @@ public class CharacterInventory
 
 	private List<Item> InitList(int capacity)
 	{
-		List<Item> list = new List<Item>(capacity);
+		List<Item> slots = new List<Item>(capacity);
 		for (int i = 0; i < capacity; i++)
 		{
-			list.Add(null);
+			slots.Add(null);
 		}
-		return list;
+		return slots;
 	}
 
 	public Item GetWeapon(int index)
@@ -168,8 +168,8 @@ public class CharacterInventory
 			return;
 		}
 		List<Item> listForItemType = GetListForItemType(item.ItemType);
-		bool flag = index == -1 || !(index < GetSlotCount(item.ItemType));
-		if (flag || !FitsInSlot(item, index, listForItemType))
+		bool noUsableIndex = index == -1 || !(index < GetSlotCount(item.ItemType));
+		if (noUsableIndex || !FitsInSlot(item, index, listForItemType))
 		{
 			index = TryFindFirstEmptySlot(item, listForItemType);
 		}
@@ -196,63 +196,63 @@ public class CharacterInventory
 		{
 			return 1;
 		}
-		int num = b.SlotRequirement.CompareTo(a.SlotRequirement);
-		if (num == 0)
+		int order = b.SlotRequirement.CompareTo(a.SlotRequirement);
+		if (order == 0)
 		{
 			return b.name.CompareTo(a.name);
 		}
-		return num;
+		return order;
 	}
 
 	private void SetItemToSlot(Item item, int index, List<Item> itemList)
 	{
 		_equipBlocked = false;
-		List<Item> list = new List<Item>();
-		List<Item> list2 = new List<Item>(itemList);
-		list2.Capacity = itemList.Capacity;
+		List<Item> displaced = new List<Item>();
+		List<Item> newSlots = new List<Item>(itemList);
+		newSlots.Capacity = itemList.Capacity;
 		if (index == -1)
 		{
 			index = 0;
 		}
-		list.AddRange(SetToList(item, index, list2));
-		for (int i = 0; i < list.Count; i++)
+		displaced.AddRange(SetToList(item, index, newSlots));
+		for (int i = 0; i < displaced.Count; i++)
 		{
-			Item item2 = list[i];
-			if (item2.SlotRequirement > 1)
+			Item displacedItem = displaced[i];
+			if (displacedItem.SlotRequirement > 1)
 			{
 				break;
 			}
-			int num = TryFindFirstEmptySlot(item2, list2);
-			if (num > -1)
+			int emptySlot = TryFindFirstEmptySlot(displacedItem, newSlots);
+			if (emptySlot > -1)
 			{
-				SetToList(item2, num, list2);
-				list.Remove(item2);
+				SetToList(displacedItem, emptySlot, newSlots);
+				displaced.Remove(displacedItem);
 				i--;
 			}
 		}
 		if (ScreenHelper.Instance.CurrentPanelState != PanelStates.LoadGame)
 		{
 			GameManager.Instance.RemoveItemFromInventory(item);
-			if (GameManager.Instance.FreeInventorySlots < FilterSlotDuplicatesFromList(list).Count)
+			if (GameManager.Instance.FreeInventorySlots < FilterSlotDuplicatesFromList(displaced).Count)
 			{
-				foreach (Item item3 in list)
+				foreach (Item toRemove in displaced)
 				{
-					if (!GameManager.Instance.CanAddItemToInventory(item3))
+					if (!GameManager.Instance.CanAddItemToInventory(toRemove))
 					{
 						GameManager.Instance.AddItemToInventory(item, 1);
-						ShowInventoryFullPopup(item, item3);
+						ShowInventoryFullPopup(item, toRemove);
 						_equipBlocked = true;
 						return;
 					}
 				}
 			}
-			list.ForEach(delegate(Item X)
+			displaced.ForEach(delegate(Item X)
 			{
 				GameManager.Instance.AddItemToInventory(X, 1);
 			});
 		}
 		itemList.Clear();
-		itemList.AddRange(list2);
+		itemList.AddRange(newSlots);
 	}
 
 	private List<Item> SetToList(Item item, int index, List<Item> itemList)
@@ -261,14 +261,14 @@ public class CharacterInventory
 		{
 			return itemList;
 		}
-		List<Item> list = new List<Item>();
+		List<Item> removed = new List<Item>();
 		for (int i = index; i < index + item.SlotRequirement; i++)
 		{
-			Item item2 = (itemList.Count <= i) ? null : itemList[i];
-			if (item2 != null)
+			Item occupant = (itemList.Count <= i) ? null : itemList[i];
+			if (occupant != null)
 			{
-				list.Add(item2);
-				RemoveItemFromList(item2, itemList, true, i);
+				removed.Add(occupant);
+				RemoveItemFromList(occupant, itemList, true, i);
 			}
 			if (itemList.Count > i)
 			{
@@ -279,7 +279,7 @@ public class CharacterInventory
 				itemList.Add(item);
 			}
 		}
-		return list;
+		return removed;
 	}
 
 	public void UnequipItem(Item item, int index = -1, bool forced = false, List<Item> itemList = null)
@@ -301,23 +301,23 @@ public class CharacterInventory
 	public void MoveEquipment(Item itemToMove, int itemIndex, int newIndex)
 	{
 		List<Item> listForItemType = GetListForItemType(itemToMove.ItemType);
-		List<Item> list = new List<Item>(listForItemType);
-		Item item = list[newIndex];
-		RemoveItemFromList(item, list, true, newIndex);
-		RemoveItemFromList(itemToMove, list, true, itemIndex);
-		SetToList(itemToMove, newIndex, list);
-		SetToList(item, itemIndex, list);
-		if (itemToMove.SlotRequirement > 1 || (item != null && item.SlotRequirement > 1))
+		List<Item> newSlots = new List<Item>(listForItemType);
+		Item itemAtNewIndex = newSlots[newIndex];
+		RemoveItemFromList(itemAtNewIndex, newSlots, true, newIndex);
+		RemoveItemFromList(itemToMove, newSlots, true, itemIndex);
+		SetToList(itemToMove, newIndex, newSlots);
+		SetToList(itemAtNewIndex, itemIndex, newSlots);
+		if (itemToMove.SlotRequirement > 1 || (itemAtNewIndex != null && itemAtNewIndex.SlotRequirement > 1))
 		{
-			list.RemoveAll((Item X) => X == null);
-			list.Sort(SortItems);
-			while (list.Count < listForItemType.Count)
+			newSlots.RemoveAll((Item X) => X == null);
+			newSlots.Sort(SortItems);
+			while (newSlots.Count < listForItemType.Count)
 			{
-				list.Add(null);
+				newSlots.Add(null);
 			}
 		}
 		listForItemType.Clear();
-		listForItemType.AddRange(list);
+		listForItemType.AddRange(newSlots);
 		NotifyOfEquipmentChange();
 	}
 
@@ -362,12 +362,12 @@ public class CharacterInventory
 
 	private int TryFindFirstEmptySlot(Item item, List<Item> items)
 	{
-		int num = items.FindIndex((Item X) => X == null);
-		if (num > -1 && !FitsInSlot(item, num, items))
+		int index = items.FindIndex((Item X) => X == null);
+		if (index > -1 && !FitsInSlot(item, index, items))
 		{
-			num = -1;
+			index = -1;
 		}
-		return num;
+		return index;
 	}
 
 	private bool FitsInSlot(Item item, int index, List<Item> slots)
@@ -377,8 +377,7 @@ public class CharacterInventory
 
 	private List<Item> GetListForItemType(ItemType type)
 	{
-		ItemType itemType = type;
-		switch (itemType)
+		switch (type)
 		{
 		case ItemType.Armor:
 			return _armors;
@@ -394,36 +393,36 @@ public class CharacterInventory
 
 	public List<Item> GetAllEquipedItems()
 	{
-		List<Item> list = new List<Item>();
-		list.AddRange(FilterSlotDuplicatesFromList(_trinkets));
-		list.AddRange(FilterSlotDuplicatesFromList(_weapons));
-		list.AddRange(FilterSlotDuplicatesFromList(_armors));
-		return list;
+		List<Item> equipped = new List<Item>();
+		equipped.AddRange(FilterSlotDuplicatesFromList(_trinkets));
+		equipped.AddRange(FilterSlotDuplicatesFromList(_weapons));
+		equipped.AddRange(FilterSlotDuplicatesFromList(_armors));
+		return equipped;
 	}
 
 	private List<Item> FilterSlotDuplicatesFromList(List<Item> items)
 	{
-		List<Item> list = new List<Item>();
-		List<Item> list2 = new List<Item>(items);
-		while (list2.Count > 0)
+		List<Item> filtered = new List<Item>();
+		List<Item> remaining = new List<Item>(items);
+		while (remaining.Count > 0)
 		{
-			Item item = list2[0];
-			list.Add(item);
+			Item item = remaining[0];
+			filtered.Add(item);
 			if (item == null)
 			{
-				list2.RemoveAt(0);
+				remaining.RemoveAt(0);
 				continue;
 			}
-			RemoveItemFromList(item, list2);
+			RemoveItemFromList(item, remaining);
 		}
-		return list;
+		return filtered;
 	}
 
 	public bool EverySlotInUse()
 	{
-		bool flag = _weapons.Exists((Item X) => X == null);
-		bool flag2 = _armors.Exists((Item X) => X == null);
-		bool flag3 = _trinkets.Exists((Item X) => X == null);
-		return !flag && !flag2 && !flag3;
+		bool weaponSlotFree = _weapons.Exists((Item X) => X == null);
+		bool armorSlotFree = _armors.Exists((Item X) => X == null);
+		bool trinketSlotFree = _trinkets.Exists((Item X) => X == null);
+		return !weaponSlotFree && !armorSlotFree && !trinketSlotFree;
 	}
 }
