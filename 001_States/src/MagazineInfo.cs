@@ -78,36 +78,36 @@ public class MagazineInfo
 		}
 
 		public static Article ReadFromLocalisation(int magIndex, int articleIndex) {
-			string format = string.Format(Article.titleFormat, magIndex, articleIndex);
-			string text = Language.Get(format, "MagazineContent");
-			if(text.Contains("#!#")) {
+			string titleKey = string.Format(Article.titleFormat, magIndex, articleIndex);
+			string title = Language.Get(titleKey, "MagazineContent");
+			if(title.Contains("#!#")) {
 				return null;
 			}
 			Article article = new Article();
 			article.id = string.Format(Article.idFormat, magIndex, articleIndex);
 			article.index = articleIndex;
-			string format2 = string.Format(Article.contentTypeFormat, magIndex, articleIndex);
-			string text2 = Language.GetFromCache(LanguageCode.AA, format2, "MagazineContent");
-			article.contentType = (ContentType)Enum.Parse(typeof(ContentType), text2);
-			int num = 1;
+			string typeKey = string.Format(Article.contentTypeFormat, magIndex, articleIndex);
+			string typeName = Language.GetFromCache(LanguageCode.AA, typeKey, "MagazineContent");
+			article.contentType = (ContentType)Enum.Parse(typeof(ContentType), typeName);
+			int line = 1;
 			for(;;) {
-				string text3 = string.Format(Article.contentFormat, magIndex, articleIndex, num);
-				string fromCache = Language.GetFromCache(LanguageCode.AA, text3, "MagazineContent", true);
+				string contentKey = string.Format(Article.contentFormat, magIndex, articleIndex, line);
+				string fromCache = Language.GetFromCache(LanguageCode.AA, contentKey, "MagazineContent", true);
 				if(string.IsNullOrEmpty(fromCache) || fromCache.Contains("#!#")) {
-					fromCache = Language.Get(text3, "MagazineContent");
+					fromCache = Language.Get(contentKey, "MagazineContent");
 					if(string.IsNullOrEmpty(fromCache) || fromCache.Contains("#!#")) {
 						break;
 					}
-					article.content.Add(text3); // Don't bother caching text of different language for more efficient switching
+					article.content.Add(contentKey); // Don't bother caching title of different language for more efficient switching
 				} else {
 					article.content.Add(fromCache);
 				}
-				num++;
+				line++;
 			}
-			string format3 = string.Format(Article.imageFormat, magIndex, articleIndex);
-			article.image = Language.GetFromCache(LanguageCode.AA, format3, "MagazineContent");
-			string format4 = string.Format(Article.priceFormat, magIndex, articleIndex);
-			int.TryParse(Language.GetFromCache(LanguageCode.AA, format4, "MagazineContent"), out article.price);
+			string imageKey = string.Format(Article.imageFormat, magIndex, articleIndex);
+			article.image = Language.GetFromCache(LanguageCode.AA, imageKey, "MagazineContent");
+			string priceKey = string.Format(Article.priceFormat, magIndex, articleIndex);
+			int.TryParse(Language.GetFromCache(LanguageCode.AA, priceKey, "MagazineContent"), out article.price);
 			return article;
 		}
 

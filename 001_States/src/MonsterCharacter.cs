@@ -113,33 +113,33 @@ public class MonsterCharacter : Character
 		}
 		isDead = false;
 		turnCounter = 0;
-		GameObject gameObject = base.transform.FindChild("sprite").gameObject;
-		uis = gameObject.GetComponent<UISprite>();
-		uisa = gameObject.GetComponent<UISpriteAnimation>();
+		GameObject spriteObject = base.transform.FindChild("sprite").gameObject;
+		uis = spriteObject.GetComponent<UISprite>();
+		uisa = spriteObject.GetComponent<UISpriteAnimation>();
 		uisa.namePrefix = SpriteName + "-idle";
 		skills = new List<Skill>();
-		int num = 0;
+		int index = 0;
 		foreach (Skill item in (!useSkillsFromClass) ? monsterSkills : characterClass.skills)
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(item.gameObject);
-			gameObject2.name = item.name;
-			gameObject2.transform.parent = base.transform;
-			skills.Add(gameObject2.GetComponent<Skill>());
-			gameObject2.GetComponent<Skill>().caster = this;
-			gameObject2.GetComponent<Skill>().level = monsterSkillLevels[num];
-			num++;
+			GameObject skillObject = (GameObject)UnityEngine.Object.Instantiate(item.gameObject);
+			skillObject.name = item.name;
+			skillObject.transform.parent = base.transform;
+			skills.Add(skillObject.GetComponent<Skill>());
+			skillObject.GetComponent<Skill>().caster = this;
+			skillObject.GetComponent<Skill>().level = monsterSkillLevels[index];
+			index++;
 		}
 		criticalConditions = new List<Condition>();
 		CriticalConditionDamages = new Dictionary<Condition, int>();
-		num = 0;
+		index = 0;
 		foreach (Condition monsterCriticalCondition in monsterCriticalConditions)
 		{
 			if (monsterCriticalCondition.IsDamagingType)
 			{
-				CriticalConditionDamages.Add(monsterCriticalCondition, monsterCriticalCondition.BaseDamage * monsterCriticalConditionsLevels[num]);
+				CriticalConditionDamages.Add(monsterCriticalCondition, monsterCriticalCondition.BaseDamage * monsterCriticalConditionsLevels[index]);
 			}
 			criticalConditions.Add(monsterCriticalCondition);
-			num++;
+			index++;
 		}
 		if (!scaleMonsterLevel)
 		{
@@ -175,7 +175,7 @@ public class MonsterCharacter : Character
 		{
 			if (!value.isDead && ((!value.underCover) || considerUnderCover == false))
 			{
-				for (int num = value.aggro; num > 0; num--)
+				for (int ticket = value.aggro; ticket > 0; ticket--)
 				{
 					list.Add(value.Position);
 				}
@@ -251,19 +251,19 @@ public class MonsterCharacter : Character
 	{
 		if (HasCondition(Condition.ConditionType.Confusion))
 		{
-			int num = UnityEngine.Random.Range(0, GameManager.Instance.GetAlivePlayers().Count + GameManager.Instance.monsterManager.MonstersAlive);
-			if (num < GameManager.Instance.GetAlivePlayers().Count)
+			int roll = UnityEngine.Random.Range(0, GameManager.Instance.GetAlivePlayers().Count + GameManager.Instance.monsterManager.MonstersAlive);
+			if (roll < GameManager.Instance.GetAlivePlayers().Count)
 			{
 				return GameManager.Instance.GetAlivePlayers().GetRandomItem();
 			}
 			return GameManager.Instance.monsterManager.GetRandomAliveMonster();
 		}
-		int num2 = RandomAggro();
-		while (!GameManager.Instance.players.ContainsKey(num2) || GameManager.Instance.players[num2].isDead)
+		int position = RandomAggro();
+		while (!GameManager.Instance.players.ContainsKey(position) || GameManager.Instance.players[position].isDead)
 		{
-			num2 = Helper.GetNextPlayer(num2, true);
+			position = Helper.GetNextPlayer(position, true);
 		}
-		return GameManager.Instance.players[num2];
+		return GameManager.Instance.players[position];
 	}
     
     public IEnumerator Attack(Character target = null)

@@ -34,9 +34,9 @@ public class PlayerSheet : MonoBehaviour {
         }
         bool showReplaceCharacterButton = MasterManager.Instance.lastSelectedChair >= 5;
         bool initialPartyFormation      = GameManager.Instance.FormingInitialParty;
-        bool flag                       = (showReplaceCharacterButton || initialPartyFormation);
-        _useItemButton.SetActive(!flag);
-        editCharButton.SetActive(flag);
+        bool canEditCharacter           = (showReplaceCharacterButton || initialPartyFormation);
+        _useItemButton.SetActive(!canEditCharacter);
+        editCharButton.SetActive(canEditCharacter);
 
         bool allowCycling                   = Helper.CanCyclePlayer(MasterManager.Instance.lastSelectedChair);
         Color cyclingColor                  = allowCycling ? Color.white : new Color(1f,1f,1f,.25f);
