@@ -125,7 +125,7 @@ public class CloudSaveScreen : MonoBehaviour
 	{
 		saveInfo.date.text = shared.LastPlayedTime.ToString();
 		saveInfo.gold.text = Language.GetWithParams("CloudSave_Conflict_Gold", shared.Gold);
-		saveInfo.numSaves.text = Language.GetWithParams("CloudSave_Conflict_SaveSlots", shared.SaveGameNames.Count, 3);
+		saveInfo.numSaves.text = Language.GetWithParams("CloudSave_Conflict_SaveSlots", shared.SaveGameNames.Count, SaveManager.SlotCount);
 	}
 	
 	public void DownloadPressed()

@@ -27,7 +27,7 @@ public class LoadGameScreen : MonoBehaviour
             Destroy(_buttonNest.GetChild(i - 1).gameObject);
         }
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < SaveManager.SlotCount; i++)
         {
             SaveData.Campaign gameSave = null;
             try
