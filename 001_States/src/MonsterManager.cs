@@ -19,7 +19,6 @@ public class MonsterManager
 	public const int ThirdSlot = 2;
 	public const int FourthSlot = 3;
 
-	private const int SlotCount = 7;
 	private const float SlotSpacing = 60f;
 	private const float BackRowHeight = 45f;
 
@@ -88,7 +87,7 @@ public class MonsterManager
 		{
 			children.Add(_parent.GetChild(i));
 		}
-		for (int i = 0; i < SlotCount; i++)
+		for (int i = 0; i < Constants.MaxMonsters; i++)
 		{
 			Transform slot = i < children.Count ? children[i] : null;
 			if (slot == null)
@@ -98,7 +97,7 @@ public class MonsterManager
 				slot = go.transform;
 				slot.parent = _parent;
 				slot.localScale = Vector3.one;
-				slot.localPosition = new Vector3((i - (SlotCount - 1) * 0.5f) * SlotSpacing, IsInFrontRow(i) ? 0f : BackRowHeight);
+				slot.localPosition = new Vector3((i - (Constants.MaxMonsters - 1) * 0.5f) * SlotSpacing, IsInFrontRow(i) ? 0f : BackRowHeight);
 			}
 			int index = i;
 			UIEventListener.Get(slot.gameObject).onClick = X => BattleManager.Instance.MonsterTap(index);
