@@ -22,9 +22,6 @@ public class CharacterInventory
 	[SerializeField]
 	private int _trinketSlots = 3;
 
-	[NonSerialized]
-	private bool _equipBlocked;
-
 	public event Action EquipmentChanged = delegate
 	{
 	};
@@ -173,8 +170,7 @@ public class CharacterInventory
 		{
 			index = TryFindFirstEmptySlot(item, listForItemType);
 		}
-		SetItemToSlot(item, index, listForItemType);
-		if (_equipBlocked)
+		if (!SetItemToSlot(item, index, listForItemType))
 		{
 			return;
 		}
@@ -204,9 +200,8 @@ public class CharacterInventory
 		return order;
 	}
 
-	private void SetItemToSlot(Item item, int index, List<Item> itemList)
+	private bool SetItemToSlot(Item item, int index, List<Item> itemList)
 	{
-		_equipBlocked = false;
 		List<Item> displaced = new List<Item>();
 		List<Item> newSlots = new List<Item>(itemList);
 		newSlots.Capacity = itemList.Capacity;
@@ -241,8 +236,7 @@ public class CharacterInventory
 					{
 						GameManager.Instance.AddItemToInventory(item, 1);
 						ShowInventoryFullPopup(item, toRemove);
-						_equipBlocked = true;
-						return;
+						return false;
 					}
 				}
 			}
@@ -253,6 +247,7 @@ public class CharacterInventory
 		}
 		itemList.Clear();
 		itemList.AddRange(newSlots);
+		return true;
 	}
 
 	private List<Item> SetToList(Item item, int index, List<Item> itemList)
