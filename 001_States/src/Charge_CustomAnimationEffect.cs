@@ -42,19 +42,20 @@ public class Charge_CustomAnimationEffect : MonoBehaviour, ICustomAnimationEffec
 			characterCopy = Instantiate(user.gameObject) as GameObject;
 		}
 
+		effect.sprite.color = _startColor;
+		_sprites.Add(effect.sprite);
+
 		if (characterCopy != null) {
 			characterCopy.name = "EffectAddon_User";
 			characterCopy.transform.SetParentKeepingLocalScale(effect.transform);
 			characterCopy.transform.localPosition = user.isPlayer ? _playerOffset : _monsterOffset;
-		}
-		effect.sprite.color = _startColor;
-		_sprites.Add(effect.sprite);
 
-		// Get each sprite kinda component part of the character.
-		foreach (UISprite sprite in characterCopy != null ? characterCopy.GetComponentsInChildren<UISprite>() : new UISprite[0]) {
-			sprite.color = _startColor;
-			sprite.depth = effect.sprite.depth + 1;
-			_sprites.Add(sprite);
+			// Get each sprite kinda component part of the character.
+			foreach (UISprite sprite in characterCopy.GetComponentsInChildren<UISprite>()) {
+				sprite.color = _startColor;
+				sprite.depth = effect.sprite.depth + 1;
+				_sprites.Add(sprite);
+			}
 		}
 
 		_sprites.ForEach(UpdateSpriteAlpha);
