@@ -83,6 +83,12 @@ public class Effect : MonoBehaviour {
 
 	void OnDestroy()
 	{
+		StopShake();
+	}
+
+	// Puts the shaken screens back and drops the shake object, whether the shake ran out or the effect went first.
+	void StopShake()
+	{
 		if (_shakeScreens == null)
 			return;
 
@@ -139,15 +145,7 @@ public class Effect : MonoBehaviour {
 			yield return null;
 		}
 
-		foreach (Transform screen in screens)
-		{
-			screen.transform.localPosition = Vector3.zero;
-		}
-
-		Destroy(shakeGo);
-		_shakeGo = null;
-		_shakeScreens = null;
-		ScreenShakeActive = false;
+		StopShake();
 	}
 
 	public bool HasPath
