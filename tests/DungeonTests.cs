@@ -83,6 +83,25 @@ public class DungeonTests
 	static readonly string[] ToTheOldMine = Steps(PartySeated, Codes("level=5", "health=100", "dice=20", "place=Place_OldMine"));
 
 	[Fact]
+	public void ATrapThePartyFailsToFindHurtsEveryoneAndTheExplorationGoesOn()
+	{
+		using (var run = new GameRun())
+		using (var game = new LiveGame(run.SaveFolder))
+		{
+			// rolls of 1: no trap is found before it springs
+			game.Do(Steps(PartySeated, Codes("level=5", "health=100", "dice=1", "place=Place_OldMine")));
+			Explore(game, OpenMap(game), "Level 1", 6);
+			string seen = game.Seen.ToString();
+			int sprung = seen.IndexOf("A hidden needle springs from the wall. Poison!");
+			Assert.True(sprung >= 0, seen);
+			string after = seen.Substring(sprung);
+			Assert.Matches(@"\[Panel-CombatEffects\]\s+-\d+\s+-\d+", after);
+			Assert.DoesNotContain("log: exception: System.", after.Replace("log: exception: System.Exception: Could not connect", ""));
+			Assert.Contains("[Panel-Dungeon]", OpenMap(game));
+		}
+	}
+
+	[Fact]
 	public void TheDungeonIsExploredRoomByRoomSavedAndLoadedInsideAndLeft()
 	{
 		using (var run = new GameRun())

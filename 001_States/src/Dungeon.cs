@@ -1935,7 +1935,7 @@ public class Dungeon : Place
 				{
 					if(!_battleEffects[_battleEffects.Count-1].battleEffectTargets[effectIndex])
 					{
-						GameManager.Instance.players[i].ApplyDamage(int.Parse(trapsplit[1])+Level, GameLibrary.Instance.conditions.Find(X=>X.name==trapsplit[2]).effect);
+						GameManager.Instance.players[i].ApplyDamage(_battleEffects[_battleEffects.Count-1].battleEffectLevel+Level, GameLibrary.Instance.conditions.Find(X=>X.name==trapsplit[2]).effect);
 					}
 					effectIndex ++;
 				}
