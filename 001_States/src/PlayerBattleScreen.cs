@@ -343,9 +343,9 @@ public class PlayerBattleScreen : MonoBehaviour {
 
     public void CancelUseSkill(){
 		ActivePlayer.StartUseSkill(null);
-        _skillToConfirm = null;
         ScreenHelper.Instance.GetScreen("Panel-PlayerChooseTarget").SetActive(false);
         HideSkillConfirmWindow();
+        _skillToConfirm = null;
         ActivePlayer.AllowAttacking(true);
         _hud.HideEnergyCostIndicators();
     }
