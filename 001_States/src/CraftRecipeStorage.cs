@@ -279,7 +279,7 @@ public class GenericRecipe : ICraftRecipe
             {
                 foreach(var item in GameManager.Instance.itemInventory)
                 {
-                    if(ItemMatchesGenericType(item.Key, wanted))
+                    if(ItemMatchesGenericType(item.Key, wanted) && _ingredients.FindAll(X => X == item.Key).Count < item.Value)
                     {
                         _ingredients[index] = item.Key;
                         break;
